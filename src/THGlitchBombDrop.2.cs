@@ -1,0 +1,31 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+
+namespace WelveRex
+{
+    class THGlitchBombDrop : THConsumableItem
+    {
+        public THGlitchBombDrop(THItemData itemData, THSpriteData spriteData, Texture2D texture, Vector2 position)
+            : base(itemData, spriteData, texture, position)
+        {
+            
+        }
+
+        protected override void UpdateInternal(float elapsedFrames)
+        {
+            base.UpdateInternal(elapsedFrames);
+        }
+
+        public override void OnAcquire(THCharacter character)
+        {
+            // mValue is truncated to int. The bombs are added before the base marks the drop dead.
+            THGame.mGame.GetCurrentSave().AddGlitchBombs((int)mItemData.mValue);
+
+            base.OnAcquire(character);
+        }
+    }
+}
