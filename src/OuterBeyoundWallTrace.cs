@@ -395,9 +395,11 @@ namespace WelveRex
             return mAlternate;
         }
 
-        public override THProjectile CreateProjectile()
+        public override THProjectile CreateProjectile(THCharacter character, Vector2 position, THAllegiance allegiance, float angle)
         {
-            return new THWallTraceProjectile(this);
+            THProjectile projectile = new THWallTraceProjectile(this);
+            projectile.Fire(character, allegiance, position, angle);
+            return projectile;
         }
     }
 }

@@ -411,7 +411,7 @@ namespace WelveRex
 							// Leaving is held back only when the save result is dirty and reports
 							// out of disk space. The player then sees the dialog and stays on this
 							// screen. Any other failure still leaves.
-							if (THSaveManager.GetSaveResult() != THSaveResult.Success)
+							if (THSaveManager.GetSaveResult() != THSaveResult.Ok)
 							{
 								if (THSaveManager.mSaveResultDirty)
 								{

@@ -121,7 +121,7 @@ namespace WelveRex
 			return THAimingDirs.NONE;
 		}
 
-		public override void PlayAnimation(string rootName, bool restart)
+		public override void PlayAnimation(string rootName, bool restart = true)
 		{
 			if (mAimingDictionary.ContainsKey(rootName))
 			{

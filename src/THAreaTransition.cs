@@ -93,9 +93,10 @@ namespace WelveRex
 				THDebug.Print(THLogPriority.ERROR, "Door " + mSourceDoor + " was not found in this room.  Did the character go outside the room bounds?");
 				return;
 			}
-			// The hero is pulled toward the door from the side it is on. For a vertical door a
-			// hero left of it moves RIGHT; for a horizontal door a hero above it moves DOWN.
-			if (door.GetOrientation() == THDoorOrientation.VERTICAL)
+			// The hero is pulled toward the door from the side it is on. For a horizontal door
+			// (rooms left and right, see THDoor) a hero left of it moves RIGHT; for a vertical
+			// door a hero above it moves DOWN.
+			if (door.GetOrientation() == THDoorOrientation.HORIZONTAL)
 			{
 				if (charCollisionBounds.X < door.GetPosition().X)
 				{

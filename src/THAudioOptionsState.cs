@@ -427,7 +427,7 @@ namespace WelveRex
 
 		public override RenderTarget2D Draw(SpriteBatch spriteBatch)
 		{
-			int beatcount = THGame.mGame.mAudio.GetBeatCount();
+			int beatcount = (int)THGame.mGame.mAudio.GetBeatCount();
 			// Everything is drawn into this state's own buffer, which is returned to the caller.
 			THGame.mGraphics.SetRenderTarget(mDrawBuffer);
 			mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);

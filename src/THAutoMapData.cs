@@ -118,7 +118,7 @@ namespace WelveRex
 
 		public Point GetCurrentLocation()
 		{
-			THGameplayScreen gameplay = THGame.GetGameplay();
+			THGameplayState gameplay = THGame.GetGameplay();
 			THHero hero = gameplay.GetHero();
 			Vector2 position = hero.GetPosition();
 			return this.GetMapPosition(position);
@@ -195,12 +195,12 @@ namespace WelveRex
 				bool flag = areaMap.GetIsSecretArea();
 				if (!flag && currentRoom.GetName() != "DebugRoom")
 				{
-					THSave currentSave = THGame.mGame.GetCurrentSave();
-					THSave currentSave2 = THGame.mGame.GetCurrentSave();
+					THSaveData currentSave = THGame.mGame.GetCurrentSave();
+					THSaveData currentSave2 = THGame.mGame.GetCurrentSave();
 					int num2 = currentSave2.mScreenCount + 1;
 					currentSave.mScreenCount = num2;
 					this.mScreenCount++;
-					THSave currentSave3 = THGame.mGame.GetCurrentSave();
+					THSaveData currentSave3 = THGame.mGame.GetCurrentSave();
 					int mScreenCount = currentSave3.mScreenCount;
 					bool flag2 = mScreenCount >= THGame.mGame.GetCurrentSave().mTotalScreenCount;
 					if (flag2)
@@ -232,7 +232,7 @@ namespace WelveRex
 					if (point == mapPosition)
 					{
 						THDoorOrientation orientation = current.GetOrientation();
-						if (orientation == THDoorOrientation.Horizontal)
+						if (orientation == THDoorOrientation.HORIZONTAL)
 						{
 							this.AutoMapDoor(point, THCollisionDirs.Right);
 							bool isAreaEntrance = current.GetIsAreaEntrance();
@@ -255,7 +255,7 @@ namespace WelveRex
 					if (point == mapPosition2)
 					{
 						THDoorOrientation orientation = current.GetOrientation();
-						if (orientation == THDoorOrientation.Horizontal)
+						if (orientation == THDoorOrientation.HORIZONTAL)
 						{
 							this.AutoMapDoor(point, THCollisionDirs.Left);
 							bool isAreaEntrance3 = current.GetIsAreaEntrance();
@@ -283,7 +283,7 @@ namespace WelveRex
 				List<THSecretWorldEntrance> secretWorldEntranceList = currentRoom.GetSecretWorldEntranceList();
 				foreach (THSecretWorldEntrance current2 in secretWorldEntranceList)
 				{
-					Rectangle doorBounds = current2.GetDoorBounds();
+					THCollidable doorBounds = current2.GetDoorBounds();
 					Point mapPosition3 = this.GetMapPosition(doorBounds.GetCenter());
 					if (point == mapPosition3)
 					{

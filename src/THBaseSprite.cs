@@ -128,6 +128,29 @@ namespace WelveRex
 		{
 		}
 
+		/// <summary>
+		/// The members below belong to frame-based sprites (THSprite); the base has no frames,
+		/// children or texture, so it attaches nothing and returns null.
+		/// </summary>
+		internal virtual void AttachSprite(THBaseSprite sprite, int index)
+		{
+		}
+
+		public virtual THSpriteAnimation GetCurrentAnimation()
+		{
+			return null;
+		}
+
+		public virtual THSpriteData GetSpriteData()
+		{
+			return null;
+		}
+
+		public virtual Texture2D GetTexture()
+		{
+			return null;
+		}
+
 		public virtual void SetPosition(Vector2 position)
 		{
 			mPosition = position;
@@ -263,7 +286,7 @@ namespace WelveRex
 		/// <summary>
 		/// The base only records the name. THAimingSprite's override throws for unknown roots.
 		/// </summary>
-		public virtual void PlayAnimation(string rootName, bool restart)
+		public virtual void PlayAnimation(string rootName, bool restart = true)
 		{
 			mCurrentAnimationName = rootName;
 		}
@@ -297,7 +320,7 @@ namespace WelveRex
 		/// <summary>
 		/// Only records the name and frame; nothing in this class plays them.
 		/// </summary>
-		internal void QueueAnimation(string rootName, int frame)
+		internal void QueueAnimation(string rootName, int frame = 0)
 		{
 			mQueuedAnimationName = rootName;
 			mQueuedAnimationFrame = frame;

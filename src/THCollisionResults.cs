@@ -28,7 +28,7 @@ namespace WelveRex
         /// Both positions start at the given position and the velocity is passed through unchanged,
         /// so a result with no hit leaves motion as it was.
         /// </summary>
-        public THCollisionResults(Vector2 position, Vector2 velocity, float deltaT, THCollisionDirs collisionDirs)
+        public THCollisionResults(Vector2 position, Vector2 velocity, float deltaT, THCollisionDirs collisionDirs = THCollisionDirs.None)
         {
             mNewPosition = position;
             mCollisionPos = position;

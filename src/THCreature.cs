@@ -600,9 +600,9 @@ namespace WelveRex
                             else
                                 collisionDirs |= THCollisionDirs.Bottom;
 
-                            THSkewerList.THCharacterSkewerResult skewerResult = mMeleeSkewerList.SkewerCharacter(mMeleeWeapon, targetCharacter, this, ref collisionResults, collisionDirs);
+                            THDamageResult skewerResult = mMeleeSkewerList.SkewerCharacter(mMeleeWeapon, targetCharacter, this, ref collisionResults, collisionDirs);
 
-                            if (skewerResult != THSkewerList.THCharacterSkewerResult.NONE)
+                            if (skewerResult != THDamageResult.NONE)
                                 OnDamageDealt();
                         }
                     }
@@ -752,14 +752,5 @@ namespace WelveRex
                     mGlitchVisual.EndDrawCommon(spriteBatch);
             }
         }
-    }
-
-    public class THCreatureSettings
-    {
-        /// <summary>
-        /// Each THCreatureData element maps straight into the list with no wrapping element.
-        /// </summary>
-        [XmlElement("THCreatureData")]
-        public List<THCreatureData> mCreatureDataList;
     }
 }

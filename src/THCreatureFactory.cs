@@ -129,8 +129,8 @@ namespace WelveRex
             THMapObject mapObject, 
             string name, 
             Vector2 position, 
-            bool flipH, 
-            bool flipV)
+            bool flipH = false, 
+            bool flipV = false)
         {
             if (mCreatureData.ContainsKey(name))
             {

@@ -235,7 +235,7 @@ namespace WelveRex
 
         public override RenderTarget2D Draw(SpriteBatch spriteBatch)
         {
-             int beatCount = THGame.mGame.mAudio.GetBeatCount();
+             int beatCount = (int)THGame.mGame.mAudio.GetBeatCount();
             THGame.mGraphics.SetRenderTarget(mDrawBuffer);
             // The background brightens from black to white as it scrolls: 0 at the start, 1 at the
             // clamp.

@@ -26,9 +26,9 @@ namespace WelveRex
             mParentWindow = parentWindow;
         }
 
-        internal void SetEnableDisableSelections(bool onoff)
+        internal void SetEnableDisableSelections(bool bEnableDisable)
         {
-            mEnableDisableSelections = onoff;
+            mEnableDisableSelections = bEnableDisable;
         }
 
         internal void AddStop(THUIComponent stop)

@@ -163,7 +163,7 @@ namespace WelveRex
 			// Set facing, end animation for the trace.
 			if (THGame.IsGameplay())
 			{
-				if (eventData.mHeroFacingDir != THCardinalType.NONE && THGame.GetGameplay().GetHero() != null)
+				if (eventData.mHeroFacingDir != THFacingDirs.None && THGame.GetGameplay().GetHero() != null)
 				{
 					THGame.GetGameplay().GetHero().SetFacing(eventData.mHeroFacingDir);
 				}

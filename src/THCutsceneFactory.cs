@@ -52,7 +52,7 @@ namespace WelveRex
 			return mCutscenes[index].mName;
 		}
 		
-        public THCutsceneState CreateCutscene(string name, ContentManager content, THGameState nextState)
+        public THCutsceneState CreateCutscene(string name, ContentManager content, THGameState nextState = null)
         {
 			if (mSceneDataDictionary.ContainsKey(name))
 			{				

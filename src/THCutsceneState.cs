@@ -316,7 +316,7 @@ namespace WelveRex
                 {
                     // if we ask to skip then disallow all updates until reset
                     THMessageboxResult answer = mConfirmBox.UpdateLoop(elapsedFrames);
-                    if (answer != THMessageboxResult.NONE)
+                    if (answer != THMessageboxResult.CONTINUE)
                     {
                         mPaused = false;
                         if (mSongPlayingBeforePause)
@@ -527,7 +527,7 @@ namespace WelveRex
                             {
                                 spriteBatch.End();
 
-                                if( p.mCutsceneSpriteData.mRenderType == THRenderType.ADDITIVE )
+                                if( p.mCutsceneSpriteData.mRenderType == THRenderType.Additive )
                                 {
                                     spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, effect);
                                     lastType = THRenderType.START;

@@ -47,7 +47,7 @@ namespace WelveRex
         public static THCreature Create(ContentManager content, THMapObject mapObject, THCreatureData creatureData, Vector2 position, bool flipH, bool flipV)
         {
             // Once RedCoat is acquired no Daraga is created, and the factory receives null.
-            THSaveFile save = THGame.mGame.GetCurrentSave();
+            THSaveData save = THGame.mGame.GetCurrentSave();
 
             if (save.IsAcquired("RedCoat"))
             {

@@ -10,6 +10,301 @@ using System;
 using System.Xml.Serialization;
 #endregion
 
+/// <summary>
+/// The order is that of the aiming animation names: THAimingSprite casts 0 to 5 to build its table.
+/// INVALID means a state sets no override.
+/// </summary>
+public enum THAimingDirs
+{
+    NONE,
+    H,
+    UH,
+    U,
+    DH,
+    D,
+    INVALID
+}
+
+/// <summary>
+/// Two sides are enemies when their flags share no bit, so ALL is nobody's enemy and NONE is
+/// everybody's.
+/// </summary>
+[Flags]
+public enum THAllegiance
+{
+    NONE = 0,
+    FRIEND = 1,
+    FOE = 2,
+    NEUTRAL = 4,
+    ALL = FRIEND | FOE | NEUTRAL
+}
+
+/// <summary>
+/// Area1 to Area9 are 0 to 8: loops over the main areas run while the value is below 9. Each
+/// member's name is an area's automap name.
+/// </summary>
+public enum THAreaMapEnum
+{
+    Area1,
+    Area2,
+    Area3,
+    Area4,
+    Area5,
+    Area6,
+    Area7,
+    Area8,
+    Area9,
+    Area10,
+    Station,
+    Secret,
+    Num_Areas
+}
+
+public enum THBackgroundType
+{
+    BITMAP,
+    SPRITE,
+    GRADIENT,
+    BREACH,
+    PARTICLE
+}
+
+internal enum THBliteState
+{
+    IDLE,
+    RISE,
+    DIVE
+}
+
+internal enum THBlurstState
+{
+    WALK,
+    BURST
+}
+
+internal enum THBreachAttractorStates
+{
+    INACTIVE,
+    WAITING_FOR_POWER_CELL,
+    IDLE
+}
+
+public enum THCollidableType
+{
+    NONE,
+    POINT,
+    RECTANGLE,
+    ORIENTEDRECTANGLE,
+    CIRCLE,
+    LINESEGMENT,
+    MULTI
+}
+
+/// <summary>
+/// Read from map properties by name (case-insensitive) and combined as flags.
+/// </summary>
+[Flags]
+public enum THCollisionDirs
+{
+    None = 0,
+    Left = 1,
+    Right = 2,
+    Top = 4,
+    Bottom = 8
+}
+
+public enum THCollisionReactionType
+{
+    None,
+    Reflected,
+    Tangential
+}
+
+internal delegate THCreature THCreatureCreationDelegate(ContentManager content, THMapObject mapObject, THCreatureData creatureData, Vector2 position, bool flipH, bool flipV);
+
+public enum THCutsceneEventType
+{
+    DIALOGUE,
+    PAUSE,
+    FADE_OUT_MUSIC,
+    KILL_TRACE
+}
+
+public enum THCutsceneProgressionType
+{
+    INPUT,
+    PROMPT,
+    TIMED
+}
+
+/// <summary>
+/// NONE must be 0: callers test a result against 0. NIL is NONE under the name THFurglot uses.
+/// </summary>
+[Flags]
+public enum THDamageResult
+{
+    NONE = 0,
+    NIL = NONE,
+    WOUNDED = 1,
+    DIED = 2
+}
+
+/// <summary>
+/// The values are the tile damage bits of THTileFlags, so a weapon's types OR into the mask the
+/// tile queries test.
+/// </summary>
+public enum THDamageType : uint
+{
+    DAMAGEABLE = 0x01000000,
+    TRIGGERABLE = 0x02000000,
+    GLITCHABLE = 0x04000000
+}
+
+/// <summary>
+/// NORMAL is 0, the default of a new settings file; anything from HARD up counts as hard.
+/// </summary>
+public enum THDifficultySetting
+{
+    NORMAL,
+    HARD,
+    EASY
+}
+
+public enum THDoorOrientation
+{
+    HORIZONTAL,
+    VERTICAL
+}
+
+internal enum THDoubleTapState
+{
+    DT_NONE,
+    AwaitFirstTap,
+    FirstTap,
+    Release,
+    SecondTap,
+    HeldTooLong
+}
+
+internal enum THDrillState
+{
+    RETRACTED,
+    EMERGING,
+    EMERGED,
+    RETRACTING
+}
+
+internal enum THDrometonState
+{
+    IDLE,
+    RUN,
+    TURN,
+    HIDE,
+    TURNTOHIDE
+}
+
+internal enum THDummyEnum
+{
+    DUMMY
+}
+
+internal enum THElsenovaState
+{
+    OFFSCREEN,
+    EMERGE_1,
+    IDLE_1,
+    ATTACK_1,
+    RETURN_1,
+    EMERGE_2,
+    WAIT_FOR_BREACH_ATTRACTOR_TO_EXPLODE,
+    KILL_TRACE,
+    KILLING_BLOW,
+    ENDING
+}
+
+internal enum THEyeCopterState
+{
+    IDLE,
+    RISE,
+    DIVE
+}
+
+public enum THFacingDirs
+{
+    Left,
+    Right,
+    None
+}
+
+internal enum THFatBeamState
+{
+    IDLE,
+    TARGETING,
+    FIRING,
+    COOLDOWN,
+    FINISHED
+}
+
+internal enum THFlynnStoneState
+{
+    IDLE,
+    WALK,
+    REV,
+    CHARGE,
+    FALL
+}
+
+internal enum THForceShieldState
+{
+    INACTIVE,
+    FADEIN,
+    ACTIVE,
+    FADEOUT
+}
+
+/// <summary>
+/// Picked at random with Next(0, 3), so the values are 0 to 2.
+/// </summary>
+internal enum THFungineMovinDir
+{
+    LEFT,
+    RIGHT,
+    STRAIGHT
+}
+
+internal enum THFungineState
+{
+    SWIMMING,
+    FIRE
+}
+
+internal delegate THGameState THGameStateCreationDelegate(ContentManager content);
+
+internal enum THGlitchTeleportLevel
+{
+    None,
+    WallTeleport,
+    AirTeleport,
+    Overclock
+}
+
+internal enum THGlitchTeleportState
+{
+    TELEPORT_NONE,
+    TELEPORT_BEGIN,
+    TELEPORT_CHARGING,
+    TELEPORT_IN_PROGRESS,
+    TELEPORT_FINISHED,
+    AIR_TELEPORT_COOLDOWN
+}
+
+[Flags]
+public enum THGlitchType
+{
+    NONE = 0,
+    ADDRESS = 1
+}
+
 public enum THItemLanguage
 {
     Default = 0,
@@ -105,6 +400,7 @@ internal enum THLogPriority
 [Flags]
 public enum THInputActions : uint
 {
+    None = 0,
     Up = 1u << 0,
     Down = 1u << 1,
     Left = 1u << 2,
@@ -425,6 +721,7 @@ internal enum THSwarmilyParentState
 
 internal enum THTendrilsState
 {
+    NONE,
     RETRACTED,
     RETRACTING,
     EMERGED
@@ -572,6 +869,64 @@ internal enum THYorchugState
     IDLE,
     FIRE
 }
+internal enum ArachnoptopusMovingDirs
+{
+    Left,
+    Right
+}
+
+internal enum ArtichokerMovingDirs
+{
+    Left,
+    Right
+}
+
+internal enum FurglotMovingDirs
+{
+    Left,
+    Right
+}
+
+internal enum JormMovingDirs
+{
+    Left,
+    Right,
+    UP,
+    DOWN
+}
+
+internal enum MushroomPoofMovingDirs
+{
+    Left,
+    Right
+}
+
+internal enum PotatoMovingDirs
+{
+    Left,
+    Right
+}
+
+internal enum RuggMovingDirs
+{
+    Left,
+    Right
+}
+
+internal enum ScorpiantMovingDirs
+{
+    Left,
+    Right
+}
+
+internal enum SnailborgMovingDirs
+{
+    Left,
+    Right,
+    UP,
+    DOWN
+}
+
 /// <summary>
 /// Neither value is 0, so default(ZeborgMovingDirs) and an unset field hold a value with no name.
 /// </summary>
@@ -671,4 +1026,32 @@ internal struct THSecretWorldCell
 internal struct THTriConeLaser
 {
     public THLaser mLaser;
+}
+
+internal struct THDrillLaser
+{
+    public THLaser mLaser;
+}
+
+internal struct THAttachedSprite
+{
+    public THBaseSprite mSprite;
+    public int mIndex;
+}
+
+/// <summary>
+/// Keys of THMSAnimationData's tracks, serialized like THVector2Key.
+/// </summary>
+public struct THBoolKey
+{
+	[XmlAttributeAttribute("mT")]
+	public float mT;
+	public bool mVal;
+}
+
+public struct THFloatKey
+{
+	[XmlAttributeAttribute("mT")]
+	public float mT;
+	public float mVal;
 }

@@ -106,9 +106,9 @@ namespace WelveRex {
                     break;
 
                 case THDemoEndSubState.DISPLAY_MESSAGE:                    
-                    THMessageBoxUpdateResult result = mMessageBox.UpdateLoop(elapsedFrames);
+                    THMessageboxResult result = mMessageBox.UpdateLoop(elapsedFrames);
                     // Any result other than STILL_EXECUTING moves on.
-                    if (result != THMessageBoxUpdateResult.STILL_EXECUTING) {
+                    if (result != THMessageboxResult.CONTINUE) {
                         mFrameCount = 0.0f;
                         mSubState = THDemoEndSubState.FADE_OUT2;
                     }

@@ -102,7 +102,7 @@ namespace WelveRex
                 this.mCurrentDonaught = null;
                 // Dereferences the attractor without a null check, so it must have been found in
                 // OnRoomActivate.
-                if (this.mBreachAttractor.GetState() == THBreachAttractor.THBreachAttractorState.ACTIVE)
+                if (this.mBreachAttractor.GetState() == THBreachAttractorStates.IDLE)
                 {
                     this.mSprite.PlayAnimation("DonaughtFactoryAssemble", true);
 
@@ -168,7 +168,7 @@ namespace WelveRex
             {
                 // Only one drone exists at a time. The timer counts down only while the attractor
                 // is alive and ACTIVE, and it keeps its remaining value while paused.
-                if (this.mActivated && this.mCurrentDonaught == null && this.mBreachAttractor != null && !this.mBreachAttractor.IsDyingOrDead() && this.mBreachAttractor.GetState() == THBreachAttractor.THBreachAttractorState.ACTIVE)
+                if (this.mActivated && this.mCurrentDonaught == null && this.mBreachAttractor != null && !this.mBreachAttractor.IsDyingOrDead() && this.mBreachAttractor.GetState() == THBreachAttractorStates.IDLE)
                 {
                     this.mSpawnFrames -= elapsedFrames;
 

@@ -16,6 +16,11 @@ namespace WelveRex {
         private Dictionary<string, THSpriteShatterData> mDeathShatterDictionary;
         private Dictionary<string, THSurfaceEffect> mSurfaceEffectDictionary;
         /// <summary>
+        /// Reusable explosions by name, made on first use; each is dropped when its data's
+        /// mCacheDuration (room or area) ends.
+        /// </summary>
+        private Dictionary<string, THExplosionCache> mExplosionCaches = new Dictionary<string, THExplosionCache>();
+        /// <summary>
         /// False only while Update walks the lists; adds made then go to the pending lists so no
         /// list is modified during its own foreach.
         /// </summary>
@@ -69,6 +74,8 @@ namespace WelveRex {
         }
         internal void OnAreaShutdown() {
             mParticleManager.OnAreaShutdown();
+            DropExplosionCaches(THEffectCacheDuration.ROOM);
+            DropExplosionCaches(THEffectCacheDuration.AREA);
         }
         internal void SetPaused(bool onoff) {
             mPaused = onoff;
@@ -128,6 +135,52 @@ namespace WelveRex {
             else
                 layer.mSpriteExplosionsToAdd[(int) explosion.GetSprite().GetRenderType()].Add(explosion);
         }
+        /// <summary>
+        /// Builds the cache for a named explosion ahead of its first use. Null, unknown and
+        /// already cached names do nothing.
+        /// </summary>
+        internal void CacheExplosion(string name) {
+            if (name != null && mSpriteExplosionDictionary.ContainsKey(name) && !mExplosionCaches.ContainsKey(name)) {
+                mExplosionCaches[name] = new THExplosionCache(mSpriteExplosionDictionary[name], mSpriteEffectsSheet.mSpriteData, mSpriteEffectsTexture, THGame.mGame.GetSpriteEffect());
+            }
+        }
+        /// <summary>
+        /// Allegiance comes from the character when there is one, else NONE.
+        /// </summary>
+        public THSpriteExplosion StartExplosion(string name, Vector2 position, THWeapon weapon = null, THCharacter character = null) {
+            THAllegiance allegiance = THAllegiance.NONE;
+            if (character != null)
+                allegiance = character.GetAllegiance();
+            return StartExplosion(name, position, weapon, character, allegiance);
+        }
+        /// <summary>
+        /// Starts the next free explosion of the named cache, making the cache if needed. Returns
+        /// null for null or unknown names and while every explosion of the cache is still running.
+        /// </summary>
+        public THSpriteExplosion StartExplosion(string name, Vector2 position, THWeapon weapon, THCharacter character, THAllegiance allegiance) {
+            CacheExplosion(name);
+            if (name == null || !mExplosionCaches.ContainsKey(name)) {
+                return null;
+            }
+            THSpriteExplosion explosion = mExplosionCaches[name].StartExplosion(position, weapon, character, null, null, allegiance);
+            if (explosion != null) {
+                // A reused explosion keeps the scale and damage a former caller gave it.
+                explosion.SetOverallScale(Vector2.One);
+                explosion.SetCausesDamage(false);
+                AddSpriteExplosion(explosion);
+            }
+            return explosion;
+        }
+        private void DropExplosionCaches(THEffectCacheDuration duration) {
+            List<string> names = new List<string>();
+            foreach (KeyValuePair<string, THExplosionCache> item in mExplosionCaches) {
+                if (item.Value.GetDuration() == duration)
+                    names.Add(item.Key);
+            }
+            foreach (string name in names) {
+                mExplosionCaches.Remove(name);
+            }
+        }
         internal void AddProjectile(THProjectile projectile) {
             THEffectLayer layer = mLayers[(int) projectile.mWeapon.mWeaponData.mProjectileRenderLayer];
             if (mSafeToAdd)
@@ -164,6 +217,7 @@ namespace WelveRex {
         /// next one.
         /// </summary>
         internal void OnRoomExit() {
+            DropExplosionCaches(THEffectCacheDuration.ROOM);
             foreach (THEffectLayer layer in mLayers) {
                 foreach (List<THProjectile> renderTypeList in layer.mProjectilesToAdd) {
                     foreach (THProjectile projectile in renderTypeList) {

@@ -69,7 +69,7 @@ namespace WelveRex
             // otherwise. Without that property the combat version is always created.
             if (mapObject.GetProperty("NonCombat") != null)
             {
-                THSaveFile save = THGame.mGame.GetCurrentSave();
+                THSaveData save = THGame.mGame.GetCurrentSave();
 
                 // Don't create a NonCombat Elsenova if user hasn't finished game
                 if (save.IsAcquired("RedCoat"))

@@ -138,7 +138,7 @@ namespace WelveRex
 			THDebug.Print(THLogPriority.DEBUG, "Creating time played display.");
 			string text = null;
 			// Any difficulty other than NORMAL is shown with the hard text.
-			if (saveData.mDifficulty == THDifficultyEnum.NORMAL)
+			if (saveData.mDifficulty == THDifficultySetting.NORMAL)
 			{
 				text = THGame.mGame.GetText().GetText("DIFFICULTY_NORMAL");
 			}

@@ -1,12 +1,7 @@
 using System;
-using ProjectMercury;
-using ProjectMercury.Emitters;
-using ProjectMercury.Modifiers;
-using ProjectMercury.Renderers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;

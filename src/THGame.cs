@@ -15,6 +15,11 @@ namespace WelveRex
     {
         public static THGame mGame;
 
+        /// <summary>
+        /// Frames a second the game logic runs at; frame counts are in these frames.
+        /// </summary>
+        public const float mTargetFramerate = 60.0f;
+
         public static THGraphics mGraphics;
         public static THAssetManager mAssetManager;
 
@@ -115,6 +120,9 @@ namespace WelveRex
 
             // Set first, so anything built below that reaches THGame.mGame finds this instance.
             mGame = this;
+            Microsoft.Xna.Framework.Input.TextInputEXT.Attach(Window);
+            // THFont reads its text as code page 437, which .NET only has through this provider.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 
             mGameConstants = (THGameConstants)THXMLDataLoader.Deserialize("Content/XML/GameConstants.XML", typeof(THGameConstants));
             mGameConstants.Initialize();
@@ -637,6 +645,9 @@ namespace WelveRex
             // full hit points.
             mDefaultSave.Initialize();      // Also needs to reset everything that has occurred.
             mDefaultSave.RestoreHitPoints();
+
+            // Input must exist before the first Update and the title's menus.
+            InitializeInput();
 
             // Added last, after every asset above has loaded.
             AddState(new THTitleState(mGraphics.GetDeviceManager(), mContent, true));

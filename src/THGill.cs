@@ -59,7 +59,7 @@ namespace WelveRex
 		{
 			base.Glitch(glitchType);
 			ContentManager content = THGame.GetGameplay().GetCurrentArea().GetContent();
-			WeaponFactory weaponFactory = THGame.GetGameplay().GetWeaponFactory();
+			THWeaponFactory weaponFactory = THGame.GetGameplay().GetWeaponFactory();
 			// Replaces the weapon without shutting down the previous one.
 			this.mWeapon = (weaponFactory.CreateWeapon(content, "GlitchedGillLaser") as THCreatureLaser);
 			THLaser laser = this.mWeapon.mLaser;

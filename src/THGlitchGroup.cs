@@ -41,7 +41,29 @@ namespace WelveRex
 
 	internal class THGlitchableTileGroup
 	{
+		public THGlitchGroupData mGlitchData;
+
+		/// <summary>
+		/// Pixel bounds of the map object the group came from.
+		/// </summary>
 		public Rectangle mBounds;
+
+		public bool mGlitched;
+
+		/// <summary>
+		/// Glitch damage still needed to flip the group; refilled from mGlitchData on each flip.
+		/// </summary>
+		public int mGlitchPoints;
+
+		/// <summary>
+		/// Frames after a flip during which glitch damage is ignored.
+		/// </summary>
+		public float mGlitchCooldownFrames;
+
+		/// <summary>
+		/// The look of the current state, or null when its tiles draw normally.
+		/// </summary>
+		public THGlitchVisual mVisual;
 
 		public List<THGlitchableTile> mTileList;
 

@@ -10,6 +10,7 @@ namespace WelveRex
     {
         private const int DEFAULT_DRAW_BUFFER_WIDTH = 480;
         private const int DEFAULT_DRAW_BUFFER_HEIGHT = 270;
+        public const int NATIVE_WIDTH = DEFAULT_DRAW_BUFFER_WIDTH;
         private const int mCellularAutomataWidth = 128;
         private const int mCellularAutomataHeight = 128;
 
@@ -228,10 +229,10 @@ namespace WelveRex
             }
 
             // Get the display mode width and height
-            int displayModeWidth = mDeviceManager.GraphicsDevice.DisplayMode.Width;
+            int displayModeWidth = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
             // The display mode is read before ApplyChanges, so fullscreen asks for the desktop
             // resolution.
-            int displayModeHeight = mDeviceManager.GraphicsDevice.DisplayMode.Height;
+            int displayModeHeight = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
 
             // Get ours
             int windowWidth = DEFAULT_DRAW_BUFFER_WIDTH * THGame.mGame.GetSettingsData().mWindowScale;

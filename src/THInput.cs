@@ -366,6 +366,20 @@ namespace WelveRex
         }
 
         /// <summary>
+        /// FNA's GamePad.GetGUIDEXT: the pad's USB vendor and product ids as the little-endian hex
+        /// of SDL GUID bytes 4-7 ("4c05c405" is a PS4 pad), or "" with no pad. MonoGame gives the
+        /// whole SDL GUID as GamePadCapabilities.Identifier.
+        /// </summary>
+        internal static string GetGUIDEXT(PlayerIndex index)
+        {
+            Guid guid;
+            if (!Guid.TryParse(GamePad.GetCapabilities(index).Identifier, out guid))
+                return "";
+            byte[] bytes = guid.ToByteArray();
+            return string.Format("{0:x2}{1:x2}{2:x2}{3:x2}", bytes[4], bytes[5], bytes[6], bytes[7]);
+        }
+
+        /// <summary>
         /// The settings choice wins. Otherwise only the pad on PlayerIndex.One is checked against
         /// this GUID, not the active index.
         /// </summary>
@@ -374,7 +388,7 @@ namespace WelveRex
             if (THGame.mGame.GetSettingsData().mControllerSetting == ControllerSettings.PLAYSTATION)
                 return true;
 
-            if (GamePad.GetGUIDEXT(PlayerIndex.One).Equals("4c05c405"))
+            if (GetGUIDEXT(PlayerIndex.One).Equals("4c05c405"))
                 return true;
             else
                 return false;
@@ -940,7 +954,7 @@ namespace WelveRex
                     if (player != mGamePadIndex)
                     {
                         mGamePadIndex = player;
-                        THDebug.Print(THLogPriority.INFO, ($"Gamepad player index set to {player}; GUID: {GamePad.GetGUIDEXT(player)}"));
+                        THDebug.Print(THLogPriority.INFO, ($"Gamepad player index set to {player}; GUID: {GetGUIDEXT(player)}"));
                     }
                     retState = state;
                     break;
@@ -960,7 +974,7 @@ namespace WelveRex
                 mGamePadConnected = mGamePadState.IsConnected;
                 if (mGamePadConnected)
                 {
-                    THDebug.Print(THLogPriority.INFO, ($"Gamepad connected; current index: {mGamePadIndex}; GUID: {GamePad.GetGUIDEXT(mGamePadIndex)}"));
+                    THDebug.Print(THLogPriority.INFO, ($"Gamepad connected; current index: {mGamePadIndex}; GUID: {GetGUIDEXT(mGamePadIndex)}"));
                 }
                 else
                 {

@@ -745,7 +745,7 @@ namespace WelveRex
 
 			// Each slot's action is the previous one shifted left by one bit, so slot x checks
 			// QuickSelect << x.
-			THInputActions quickSelectAction = THInputActions.QuickSelect;
+			THInputActions quickSelectAction = THInputActions.WeaponQuickSelect1;
 
 			for (int x = 0; x < mQuickSelect.Length; x++)
 			{

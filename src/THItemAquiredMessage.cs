@@ -42,7 +42,7 @@ namespace WelveRex
 
 		private THUIComponent mSelectButtonQuad4;
 
-		public THItemAquiredMessage(THItemData itemData, ContentManager content, int quickSelect) : base(null, content)
+		public THItemAquiredMessage(THItemData itemData, ContentManager content, int quickSelect = -1) : base(null, content)
 		{
 			mItemData = itemData;
 			if (quickSelect != -1)

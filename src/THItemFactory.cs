@@ -208,7 +208,7 @@ namespace WelveRex
 				if (itemData.mItemRecord.mType == THItemType.HEALTH_DROP)
 				{
 					return new THHealthDrop(itemData, mDefaultSpriteSheet.mSpriteData, mDefaultTexture, position);
-				} else if (itemData.mItemRecord.mType == THItemType.GLITCH_BOMB)
+				} else if (itemData.mItemRecord.mType == THItemType.GLITCH_BOMB_DROP)
 				{
 					return new THGlitchBombDrop(itemData, mDefaultSpriteSheet.mSpriteData, mDefaultTexture, position);
 				}

@@ -333,7 +333,7 @@ namespace WelveRex {
             // A failure is reported only once, while the dirty flag is set. Out of disk space
             // shows its own dialog and keeps the window open by returning CONTINUE; any other
             // failure still closes it.
-            if (THSaveManager.GetSaveResult() != THSaveResult.Success && THSaveManager.mSaveResultDirty) {
+            if (THSaveManager.GetSaveResult() != THSaveResult.Ok && THSaveManager.mSaveResultDirty) {
               THSaveManager.mSaveResultDirty = false;
               if (THSaveManager.GetSaveResult() == THSaveResult.OutOfDiskSpace) {
                 THSaveManager.DisplayOutOfSpaceDialog();
@@ -351,7 +351,7 @@ namespace WelveRex {
                 this.mTempInput.SaveSettings(THGame.mGame.GetSettingsData());
                 THGame.mGame.mInput.LoadKeySettings(THGame.mGame.GetSettingsData());
                 bool displayDialog = true;
-                if (THSaveManager.GetSaveResult() != THSaveResult.Success && THSaveManager.mSaveResultDirty) {
+                if (THSaveManager.GetSaveResult() != THSaveResult.Ok && THSaveManager.mSaveResultDirty) {
                   THSaveManager.mSaveResultDirty = false;
                   if (THSaveManager.GetSaveResult() == THSaveResult.OutOfDiskSpace) {
                     THSaveManager.DisplayOutOfSpaceDialog();
@@ -377,7 +377,7 @@ namespace WelveRex {
                 THGame.mGame.GetSaveManager().SaveObject(this.mOrigSettings, "Settings.xml");
                 THGame.mGame.mInput.LoadKeySettings(this.mOrigSettings);
                 bool displayDialog = true;
-                if (THSaveManager.GetSaveResult() != THSaveResult.Success && THSaveManager.mSaveResultDirty) {
+                if (THSaveManager.GetSaveResult() != THSaveResult.Ok && THSaveManager.mSaveResultDirty) {
                   THSaveManager.mSaveResultDirty = false;
                   if (THSaveManager.GetSaveResult() == THSaveResult.OutOfDiskSpace) {
                     THSaveManager.DisplayOutOfSpaceDialog();

@@ -67,11 +67,10 @@ namespace WelveRex
 			mIndices[j++] = (short)(i + 2);
 			
 			mVertexBuffer = new DynamicVertexBuffer(THGame.mGame.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, mVertices.Length, BufferUsage.WriteOnly);
-			// Dynamic buffers can lose contents on device loss; these handlers refill them from
-			// the cached arrays.
-			mVertexBuffer.ContentLost += new EventHandler<EventArgs>(VertexBufferContentLost);
+			// Under XNA and FNA dynamic buffers can lose contents on device loss, and the
+			// ...ContentLost handlers refill them from the cached arrays. MonoGame never loses
+			// them and has no ContentLost event, so nothing is hooked.
 			mIndexBuffer = new DynamicIndexBuffer(THGame.mGame.GraphicsDevice, typeof(short), mIndices.Length, BufferUsage.WriteOnly);
-			mIndexBuffer.ContentLost += new EventHandler<EventArgs>(IndexBufferContentLost);
 
 			if (impactAnimation != null)
 			{

@@ -26,7 +26,7 @@ namespace WelveRex
 
 		public override bool Update(float elapsedFrames, float elapsedMusicFrames)
 		{
-			if (mMessageBox.UpdateLoop(elapsedFrames) != THMessageBoxState.Open)
+			if (mMessageBox.UpdateLoop(elapsedFrames) != THMessageboxResult.CONTINUE)
 			{
 				THGame.mGame.SetGameplayPaused(false);
 				return false;

@@ -684,7 +684,7 @@ namespace WelveRex
         }
 
         //---------------------------------
-        public override void PlayAnimation(string name, bool restart)
+        public override void PlayAnimation(string name, bool restart = true)
         {
             if (mAnimationDictionary.ContainsKey(name))
             {

@@ -36,7 +36,7 @@ namespace WelveRex
 
         public bool SpawnNrok()
         {
-            THGameplayScreen gameplay = THGame.GetGameplay();
+            THGameplayState gameplay = THGame.GetGameplay();
             THCreatureFactory factory = gameplay.GetCreatureFactory();
             // The nrok starts at the spawner's position in its falling state.
             THNrok nrok = (THNrok)factory.Create(mContent, null, "Nrok", mPosition, false, false);

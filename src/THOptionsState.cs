@@ -422,7 +422,7 @@ namespace WelveRex {
           // Only an out-of-disk result that has not yet been reported keeps the player here, after
           // showing the dialog. Clearing the dirty flag means the next back press fades out even
           // if the result is unchanged. Other failures fade out straight away.
-          if (THSaveManager.GetSaveResult() != THSaveResult.SaveOK) {
+          if (THSaveManager.GetSaveResult() != THSaveResult.Ok) {
             if (THSaveManager.mSaveResultDirty == true) {
               THSaveManager.mSaveResultDirty = false;
               

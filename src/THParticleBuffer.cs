@@ -120,13 +120,12 @@ namespace WelveRex
 
             mVertexBuffer = new DynamicVertexBuffer(THGame.mGame.GraphicsDevice, 
                         typeof(THParticleVertexFormat), mVertices.Length, BufferUsage.WriteOnly);
-            // When the device loses buffer contents, the live vertices are re-uploaded from the
-            // CPU copy.
-            mVertexBuffer.ContentLost += VertexBufferContentLost;
+            // XNA and FNA raise ContentLost when the device loses buffer contents, and the
+            // ...ContentLost handlers below re-upload the CPU copy. MonoGame never loses them
+            // (IsContentLost is always false) and has no such event, so nothing is hooked.
 
             mIndexBuffer = new DynamicIndexBuffer(THGame.mGame.GraphicsDevice, 
                         typeof(short), mIndices.Length, BufferUsage.WriteOnly);
-            mIndexBuffer.ContentLost += IndexBufferContentLost;
         }
 
         /// <summary>

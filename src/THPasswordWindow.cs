@@ -173,17 +173,17 @@ namespace WelveRex
 			int top	= (THMessageBox.MARGIN_TOP+8);
 			int width = ((int)OPTIONS_BOUNDS.Width-(left+THMessageBox.MARGIN_RIGHT));
 
-			mOptionsActivateText = new THTextBlock(THGame.mGame.GetFont8x8(), THGame.mGame.GetText().GetText("PASSWORD_ACTIVATE"), new Vector2((float)(left), (float)(top)), width, false);
+			mOptionsActivateText = new THTextBlock(THGame.mGame.GetUIFont(), THGame.mGame.GetText().GetText("PASSWORD_ACTIVATE"), new Vector2((float)(left), (float)(top)), width, false);
 
 			mPasswordOptionsCursorGroup.AddStop(mOptionsActivateText);
 			top	+= (int)(mOptionsActivateText.GetBounds().Height);
 			top	+= (8);
-			mOptionsEditText = new THTextBlock(THGame.mGame.GetFont8x8(), THGame.mGame.GetText().GetText("PASSWORD_EDIT"), new Vector2((float)(left), (float)(top)), width, false);
+			mOptionsEditText = new THTextBlock(THGame.mGame.GetUIFont(), THGame.mGame.GetText().GetText("PASSWORD_EDIT"), new Vector2((float)(left), (float)(top)), width, false);
 
 			mPasswordOptionsCursorGroup.AddStop(mOptionsEditText);
 			top	+= (int)(mOptionsEditText.GetBounds().Height);
 			top	+= (8);
-			mOptionsClearText = new THTextBlock(THGame.mGame.GetFont8x8(), THGame.mGame.GetText().GetText("PASSWORD_CLEAR"), new Vector2((float)(left), (float)(top)), width, false);
+			mOptionsClearText = new THTextBlock(THGame.mGame.GetUIFont(), THGame.mGame.GetText().GetText("PASSWORD_CLEAR"), new Vector2((float)(left), (float)(top)), width, false);
 			mPasswordOptionsCursorGroup.AddStop(mOptionsClearText);
 			top	+= (int)(mOptionsClearText.GetBounds().Height);
 			top	+= (THMessageBox.MARGIN_BOTTOM);
@@ -220,7 +220,7 @@ namespace WelveRex
 			placeholder	= mFieldCursorGroup.GetCursor();
 			placeholder.SetSpriteOffset(new Vector2(4, 10));
 
-			THTextBlock titleBlock = new THTextBlock(THGame.mGame.GetFont8x8(), THGame.mGame.GetText().GetText("CODES_TITLE"), new Vector2((float)(CODE_LIST_X), (float)(CODE_LIST_Y-3*8)), CODE_LIST_WIDTH, false);
+			THTextBlock titleBlock = new THTextBlock(THGame.mGame.GetUIFont(), THGame.mGame.GetText().GetText("CODES_TITLE"), new Vector2((float)(CODE_LIST_X), (float)(CODE_LIST_Y-3*8)), CODE_LIST_WIDTH, false);
 			titleBlock.SetAlignment(THTextAlignment.Center);
 			AddComponent(titleBlock);
 			
@@ -235,13 +235,13 @@ namespace WelveRex
 					textPosition = new Vector2((float)(CODE_LIST_X), (float)(CODE_LIST_Y+i*16));
 					THPasswordSaveEntry entry = mSaveData.mPasswords[i];
 					String	passwordText	= GetDisplayPassword(entry.mPassword);
-					stopBlock = new THTextBlock(THGame.mGame.GetFont8x8(), passwordText, textPosition, 16, false);
+					stopBlock = new THTextBlock(THGame.mGame.GetUIFont(), passwordText, textPosition, 16, false);
 					stopBlock.SetEnabled(entry.mEnabled);
 					stopBlock.SetColor(CODES_COLOR);
 					mCodeListCursorGroup.AddStop(stopBlock);
 			}
 
-			THTextBlock titleBlock2 = new THTextBlock(THGame.mGame.GetFont8x8(), THGame.mGame.GetText().GetText("ENTER_PASSCODE_TITLE"), new Vector2((float)(PASSWORD_FRAME_X), (float)(PASSWORD_FRAME_Y-16)), PASSWORD_FRAME_WIDTH, false);
+			THTextBlock titleBlock2 = new THTextBlock(THGame.mGame.GetUIFont(), THGame.mGame.GetText().GetText("ENTER_PASSCODE_TITLE"), new Vector2((float)(PASSWORD_FRAME_X), (float)(PASSWORD_FRAME_Y-16)), PASSWORD_FRAME_WIDTH, false);
 			titleBlock2.SetAlignment(THTextAlignment.Center);
 			AddComponent(titleBlock2);
 
@@ -250,7 +250,7 @@ namespace WelveRex
 			for (int i=0; i<13; ++i)
 			{
 					textPosition = new Vector2((float)(PASSWORD_TEXT_X+i*CHAR_SPACING), (float)PASSWORD_TEXT_Y);
-					stopBlock = new THTextBlock(THGame.mGame.GetFont8x8(), "_", textPosition, 16, false);
+					stopBlock = new THTextBlock(THGame.mGame.GetUIFont(), "_", textPosition, 16, false);
 
 					if (i != 6)
 					{
@@ -276,7 +276,7 @@ namespace WelveRex
 					int x = i % 8;
 					textPosition = new Vector2((float)(PASSWORD_CHARS_X + x * CHAR_SPACING * 2), (float)(PASSWORD_CHARS_Y + y * CHAR_SPACING * 2));
 					String charString = mCharacters[i].ToString();
-					stopBlock = new THTextBlock(THGame.mGame.GetFont8x8(), charString, textPosition, 16, false);
+					stopBlock = new THTextBlock(THGame.mGame.GetUIFont(), charString, textPosition, 16, false);
 					if (i < 10)
 					{
 							stopBlock.SetColor(NUMBER_COLOR);
@@ -291,11 +291,11 @@ namespace WelveRex
 			}
 
 
-			THFont font = THGame.mGame.GetFont8x8();
+			THFont font = THGame.mGame.GetUIFont();
 			// Non-English labels use the 6x6 font so longer translations fit beside each other.
-			if (THGame.mGame.GetSettingsData().mLanguage != THLanguage.LANGUAGE_ENGLISH)
+			if (THGame.mGame.GetSettingsData().mLanguage != THLanguageOption.English)
 			{
-					font = THGame.mGame.GetFont6x6();
+					font = THGame.mGame.GetUISmallFont();
 			}
 
 			mEndText = new THTextBlock(font, THGame.mGame.GetText().GetText("PASSWORD_END"), new Vector2((float)(EXIT_END_RIGHT), (float)(EXIT_END_TOP)), PASSWORD_FRAME_WIDTH, false);

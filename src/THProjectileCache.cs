@@ -12,7 +12,7 @@ namespace WelveRex
             THWeaponData projectileData = weapon.mWeaponData;
             mProjectiles = new THProjectile[projectileData.mMaxProjectiles];
             for (int i = 0; i < projectileData.mMaxProjectiles; i++) {
-                mProjectiles[i] = weapon.CreateProjectile();
+                mProjectiles[i] = new THProjectile(weapon);
                 
             }
         }

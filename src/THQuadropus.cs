@@ -5,6 +5,12 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace WelveRex
 {
+    enum QuadropusMovingDirs
+    {
+        Left,
+        Right
+    };
+    
 	/// <summary>
 	/// Hops about at random. Once aggressive, it hops toward the hero and fires when the hero is
 	/// close horizontally.

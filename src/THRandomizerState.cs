@@ -441,7 +441,7 @@ namespace WelveRex
                         // Only OK leaves this substate. Any other non-NONE result keeps the box
                         // up.
                         THMessageboxResult result = mConfirmBox.UpdateLoop(elapsedFrames);
-                        if (result != THMessageboxResult.NONE)
+                        if (result != THMessageboxResult.CONTINUE)
                         {
                             if (result == THMessageboxResult.OK)
                             {
@@ -505,7 +505,7 @@ namespace WelveRex
                             THGame.mGame.GetSaveManager().SaveGame(THGame.mGame.GetDefaultSave(), 4);
                             THGame.mGame.GetSaveManager().SaveObject(THGame.mGame.GetSettingsData(), "Settings.xml");
                             bool saveOk = true;
-                            if (THSaveManager.GetSaveResult() != THSaveResult.Success)
+                            if (THSaveManager.GetSaveResult() != THSaveResult.Ok)
                             {
                                 saveOk = false;
                                 // Marks the failed result as handled here. The invalid sound then
@@ -577,7 +577,7 @@ namespace WelveRex
                             // loaded.
                             THGame.mGame.GetSaveManager().SaveObject(THGame.mGame.GetSettingsData(), "Settings.xml");
                             bool saveOk = true;
-                            if (THSaveManager.GetSaveResult() != THSaveResult.Success)
+                            if (THSaveManager.GetSaveResult() != THSaveResult.Ok)
                             {
                                 saveOk = false;
                                 THSaveManager.mSaveResultDirty = false;

@@ -17,6 +17,7 @@ namespace WelveRex
 
 		public const int ITEM_SELECT_HEIGHT = 16;
 		public const int ITEM_ICON_WIDTH = 16;
+		public const int PADDING = 8;
 		const float OPEN_CLOSE_TICKS = 12;
 		const float REMAIN_OPEN_TICKS = 180;
 		const float STARTING_ANGLE = 3f * (float)Math.PI / 2f;

@@ -99,7 +99,7 @@ namespace WelveRex
             mSlideState = THRoomSlideState.SUCK_CHARACTER_INTO_DOOR;
             // NORMAL doors are crossed horizontally and others vertically. The hero's side of the
             // door position picks the direction; a hero left of the door moves RIGHT.
-            if (mSourceDoor.GetOrientation() == THInstanceInfo.Orientation.NORMAL)
+            if (mSourceDoor.GetOrientation() == THDoorOrientation.HORIZONTAL)
             {
                 if (rect.X < mSourceDoor.GetPosition().X)
                 {

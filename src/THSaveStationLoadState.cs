@@ -174,7 +174,7 @@ namespace WelveRex
 						THGame.mGame.GetSaveManager().SaveObject(THGame.mGame.GetSettingsData(), "Settings.xml");
 
 						bool saveSucceeded = true;
-						if (THSaveManager.GetSaveResult() != THSaveResult.Success)
+						if (THSaveManager.GetSaveResult() != THSaveResult.Ok)
 						{
 							saveSucceeded = false;
 							THSaveManager.mSaveResultDirty = false;
@@ -202,7 +202,7 @@ namespace WelveRex
 					break;
 
 				case THSaveStationLoadSubState.MESSAGE_BOX:
-					if (mMessageBox.UpdateLoop(elapsedFrames) != THMessageBoxState.Open)
+					if (mMessageBox.UpdateLoop(elapsedFrames) != THMessageboxResult.CONTINUE)
 					{
 						// Clearing the box also stops Draw from drawing it.
 						mMessageBox = null;

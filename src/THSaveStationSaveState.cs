@@ -102,7 +102,7 @@ namespace WelveRex
                             Boolean saveSucceeded = true;
                             // Any result other than None counts as failure. Out of disk space also
                             // gets its own dialog besides the SAVE_FAILED box.
-                            if (THSaveManager.GetSaveResult() != THSaveResult.None)
+                            if (THSaveManager.GetSaveResult() != THSaveResult.Ok)
                             {
                                 saveSucceeded = false;
                                 THSaveManager.mSaveResultDirty = false;
@@ -139,7 +139,7 @@ namespace WelveRex
                     {
                         // Any result other than None closes the box, and clearing mMessageBox also
                         // stops Draw from drawing it.
-                        if (mMessageBox.UpdateLoop(elapsedFrames) != THMenuResult.None)
+                        if (mMessageBox.UpdateLoop(elapsedFrames) != THMessageboxResult.CONTINUE)
                         {
                             mMessageBox = null;
 

@@ -130,7 +130,7 @@ namespace WelveRex
 
 		private void CreateSeedOptionsMenu()
 		{
-			mSeedOptionsWindow = new THWindow(THGame.mGame.mContent, "FramePink", OPTIONS_BOUNDS, bOpen: false);
+			mSeedOptionsWindow = new THWindow(THGame.mGame.mContent, "FramePink", OPTIONS_BOUNDS, startOpen: false);
 			mSeedOptionsCursorGroup = new THSequentialCursorGroup(mSeedOptionsWindow);
 			mSeedOptionsCursorGroup.Initialize("CursorSprite");
 			xOffset = THMessageBox.MARGIN_LEFT + 8;
@@ -320,7 +320,7 @@ namespace WelveRex
 				{
 					mOptionsActivateText.SetText(THGame.mGame.GetText().GetText("PASSWORD_ACTIVATE"));
 					mSeedOptionsCursorGroup.SetCursorAtStop(0);
-					mSeedOptionsWindow.Open(bSkipHide: true);
+					mSeedOptionsWindow.Open(true);
 					mSubState = THSeedSubState.SELECT_OPTION;
 				}
 				else
@@ -365,7 +365,7 @@ namespace WelveRex
 							num2++;
 						}
 						EnterEditTextState();
-						mSeedOptionsWindow.Close(bForce: true);
+						mSeedOptionsWindow.Close(true);
 					}
 					else if (currentStop == mOptionsCopyText)
 					{
@@ -376,7 +376,7 @@ namespace WelveRex
 						data.mRandomizerSeeds[mCurrentEntryIndex] = text2;
 						THGame.mGame.GetSaveManager().SaveObject(data, "Settings.xml");
 						EnterSelectEntryState();
-						mSeedOptionsWindow.Close(bForce: true);
+						mSeedOptionsWindow.Close(true);
 					}
 					else if (currentStop == mOptionsClearText)
 					{
@@ -385,7 +385,7 @@ namespace WelveRex
 						data.mRandomizerSeeds[mCurrentEntryIndex] = "0000000000";
 						THGame.mGame.GetSaveManager().SaveObject(data, "Settings.xml");
 						EnterSelectEntryState();
-						mSeedOptionsWindow.Close(bForce: true);
+						mSeedOptionsWindow.Close(true);
 					}
 				}
 				else if (THGame.mGame.mInput.CancelDepressed())

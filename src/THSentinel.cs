@@ -118,7 +118,7 @@ namespace WelveRex
             mHeadCollision = mMultiSprite.GetCollision("COL_VulnerableHead");
             // The head can be hit while emerged. It is made invulnerable only in the retracted
             // state.
-            mHeadCollision.mCollisionFlags = (uint)(THCollisionFlags.eCFVulnerable);
+            mHeadCollision.mCollisionFlags = (uint)(THSpriteCollisionFlags.CAUSES_DAMAGE);
 
             SwitchToIdleState();
         }
@@ -131,7 +131,7 @@ namespace WelveRex
             // on.
             mMultiSprite.PlayAnimation("SentinelEmerge", true, ANIMATION_BLEND_FRAMES);
             mMultiSprite.SetLooping(false);
-            mHeadCollision.mCollisionFlags = (uint)(THCollisionFlags.eCFVulnerable);
+            mHeadCollision.mCollisionFlags = (uint)(THSpriteCollisionFlags.CAUSES_DAMAGE);
         }
 
         internal void SwitchToIdleState()
@@ -160,7 +160,7 @@ namespace WelveRex
             mMultiSprite.PlayAnimation("SentinelRetracted", true, ANIMATION_BLEND_FRAMES);
             mMultiSprite.SetLooping(true);
             // Also sets the invulnerable flag while retracted. Emerge restores vulnerability only.
-            mHeadCollision.mCollisionFlags = (uint)(THCollisionFlags.eCFVulnerable | THCollisionFlags.eCFInvulnerable);
+            mHeadCollision.mCollisionFlags = (uint)(THSpriteCollisionFlags.CAUSES_DAMAGE | THSpriteCollisionFlags.INVULNERABLE);
             // The retraction timer starts here, when the retract animation has finished, rather
             // than when Retract was called.
             mRetractFrames = RETRACT_FRAMES;

@@ -190,9 +190,9 @@ namespace WelveRex
 	internal void InitializeButtonMappings() {
 			mButtonMappings = new List<THButtonMapping>();
 			// Compares the first pad's GUID string exactly, so the match is case-sensitive.
-			if(GamePad.GetGUIDEXT(PlayerIndex.One).Equals("4c05c405") || 
-				GamePad.GetGUIDEXT(PlayerIndex.One).Equals("4c05cc09") ||					
-				GamePad.GetGUIDEXT(PlayerIndex.One).Equals("4c05a00b") ||
+			if(THInput.GetGUIDEXT(PlayerIndex.One).Equals("4c05c405") || 
+				THInput.GetGUIDEXT(PlayerIndex.One).Equals("4c05cc09") ||					
+				THInput.GetGUIDEXT(PlayerIndex.One).Equals("4c05a00b") ||
 				THGame.mGame.GetSettingsData().mControllerSetting == ControllerSettings.PLAYSTATION) { 
 				mButtonMappings.Add(new THButtonMapping(Buttons.DPadUp, THInputActions.Up));
 				mButtonMappings.Add(new THButtonMapping(Buttons.DPadDown, THInputActions.Down));

@@ -146,10 +146,10 @@ namespace WelveRex
                 this.mHeadLayer.mSprite.PlayAnimation("SpitBugBossHeadAttack", true);
             // With the mouth open it becomes harmful, the open beak halves turn solid and the
             // closed beak stops blocking.
-            mMouthCollision.mCollisionFlags = THCollision.COLLISION_HARMFUL;
-            mBeakClosedCollision.mCollisionFlags = THCollision.COLLISION_SERVICE;
-            mOpenBeakCollision1.mCollisionFlags = THCollision.COLLISION_SOLID;
-            mOpenBeakCollision2.mCollisionFlags = THCollision.COLLISION_SOLID;
+            mMouthCollision.mCollisionFlags = (uint)THSpriteCollisionFlags.CAUSES_DAMAGE;
+            mBeakClosedCollision.mCollisionFlags = (uint)THSpriteCollisionFlags.DISABLED;
+            mOpenBeakCollision1.mCollisionFlags = (uint)THSpriteCollisionFlags.SOLID_SURFACE;
+            mOpenBeakCollision2.mCollisionFlags = (uint)THSpriteCollisionFlags.SOLID_SURFACE;
             mMouthOpen = true;
         }
 
@@ -158,10 +158,10 @@ namespace WelveRex
             mHeadLayer.mSprite.PlayAnimation("SpitBugBossHeadClose", true);
             // Reverses OpenMouth: mouth and closed beak are solid, the open beak pieces are
             // dropped to service-only.
-            mMouthCollision.mCollisionFlags = THCollision.COLLISION_SOLID;
-            mBeakClosedCollision.mCollisionFlags = THCollision.COLLISION_SOLID;
-            mOpenBeakCollision1.mCollisionFlags = THCollision.COLLISION_SERVICE;
-            mOpenBeakCollision2.mCollisionFlags = THCollision.COLLISION_SERVICE;
+            mMouthCollision.mCollisionFlags = (uint)THSpriteCollisionFlags.SOLID_SURFACE;
+            mBeakClosedCollision.mCollisionFlags = (uint)THSpriteCollisionFlags.SOLID_SURFACE;
+            mOpenBeakCollision1.mCollisionFlags = (uint)THSpriteCollisionFlags.DISABLED;
+            mOpenBeakCollision2.mCollisionFlags = (uint)THSpriteCollisionFlags.DISABLED;
             mMouthOpen = false;
         }
 

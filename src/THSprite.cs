@@ -95,7 +95,7 @@ namespace WelveRex
             return (THSprite)MemberwiseClone();
         }
 
-        internal void AttachSprite(THBaseSprite sprite, int index)
+        internal override void AttachSprite(THBaseSprite sprite, int index)
         {
             THAttachedSprite attachedSprite = new THAttachedSprite();
             attachedSprite.mSprite = sprite;
@@ -139,7 +139,7 @@ namespace WelveRex
             mAttachedSprites = null;
         }
 
-        public THSpriteData GetSpriteData()
+        public override THSpriteData GetSpriteData()
         {
             return mSpriteData;
         }
@@ -201,7 +201,7 @@ namespace WelveRex
             return null;
         }
 
-        public Texture2D GetTexture()
+        public override Texture2D GetTexture()
         {
             return mTexture;
         }
@@ -458,7 +458,7 @@ namespace WelveRex
             return mRandomize;
         }
 
-        public THSpriteAnimation GetCurrentAnimation()
+        public override THSpriteAnimation GetCurrentAnimation()
         {
             return mCurrentAnimation;
         }
@@ -488,7 +488,7 @@ namespace WelveRex
             mQueuedAnimationName = null;
         }
 
-        public override void PlayAnimation(String rootName, bool restart)
+        public override void PlayAnimation(String rootName, bool restart = true)
         {
             if (mAnimationDictionary.ContainsKey(rootName))
             {

@@ -120,6 +120,29 @@ namespace WelveRex
         }
 
         //-----------------------------------------------------------------------------
+        /// <summary>
+        /// A one-off explosion drawn from the effects manager's sprite effects sheet, started at
+        /// once at the given position.
+        /// </summary>
+        public THSpriteExplosion(THSpriteExplosionData explosionData, Vector2 position, THWeapon weapon, THCharacter character, THAllegiance allegiance)
+            : this(explosionData, THGame.GetGameplay().GetEffectsManager().GetSpriteEffectsData(), THGame.GetGameplay().GetEffectsManager().GetSpriteEffectsTexture(), THGame.mGame.GetSpriteEffect())
+        {
+            Explode(position, weapon, character, allegiance);
+        }
+
+        //-----------------------------------------------------------------------------
+        /// <summary>
+        /// Like the positioned form, but the explosion follows attachSprite: its named attachment
+        /// point, or its position when attachmentPoint is null.
+        /// </summary>
+        public THSpriteExplosion(THSpriteExplosionData explosionData, THWeapon weapon, THCharacter character, THBaseSprite attachSprite, string attachmentPoint, THAllegiance allegiance)
+            : this(explosionData, Vector2.Zero, weapon, character, allegiance)
+        {
+            mAttachSprite = attachSprite;
+            mAttachmentPoint = attachmentPoint;
+        }
+
+        //-----------------------------------------------------------------------------
         public void SetDistortionScale(float scale)
         {
             mDistortionScale = scale;

@@ -14,7 +14,7 @@ namespace WelveRex
                                            THSpriteShatterData explosionData,
                                            THBaseSprite sourceSprite,
                                            Effect effect,
-                                           Vector2 explosionCenter)
+                                           Vector2 explosionCenter = default(Vector2))
         {
             // Multi-sprites shatter layer by layer; any other sprite is shattered as a single
             // THSprite using its current frame.
@@ -107,7 +107,7 @@ namespace WelveRex
             int numFragments = numXFragments * numYFragments;
 
 
-            THParticleBuffer buffer = particleManager.AllocateShatterBuffer(explosionData, texture, THRenderLayer.FRONT, effect, "DefaultTechnique", sourceBounds, THRenderType.Alpha);
+            THParticleBuffer buffer = particleManager.AllocateShatterBuffer(explosionData, texture, THRenderLayer.FRONT, effect, "DefaultTechnique", numFragments * explosionData.GetExplosionsInBuffer(), THRenderType.Alpha);
 
             buffer.SetDrag(explosionData.mDrag);
 

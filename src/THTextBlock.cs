@@ -9,7 +9,7 @@ namespace WelveRex
     /// Wraps its text into lines and splits them into pages that fit the maximum height. With
     /// teletype on, each page is revealed one character at a time.
     /// </summary>
-    internal class THTextBlock : THUIComponent
+    internal class THTextBlock : THUIRenderableComponent
     {
         private bool mUsesCustomDraw;
         private String mText;
@@ -40,7 +40,7 @@ namespace WelveRex
         private float mEffectOffset = 1.0f;
         private int mMaxHeight = Int32.MaxValue;
 
-        public THTextBlock(THFont font, String text, Vector2 position, int wrapWidth, bool teletype)
+        public THTextBlock(THFont font, String text, Vector2 position, int wrapWidth, bool teletype = false)
             : base(position)
         {
             SetFont(font);

@@ -193,13 +193,12 @@ namespace WelveRex
                 typeof(VertexPositionColorTexture),
                 mVertices.Length, BufferUsage.WriteOnly);
 
-            mVertexBuffer.ContentLost += VertexBufferContentLost;
+            // MonoGame never loses dynamic buffer contents and has no ContentLost event (XNA and
+            // FNA raise it), so the ...ContentLost handlers below are not hooked.
 
             mIndexBuffer = new DynamicIndexBuffer(THGame.mGame.GraphicsDevice,
                 typeof(short),
                 mIndices.Length, BufferUsage.WriteOnly);
-
-            mIndexBuffer.ContentLost += IndexBufferContentLost;
         }
 
         /// <summary>
@@ -942,13 +941,14 @@ namespace WelveRex
             device.Indices = mIndexBuffer;
 
             device.SetVertexBuffer(mVertexBuffer);
-            device.Textures[0] = tileSetTexture;
 
             // The caller chooses the effect's technique and parameters. This method only binds the
             // texture to slot 0 and the buffers.
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
                 pass.Apply();
+                // Bound after Apply: MonoGame's Apply rebinds the effect's own samplers to slot 0.
+                device.Textures[0] = tileSetTexture;
                 // Each quad is two triangles. Only the vertices written this call are referenced.
                 device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, finalSize, 0, quadIndex * 2);
             }

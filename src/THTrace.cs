@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using RectangleF = WelveRex.THCollisionResults.RectangleF;
 
 namespace WelveRex
 {
@@ -984,7 +983,7 @@ namespace WelveRex
 				THCreature creature = (THCreature)gameObject;
 				if (creature.IsDyingOrDead() == false)
 				{
-					THSprite sprite = creature.GetSprite();
+					THBaseSprite sprite = creature.GetSprite();
 					if (sprite != null)
 					{
 						THCollidable worldBounds = sprite.GetWorldCollisionBounds();
@@ -1005,7 +1004,7 @@ namespace WelveRex
 						else if (worldBounds.mType == THCollidableType.MULTI)
 						{
 							// Check collision flags
-							List<THCollidable> childCollidables = worldBounds.GetChildCollidables();
+							THCollidable[] childCollidables = worldBounds.GetChildCollidables();
 							foreach (THCollidable childCollidable in childCollidables)
 							{
 								if (childCollidable.mType == THCollidableType.RECTANGLE && (childCollidable.mCollisionFlags & 4) != 0) // Check collision flags

@@ -54,7 +54,7 @@ namespace WelveRex
 				float grappleUpperThresh;
 				float grappleLowerThresh;
 				float oppAngVel;
-				float tangentialVel;
+				Vector2 tangentialVel;
 				// When no usable swing radius exists, the hook is detached and Trace stays
 				// standing.
 				if (!THTraceGrappleSwingState.ComputeSwingRadius(mTrace, out radiusStart, out grappleRadius, out grappleUpperThresh, out grappleLowerThresh, out oppAngVel, out tangentialVel))
@@ -89,7 +89,7 @@ namespace WelveRex
 						float grappleUpperThresh;
 						float grappleLowerThresh;
 						float oppAngVel;
-						float tangentialVel;
+						Vector2 tangentialVel;
 						// Moving away from the hook's side, or a swing that cannot be built,
 						// releases the hook and starts a run instead.
 						if (latchPos.X < mTrace.mPosition.X && mTrace.mMovingDir == THFacingDirs.Right || (latchPos.X > mTrace.mPosition.X && mTrace.mMovingDir == THFacingDirs.Left) || !THTraceGrappleSwingState.ComputeSwingRadius(mTrace, out radiusStart, out grappleRadius, out grappleUpperThresh, out grappleLowerThresh, out oppAngVel, out tangentialVel))

@@ -35,9 +35,9 @@ namespace WelveRex
         {
         }
 
-        public virtual void SetVisible(Boolean onoff)
+        public virtual void SetVisible(Boolean bVisible)
         {
-            mVisible = onoff;
+            mVisible = bVisible;
         }
 
         public Boolean GetVisible()

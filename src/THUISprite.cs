@@ -29,10 +29,10 @@ namespace WelveRex
             mSpriteOffset = offset;
         }
 
-        public override void SetVisible(bool onoff)
+        public override void SetVisible(bool bVisible)
         {
-            base.SetVisible(onoff);
-            mSprite.SetVisible(onoff);
+            base.SetVisible(bVisible);
+            mSprite.SetVisible(bVisible);
         }
 
         public override void SetEnabled(bool onoff)

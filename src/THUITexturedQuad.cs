@@ -8,7 +8,7 @@ namespace WelveRex
     /// <summary>
     /// Draws one texture whose bounds size always matches that texture.
     /// </summary>
-    internal class THUITexturedQuad : THUIComponent
+    internal class THUITexturedQuad : THUIRenderableComponent
     {
         private Texture2D mTexture;
         private bool mFlip;

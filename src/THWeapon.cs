@@ -217,7 +217,7 @@ namespace WelveRex
         ///</summary>
         public virtual float GetProjectileSpeed()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 // Friendly speed is base speed times the cheat multiplier plus a per-node bonus.
                 // The bonus is not multiplied. For example, with base 4, multiplier 1.5, 3 nodes
@@ -235,7 +235,7 @@ namespace WelveRex
         ///</summary>
         public virtual float GetProjectileAngularVelocity()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 // Only friendly weapons scale with power nodes. Enemy weapons always use the raw
                 // data value.
@@ -252,7 +252,7 @@ namespace WelveRex
         ///</summary>
         public float GetCoolDown()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 // The per-node reduction is clamped at 0 before the cheat multiplier is applied,
                 // so cooldown can never go negative. For example, with base 10, 4 nodes and 3 per
@@ -270,7 +270,7 @@ namespace WelveRex
         ///</summary>
         public virtual int GetDamage()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 // The damage multiplier applies to base damage plus the node bonus, and the result
                 // is truncated toward zero. For example, (5 + 2*1.5) * 1.25 = 10.0, which gives
@@ -288,7 +288,7 @@ namespace WelveRex
         ///</summary>
         public virtual int GetGlitchDamage()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 // Unlike GetDamage, the multiplier here scales only the per-node bonus and not the
                 // base glitch damage. For example, with base 3, 2 nodes, 1 per level and
@@ -314,7 +314,7 @@ namespace WelveRex
         ///</summary>
         public virtual float GetProjectileLifeSpan()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 // Lifespan, particle lifespan and length scale with range nodes. Width and the
                 // scale getters use size nodes instead.
@@ -331,7 +331,7 @@ namespace WelveRex
         ///</summary>
         public virtual float GetParticleAdditionalLifeSpan()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 return mWeaponData.mParticleAdditionalLifeSpan + (THGame.mGame.GetCurrentSave().GetNumRangeNodes() * mWeaponData.mParticleLifeSpanPerLevel);
             }
@@ -347,7 +347,7 @@ namespace WelveRex
         ///</summary>
         public virtual Vector2 GetParticleAdditionalScale()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 // The scalar additional scale becomes a uniform Vector2, and the per-level Vector2
                 // is multiplied by the size node count.
@@ -365,7 +365,7 @@ namespace WelveRex
         ///</summary>
         public virtual float GetLength()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 return mWeaponData.mLength + (THGame.mGame.GetCurrentSave().GetNumRangeNodes() * mWeaponData.mLengthPerLevel);
             }
@@ -380,7 +380,7 @@ namespace WelveRex
         ///</summary>
         public virtual float GetWidth()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 return mWeaponData.mWidth + (THGame.mGame.GetCurrentSave().GetNumSizeNodes() * mWeaponData.mWidthPerLevel);
             }
@@ -395,7 +395,7 @@ namespace WelveRex
         ///</summary>
         public virtual Vector2 GetMuzzleFlashScale()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 return mWeaponData.mMuzzleFlashScale + (THGame.mGame.GetCurrentSave().GetNumSizeNodes() * mWeaponData.mMuzzleFlashScalePerLevel);
             }
@@ -410,7 +410,7 @@ namespace WelveRex
         ///</summary>
         public virtual Vector2 GetDetonationScale()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 return mWeaponData.mDetonationScale + (THGame.mGame.GetCurrentSave().GetNumSizeNodes() * mWeaponData.mDetonationScalePerLevel);
             }
@@ -425,7 +425,7 @@ namespace WelveRex
         ///</summary>
         public Vector2 GetProjectileScale()
         {
-            if (mWeaponData.mOwnerType == THAllegiance.FRIEND)
+            if (mWeaponData.mOwnerType == THOwnerType.PC)
             {
                 return mWeaponData.mProjectileScale + (THGame.mGame.GetCurrentSave().GetNumSizeNodes() * mWeaponData.mProjectileScalePerLevel);
             }
@@ -521,7 +521,7 @@ namespace WelveRex
             else
             {
                 // Immune - can't do any damage to this character type at all.
-                if ((collisionFlags & (UInt32)THCollisionTargetFlags.NoDamage) != 0)
+                if ((collisionFlags & (UInt32)THSpriteCollisionFlags.INVULNERABLE) != 0)
                 {
                     return false;
                 }

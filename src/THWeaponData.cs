@@ -95,7 +95,7 @@ namespace WelveRex
         public THGlitchType mGlitchType = THGlitchType.ADDRESS;
 
         public int mGlitchLevel = 0;
-        public THOwnerType mOwnerType = THOwnerType.CHARACTER;
+        public THOwnerType mOwnerType = THOwnerType.PC;
         public THEffectCacheDuration mProjectileCacheDuration = THEffectCacheDuration.ROOM;
 
         public String mMeleeAnimation;
@@ -118,6 +118,9 @@ namespace WelveRex
         public float mCoolDownPerLevel;
 
         public float mDamagePeriod = -1.0f;
+
+        public float mSwingDuration;
+        public float mStabDuration;
 
         public bool mAngleAligned = true;
         public bool mVelocityAligned = false;

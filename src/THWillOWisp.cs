@@ -327,7 +327,7 @@ namespace WelveRex
                         mLeechFrames -= LEECH_PERIOD;
 
                         // Attempt to damage/leech target.
-                        if (THGame.GetGameplay().GetHero().LeechDamage(LEECH_DAMAGE))
+                        if (THGame.GetGameplay().GetHero().LeechDamage(LEECH_DAMAGE) != THDamageResult.NONE)
                         {
                             // worked
                             GetAdditionalSound("Leech").Play();

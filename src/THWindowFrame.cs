@@ -44,7 +44,7 @@ namespace WelveRex
 
         private bool mStartOpen = true;
 
-        public THWindowFrame(ContentManager content, string frameSet, Rectangle bounds, bool startOpen)
+        public THWindowFrame(ContentManager content, string frameSet, Rectangle bounds, bool startOpen = true)
             : base(bounds)
         {
             mStartOpen = startOpen;

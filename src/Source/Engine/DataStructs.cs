@@ -82,6 +82,12 @@ public enum RandomizerDifficultySetting
     /// </summary> 
     DEFAULT = 0,
     /// <summary>
+    /// Other names for DEFAULT used by the generator, final score and HUD
+    /// </summary>
+    CASUAL = DEFAULT,
+    LIGHT = DEFAULT,
+    RANDOMIZER = DEFAULT,
+    /// <summary>
     /// ADVANCED
     /// </summary> 
     ADVANCED = 1,

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.IO.Compression;
 using System.Net.Sockets;
 using Newtonsoft.Json;
-using WelveRex.Core;
 using Socket;
 
 namespace WelveRex.Source.Engine

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using System.Xml.Serialization;
-using Randomizer.Files;
-using Randomizer.Source.Data;
-using WelveRex.Core;
 
 namespace WelveRex.Source.Engine
 {
