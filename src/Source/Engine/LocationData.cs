@@ -3,11 +3,11 @@ using System.Collections.Generic;
 namespace WelveRex.Source.Engine
 {
     /// <summary>
-    /// Every item location, in the order the generator walks them. Location IDs run 1 to 125 and
-    /// each vanilla item name (the map object's name) is used once, so the output map has one key
-    /// per location. Each location's default sets only need powers from key-item ranges that end
-    /// before it, so the forced placements always land where logic allows; advanced and masochist
-    /// sets add tricks that matter once the generator reaches go mode.
+    /// Every item location, in the order the generator walks them: IDs 1 to 125, each vanilla item
+    /// name (the map object's name) used once, so the output map has one key per location. Default
+    /// sets only need powers from key-item ranges that end before the location, so every placement
+    /// before go mode is in logic. No set needs Kilver: weapons that give it can be swapped away.
+    /// Advanced and masochist sets add tricks, which count once the generator reaches go mode.
     /// </summary>
     public class LocationData
     {
@@ -22,8 +22,8 @@ namespace WelveRex.Source.Engine
             new Location("Area2", "Root Cavern", "HealthNodeFragment1", new[] { Powers.Drill }, new Powers[0], new Powers[0], 7),
             new Location("Area2", "Dripping Hall", "SizeNode1", new[] { Powers.Nova | Powers.Drill }, new[] { Powers.Drill }, new Powers[0], 8),
             new Location("Area2", "Guardian Nest", "Kilver", new[] { Powers.Gun | Powers.Drill }, new Powers[0], new Powers[0], 9),
-            new Location("Area2", "Thorn Passage", "PowerNode1", new[] { Powers.Kilver }, new Powers[0], new[] { Powers.Drill }, 10),
-            new Location("Area2", "Glitched Alcove", "AddressDisruptor1", new[] { Powers.Drill | Powers.Kilver }, new Powers[0], new Powers[0], 11),
+            new Location("Area2", "Thorn Passage", "PowerNode1", new[] { Powers.Nova | Powers.Drill }, new Powers[0], new[] { Powers.Drill }, 10),
+            new Location("Area2", "Glitched Alcove", "AddressDisruptor1", new[] { Powers.Gun | Powers.Drill }, new Powers[0], new Powers[0], 11),
             new Location("Area2", "Static Wall", "HealthNodeFragment2", new[] { Powers.AddressDisruptor1 }, new Powers[0], new Powers[0], 12),
             new Location("Area1", "Hidden Vent", "PowerNodeFragment2", new[] { Powers.AddressDisruptor1 }, new Powers[0], new Powers[0], 13),
             new Location("Area3", "Outer Gate", "Shards", new[] { Powers.Gun | Powers.Drill }, new Powers[0], new Powers[0], 14),
@@ -138,7 +138,6 @@ namespace WelveRex.Source.Engine
             new Location("Area2", "Cipher Wall", "SizeNode4", new[] { Powers.Password }, new Powers[0], new Powers[0], 123),
             new Location("Area9", "Final Cache", "HealthNodeFragment30", new[] { Powers.Password | Powers.RedCoat }, new Powers[0], new Powers[0], 124),
             new Location("Area1", "Tendril Shrine", "TendrilsBottom", new[] { Powers.Password | Powers.Trenchcoat }, new[] { Powers.Password | Powers.RedCoat }, new Powers[0], 125)
-
         };
     }
 }
