@@ -31,6 +31,8 @@ namespace WelveRex.Tests
                     Environment.CurrentDirectory = AppContext.BaseDirectory;
                     THDebug.Initialize();
                     sGame = new THGame();
+                    // One step is one frame of game time (1/60 s), however fast the machine runs.
+                    sGame.IsFixedTimeStep = true;
                     sGame.RunOneFrame();
                     sKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 }
@@ -72,13 +74,19 @@ namespace WelveRex.Tests
             }
         }
 
-        /// <summary>Steps frames until the top state is of type T, or fails after maxFrames.</summary>
+        /// <summary>
+        /// Steps frames until the top state is of type T, or fails after maxFrames; then lets its
+        /// fade in (30 frames in every screen) finish.
+        /// </summary>
         public static T WaitFor<T>(int maxFrames = 600) where T : THGameState
         {
             for (int i = 0; i < maxFrames; ++i)
             {
                 if (TopState is T found)
+                {
+                    Frames(40);
                     return found;
+                }
                 Frames(1);
             }
             throw new Xunit.Sdk.XunitException("Waited for " + typeof(T).Name + "; on top is " + TopState.GetType().Name);

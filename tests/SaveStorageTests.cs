@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Xml.Serialization;
 using WelveRex;
@@ -11,21 +10,20 @@ namespace WelveRex.Tests
         [Fact]
         public void SaveGameThenLoadGameReadsTheSaveBack()
         {
-            string home = Path.Combine(Path.GetTempPath(), "welverex-save-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
-            THSaveManager manager = new THSaveManager();
+            THSaveManager manager = GameHarness.Game.GetSaveManager();
             Assert.True(manager.ChooseStorage());
 
             // A save as the game holds one: read from XML like DefaultSaveData.XML.
             THSaveData save = (THSaveData)new XmlSerializer(typeof(THSaveData)).Deserialize(new StringReader(
                 "<THSaveData><mSaveArea>Area2</mSaveArea><mSaveRoom>Room3</mSaveRoom><mNumDeaths>7</mNumDeaths></THSaveData>"));
-            manager.SaveGame(save, 1);
+            manager.SaveGame(save, 2);
 
-            Assert.True(File.Exists(Path.Combine(home, "WelveRex", "Saves", "Save1.sav")));
-            THSaveData loaded = manager.LoadGame(1);
+            Assert.True(File.Exists(Path.Combine(GameHarness.SaveHome, "WelveRex", "Saves", "Save2.sav")));
+            THSaveData loaded = manager.LoadGame(2);
             Assert.Equal("Area2", loaded.mSaveArea);
             Assert.Equal("Room3", loaded.mSaveRoom);
             Assert.Equal(7, loaded.mNumDeaths);
+            manager.DeleteGame(2);
             Assert.Null(manager.LoadGame(2));
         }
     }
