@@ -383,8 +383,8 @@ namespace WelveRex
 			float masterMusicVolume = 1.0f;
 			if (THGame.mGame.GetSettingsData () != null)
 			{
-				masterVolume = (THGame.mGame.GetSettingsData ().mSFXVolume / 10);
-				masterMusicVolume = (THGame.mGame.GetSettingsData ().mMusicVolume / 10);
+				masterVolume = (THGame.mGame.GetSettingsData ().mSFXVolume / 10.0f);
+				masterMusicVolume = (THGame.mGame.GetSettingsData ().mMusicVolume / 10.0f);
 			}
 			if (masterVolume <= 0)
 			{

@@ -33,6 +33,8 @@ namespace WelveRex.Tests
                     sGame = new THGame();
                     // One step is one frame of game time (1/60 s), however fast the machine runs.
                     sGame.IsFixedTimeStep = true;
+                    // No sleep per frame while the window lacks focus.
+                    sGame.InactiveSleepTime = TimeSpan.Zero;
                     sGame.RunOneFrame();
                     sKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 }
@@ -40,10 +42,23 @@ namespace WelveRex.Tests
             }
         }
 
+        static readonly FieldInfo sAccumulated = typeof(Microsoft.Xna.Framework.Game).GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo sPreviousTicks = typeof(Microsoft.Xna.Framework.Game).GetField("_previousTicks", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo sTimer = typeof(Microsoft.Xna.Framework.Game).GetField("_gameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// Runs frames back to back: each is made due at once, so MonoGame's fixed time step runs
+        /// exactly one update without waiting for the wall clock.
+        /// </summary>
         public static void Frames(int count)
         {
+            THGame game = Game;
             for (int i = 0; i < count; ++i)
-                Game.RunOneFrame();
+            {
+                sAccumulated.SetValue(game, game.TargetElapsedTime);
+                sPreviousTicks.SetValue(game, ((System.Diagnostics.Stopwatch)sTimer.GetValue(game)).Elapsed.Ticks);
+                game.RunOneFrame();
+            }
         }
 
         /// <summary>Presses and releases each key in turn, with a few frames after each.</summary>
