@@ -21,7 +21,7 @@ namespace WelveRex
 
         public virtual THAimingDirs GetAimingDirOverride()
         {
-            return THAimingDirs.NONE;
+            return THAimingDirs.INVALID;
         }
 
         public virtual THCharacterState Update(float elapsedFrames)
