@@ -7,6 +7,7 @@ namespace WelveRex.Source.Engine
     /// name (the map object's name) used once, so the output map has one key per location. Default
     /// sets only need powers from key-item ranges that end before the location, so every placement
     /// before go mode is in logic. No set needs Kilver: weapons that give it can be swapped away.
+    /// The Ceiling Niche holds the lore note Note6; the pool's HealthNodeFragment4 goes elsewhere.
     /// Advanced and masochist sets add tricks, which count once the generator reaches go mode.
     /// </summary>
     public class LocationData
@@ -34,7 +35,7 @@ namespace WelveRex.Source.Engine
             new Location("Area2", "Glitch Shelf", "PowerNodeFragment4", new[] { Powers.AddressDisruptor1 }, new Powers[0], new Powers[0], 19),
             new Location("Area3", "Worm Lair", "HighJump", new[] { Powers.Drill | Powers.AddressDisruptor1 }, new Powers[0], new Powers[0], 20),
             new Location("Area3", "High Ledge", "RangeNode1", new[] { Powers.HighJump }, new Powers[0], new[] { Powers.Grapple }, 21),
-            new Location("Area1", "Ceiling Niche", "HealthNodeFragment4", new[] { Powers.HighJump }, new[] { Powers.Grapple }, new Powers[0], 22),
+            new Location("Area1", "Ceiling Niche", "Note6", new[] { Powers.HighJump }, new[] { Powers.Grapple }, new Powers[0], 22),
             new Location("Area3", "Bubble Column", "PowerNodeFragment5", new[] { Powers.HighJump | Powers.Drill }, new Powers[0], new Powers[0], 23),
             new Location("Area3", "Sealed Lab", "GlitchTeleport", new[] { Powers.HighJump | Powers.AddressDisruptor1 }, new Powers[0], new Powers[0], 24),
             new Location("Area3", "Phase Wall", "HealthNodeFragment5", new[] { Powers.Labcoat }, new Powers[0], new[] { Powers.AddressDisruptor1 }, 25),
