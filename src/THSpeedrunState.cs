@@ -244,6 +244,7 @@ namespace WelveRex
                                 THGame.mGame.mAudio.mGenericConfirmSound.Play();
                                 THSaveData saveGame = new THSaveData();
                                 saveGame.CopySaveData(THGame.mGame.GetDefaultSave());
+                                THGame.mGame.GetSecretWorldManager().GenerateNewSave(saveGame);
                                 saveGame.mIsSpeedRun = true;
                                 saveGame.mDifficulty = THGame.mGame.GetSettingsData().mSpeedRunDifficulty;
                                 saveGame.Initialize();

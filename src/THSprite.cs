@@ -644,7 +644,7 @@ namespace WelveRex
                                         // PlayAnimation with restart has already reset the timing
                                         // for the queued animation. This then moves it to the
                                         // requested start frame.
-                                        mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount());
+                                        mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount() - 1);
                                     }
                                     else
                                     {
@@ -678,7 +678,7 @@ namespace WelveRex
                                         // its last frame.
                                         mReverse = false;
                                         PlayAnimation(mQueuedAnimationName, true);
-                                        mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount());
+                                        mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount() - 1);
                                     }
                                     else
                                     {

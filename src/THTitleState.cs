@@ -235,6 +235,7 @@ namespace WelveRex
             {
                 saveGame = new THSaveData();
                 saveGame.CopySaveData(THGame.mGame.GetDefaultSave());
+                THGame.mGame.GetSecretWorldManager().GenerateNewSave(saveGame);
             }
             saveGame.Initialize();
             saveGame.RestoreHitPoints();

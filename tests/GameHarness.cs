@@ -79,6 +79,16 @@ namespace WelveRex.Tests
             sKeys.Remove(key);
         }
 
+        /// <summary>Holds several keys together, e.g. a direction and Jump.</summary>
+        public static void Hold(int frames, params Keys[] keys)
+        {
+            THGame game = Game;
+            sKeys.AddRange(keys);
+            Frames(frames);
+            foreach (Keys key in keys)
+                sKeys.Remove(key);
+        }
+
         /// <summary>The state on top of the main state stack, or of the UI stack when one is open.</summary>
         public static THGameState TopState
         {

@@ -1,0 +1,694 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework.Input;
+using WelveRex;
+using WelveRex.Source.Engine;
+using Xunit;
+using static WelveRex.Tests.GameHarness;
+using Rectangle = Microsoft.Xna.Framework.Rectangle;
+
+namespace WelveRex.Tests
+{
+    /// <summary>
+    /// The world jobs in play: areas and rooms as the game loads them, weapons, tools, the boss,
+    /// the ending, randomizer and speedrun runs, the tracker and the demo end. A test starts on
+    /// the title, either from a save written through the game's save manager to the third slot
+    /// and continued there, or from the speedrun or randomizer menu, and ends on the title.
+    /// THDreamState is not tested: only MantaBoss's death starts it, and the world has no
+    /// MantaBoss.
+    /// </summary>
+    public class WorldTests : IDisposable
+    {
+        /// <summary>The third save slot, which the title shows as slot 3.</summary>
+        const int SLOT = 2;
+
+        /// <summary>The settings an ending or the tracker test changes, put back after each test.</summary>
+        readonly THSettingsData mSettings = new THSettingsData(Game.GetSettingsData());
+
+        /// <summary>A test that failed in play leaves through the same door.</summary>
+        public void Dispose()
+        {
+            sKeys.Clear();
+            if (Game.mStateManager.GetStateCount() > 0 && Game.mStateManager.GetState(0) is THGameplayState)
+                LeaveToTitle();
+            THSettingsData settings = Game.GetSettingsData();
+            settings.mBestEffectiveTimeFrames = mSettings.mBestEffectiveTimeFrames;
+            settings.mLastEffectiveTimeFrames = mSettings.mLastEffectiveTimeFrames;
+            settings.mBestRandoEffectiveTimeFrames = mSettings.mBestRandoEffectiveTimeFrames;
+            settings.mLastRandoEffectiveTimeFrames = mSettings.mLastRandoEffectiveTimeFrames;
+            settings.mBestSeed = mSettings.mBestSeed;
+            settings.mLastSeed = mSettings.mLastSeed;
+            settings.mRandomizerSeed = mSettings.mRandomizerSeed;
+            settings.mOptInTracker = mSettings.mOptInTracker;
+        }
+
+        /// <summary>MonoGame's list of keys held down, which GameHarness presses keys into.</summary>
+        static readonly List<Keys> sKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        static THGameplayState Gameplay => THGame.GetGameplay();
+        static THSaveData Save => Game.GetCurrentSave();
+        static THTrace Trace => Gameplay.GetTrace();
+        static THRoom Room => Gameplay.GetCurrentRoom();
+
+        /// <summary>
+        /// A save in a save room, past the intro, the wake-up and Area1's message and dialogue
+        /// regions, holding the given items (added as a pickup adds them, without the pickup).
+        /// </summary>
+        static THSaveData MakeSave(string area, string room, params string[] items)
+        {
+            THSaveData save = new THSaveData();
+            save.CopySaveData(Game.GetDefaultSave());
+            save.mSaveArea = area;
+            save.mSaveRoom = room;
+            save.Initialize();
+            save.AddKeyPoint("DIALOGUE_WakeUp");
+            save.AddKeyPoint("DIALOGUE_WhatIsThisPlace");
+            save.AddKeyPoint("MESSAGE_SaveHint");
+            save.AddKeyPoint("DIALOGUE_StrangeVoices");
+            foreach (string item in items)
+                save.AddItemToDictionary(Game.GetItemFactory().GetItemData(item).mItemRecord);
+            save.RebuildInventory();
+            // Equipped as a pickup equips them: the first weapon and the first tool held.
+            save.mCurrentWeapon = save.GetWeapons().Select(d => d.mItemRecord.mName).FirstOrDefault();
+            save.mCurrentTool = save.GetTools().Select(d => d.mItemRecord.mName).FirstOrDefault();
+            return save;
+        }
+
+        /// <summary>The generator's item map for a seed, as GO makes it.</summary>
+        static SerializableDictionary<string, string> Placement(string seed)
+        {
+            return new Generator(int.Parse(seed)).OutputDict;
+        }
+
+        /// <summary>
+        /// Writes the save to the third slot, passes through the options so the title reads the
+        /// slots again, continues the slot and waits until Trace has hatched and takes input.
+        /// </summary>
+        static void Continue(THSaveData save)
+        {
+            Game.GetSaveManager().SaveGame(save, SLOT);
+            Choose(WaitFor<THTitleState>(), "mOptionsText");
+            WaitFor<THOptionsState>();
+            Press(Keys.Q);
+            THTitleState title = WaitFor<THTitleState>();
+            // Slot 3's row is above the speedrun row; its continue is right of its new game.
+            Choose(title, "mSpeedrunText", false);
+            Press(Keys.Up, Keys.Right);
+            Choose(title, Field<THTextBlock[]>(title, "mContinueTexts")[SLOT]);
+            WaitFor<THGameplayState>(600);
+            Assert.Equal(SLOT, Game.GetCurrentSaveIndex());
+            WaitForControl();
+        }
+
+        /// <summary>
+        /// Moves a menu's cursor down to the stop held in the named field (or the given stop) and,
+        /// unless told not to, presses Space on it.
+        /// </summary>
+        static void Choose(THGameState menu, string stopField, bool press = true)
+        {
+            Choose(menu, Field<object>(menu, stopField), press);
+        }
+
+        static void Choose(THGameState menu, object stop, bool press = true)
+        {
+            THCursorGroup cursor = Field<THCursorGroup>(menu, "mCursorGroup");
+            for (int i = 0; i < 12 && cursor.GetCurrentStop() != stop; ++i)
+                Press(Keys.Down);
+            Assert.Same(stop, cursor.GetCurrentStop());
+            if (press)
+                Press(Keys.Space);
+        }
+
+        /// <summary>Steps until Trace has hatched, stands idle and takes input.</summary>
+        static void WaitForControl()
+        {
+            Until(() => TopState is THGameplayState && Trace.mCurrentState is THTraceIdleState && !Trace.GetInputPaused(), 900, "Trace to take input");
+        }
+
+        /// <summary>Steps frames until done holds, or fails naming what it waited for.</summary>
+        static void Until(Func<bool> done, int maxFrames, string what)
+        {
+            for (int i = 0; i < maxFrames; ++i)
+            {
+                if (done())
+                    return;
+                Frames(1);
+            }
+            string where = THGame.mPrimaryState is THGameplayState ? "; Trace at " + Trace.GetPosition() + " in " + Room.GetName() : "";
+            throw new Xunit.Sdk.XunitException("Waited for " + what + "; on top is " + Describe(TopState) + where);
+        }
+
+        /// <summary>Steps until the top state is a T, pressing Space through cutscenes and messages on the way.</summary>
+        static T Reach<T>(int maxFrames) where T : THGameState
+        {
+            Reach(() => TopState is T, maxFrames, typeof(T).Name);
+            return (T)TopState;
+        }
+
+        /// <summary>Steps until done holds, pressing Space through cutscenes and messages.</summary>
+        static void Reach(Func<bool> done, int maxFrames, string what)
+        {
+            for (int i = 0; i < maxFrames; i += 6)
+            {
+                if (done())
+                    return;
+                if (TopState is THCutsceneState || TopState is THMessageState)
+                    Press(Keys.Space);
+                else
+                    Frames(6);
+            }
+            Until(done, 0, what);
+        }
+
+        static string Describe(THGameState state)
+        {
+            return state is THCutsceneState cutscene ? "cutscene " + Field<THCutsceneData>(cutscene, "mCutsceneData").mName : state.GetType().Name;
+        }
+
+        /// <summary>Runs the action with the key held down.</summary>
+        static void Holding(Keys key, Action action)
+        {
+            sKeys.Add(key);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                sKeys.Remove(key);
+            }
+        }
+
+        /// <summary>Holds a direction until Trace's x passes x (or the frames run out).</summary>
+        static void WalkTo(float x, int maxFrames = 900)
+        {
+            Keys key = x > Trace.GetPosition().X ? Keys.Right : Keys.Left;
+            Func<bool> there = key == Keys.Right ? () => Trace.GetPosition().X >= x : () => Trace.GetPosition().X <= x;
+            Holding(key, () => Until(there, maxFrames, "Trace to reach x " + x));
+            Frames(2);
+        }
+
+        /// <summary>From Area2's save room right through the door into the Lab.</summary>
+        static void ToLab()
+        {
+            WalkTo(1040);
+            Until(() => TopState is THGameplayState && Room.GetName() == "Lab", 300, "the Lab");
+        }
+
+        /// <summary>
+        /// Gameplay ends the way the ending does: ScheduleShutdown with the title as next state.
+        /// The pause menu offers no way back to the title.
+        /// </summary>
+        static void LeaveToTitle()
+        {
+            Game.mUIStateManager.RemoveAll();
+            Gameplay.ScheduleShutdown(new THTitleState(THGame.mGraphics.GetDeviceManager(), Game.mContent, true));
+            Game.SetGameplayPaused(false);
+            WaitFor<THTitleState>();
+        }
+
+        /// <summary>The sorted names of creatures or items.</summary>
+        static string[] Names(IEnumerable<THGameObject> objects)
+        {
+            return objects.Select(o => o is THCreature c ? c.mCreatureData.mName : ((THItem)o).mItemData.mItemRecord.mName).OrderBy(n => n).ToArray();
+        }
+
+        /// <summary>Every live projectile of the effects manager.</summary>
+        static List<THProjectile> Projectiles()
+        {
+            List<THProjectile> projectiles = new List<THProjectile>();
+            foreach (THRenderLayer layer in new[] { THRenderLayer.FRONT, THRenderLayer.BACK })
+                for (THRenderType type = THRenderType.START; type < THRenderType.COUNT; type++)
+                    projectiles.AddRange(Gameplay.GetEffectsManager().GetProjectiles(layer, type));
+            return projectiles;
+        }
+
+        /// <summary>A private field of a game object, looked up on its class and its base classes.</summary>
+        static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (field != null)
+                    return (T)field.GetValue(owner);
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        /// <summary>The current room's trigger region made from the named map object.</summary>
+        static THTriggerRegion Region(string name)
+        {
+            return Field<List<THTriggerRegion>>(Room, "mTriggerRegions").Single(r => r.GetMapObject().mName == name);
+        }
+
+        /// <summary>Fires the gun until the boss of the current room is dead.</summary>
+        static void KillBoss()
+        {
+            THBoss boss = Room.GetBoss();
+            Until(() =>
+            {
+                Hold(Keys.F, 2);
+                Frames(10);
+                return boss.GetHitPoints() <= 0;
+            }, 120, "the boss to die");
+        }
+
+        /// <summary>
+        /// Each area of the game constants loads through THGameplayState.LoadArea; each room, made
+        /// current through LoadRoom, holds the map objects whose origin lies inside it, the
+        /// creatures and the items not yet held, and the doors and save station it overlaps;
+        /// Trace starts at the foot of the save station. The cutscenes, texts and states the
+        /// trigger regions name exist. A boss whose key point is in the save is not created again.
+        /// </summary>
+        [Fact]
+        public void EachAreaLoadsAndItsMapObjectsLandInTheirRooms()
+        {
+            Continue(MakeSave("Area2", "SaveRoom2", "Drill"));
+            Assert.Equal(Room.GetSaveStation().GetWorldCollisionBounds().CreateBoundingRect().GetBottomCenter(), Trace.GetPosition());
+            Game.SetGameplayPaused(true);
+            var expected = new Dictionary<string, (string[] creatures, string[] items, bool station)>
+            {
+                ["Area1/BossRoom"] = (new[] { "DeformedTrace" }, new string[0], false),
+                ["Area1/SaveRoom1"] = (new string[0], new[] { "DataDisruptor" }, true),
+                ["Area1/Room1"] = (new[] { "SpaceBat", "Streeg" }, new[] { "PowerNodeFragment1" }, false),
+                ["Area2/SaveRoom2"] = (new string[0], new[] { "DroneGun", "GlitchBomb", "GlitchTeleport", "Grapple", "PasswordTool", "PowerNode1" }, true),
+            };
+            int checkedRooms = 0;
+            foreach (THAreaInfo info in Game.GetGameConstants().mAreaInfoList)
+            {
+                THAreaMap area = Gameplay.LoadAreaOnly(null, info.mName);
+                Assert.Same(area, Gameplay.GetCurrentArea());
+                THTileMap map = area.GetTileMap();
+                List<THMapObject> objects = map.GetObjectGroup("Objects").GetObjects();
+                // What the trigger regions name exists: a Dialogue's cutscene, a Message's text,
+                // a GameState's factory entry.
+                foreach (THMapObject region in objects.Where(o => o.mType == THMapObjectType.TriggerRegion))
+                {
+                    string action = region.GetProperty("Action");
+                    if (action == "Dialogue")
+                        Assert.True(Game.GetCutsceneFactory().HasCutscene(region.GetProperty("KeyPoint")), region.mName);
+                    else if (action == "Message")
+                        Assert.True(Game.GetText().ContainsKey(region.GetProperty("TextKey")), region.mName);
+                    else if (action == "GameState")
+                        Assert.True(THGameStateFactory.mCreationDelegates.ContainsKey(region.GetProperty("StateName")), region.mName);
+                }
+                List<THMapObject> doors = map.GetObjectGroup("Doors").GetObjects();
+                foreach (THMapObject roomObject in map.GetObjectGroup("Rooms").GetObjects())
+                {
+                    THRoom room = Gameplay.LoadRoom(area, null, roomObject.mName);
+                    Assert.Same(room, Gameplay.GetCurrentRoom());
+                    Rectangle bounds = room.GetPixelBounds();
+                    List<THMapObject> inside = objects.Where(o => bounds.Contains(o.mObjectData.mXPixels, o.mObjectData.mYPixels)).ToList();
+                    Assert.Equal(inside.Select(o => o.mName).OrderBy(n => n), room.GetMapObjects().Select(o => o.mName).OrderBy(n => n));
+
+                    string[] creatures = inside.Where(o => o.mType == THMapObjectType.Creature || o.mType == THMapObjectType.Boss).Select(o => o.mName).OrderBy(n => n).ToArray();
+                    string[] items = inside.Where(o => o.mType == THMapObjectType.Item && !Save.IsAcquired(o.mName)).Select(o => o.mName).OrderBy(n => n).ToArray();
+                    Assert.Equal(creatures, Names(room.GetCreatures()));
+                    Assert.Equal(items, Names(room.GetItems()));
+                    Assert.Equal(doors.Where(d => bounds.Intersects(d.ConstructBounds())).Select(d => d.mName).OrderBy(n => n),
+                        room.GetDoorList().Select(d => d.GetName()).OrderBy(n => n));
+                    THMapObject station = inside.SingleOrDefault(o => o.mType == THMapObjectType.SavePoint);
+                    if (station == null)
+                        Assert.Null(room.GetSaveStation());
+                    else
+                        Assert.Equal((Rectangle)station.ConstructBounds(), (Rectangle)room.GetSaveStation().GetWorldCollisionBounds().CreateBoundingRect());
+
+                    if (expected.TryGetValue(info.mName + "/" + room.GetName(), out var facts))
+                    {
+                        Assert.Equal(facts.creatures, creatures);
+                        Assert.Equal(facts.items, items);
+                        Assert.Equal(facts.station, station != null);
+                        checkedRooms++;
+                    }
+                }
+            }
+            Assert.Equal(expected.Count, checkedRooms);
+            Assert.Equal("DeformedTrace", Gameplay.LoadArea(null, "Area1", "BossRoom").GetBoss().mCreatureData.mName);
+
+            Save.AddKeyPoint("DeformedTrace");
+            THRoom bossRoom = Gameplay.LoadArea(null, "Area1", "BossRoom");
+            Assert.Empty(bossRoom.GetCreatures());
+            Assert.Null(bossRoom.GetBoss());
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// In Area1's Room1 the drill (D, held against the damageable wall) breaks the wall tile
+        /// at its height, which becomes passable; then the gun (F, aimed back left) fires
+        /// projectiles that wear the circling Streeg down until it dies and drops health.
+        /// </summary>
+        [Fact]
+        public void TheDrillBreaksTheDamageableWallAndTheGunKillsACreature()
+        {
+            Continue(MakeSave("Area1", "SaveRoom1", "DataDisruptor", "Drill"));
+            WalkTo(1000);
+            Until(() => TopState is THGameplayState && Room.GetName() == "Room1", 300, "Room1");
+            THTileMap map = Room.GetTileMap();
+            int tile = map.GetTileIndex(84, 14);
+            Hold(Keys.Right, 300);
+            Assert.True(Trace.GetPosition().X < 1344);
+            Assert.True(map.GetDamageable(tile) && !map.GetPassable(tile));
+            Holding(Keys.Right, () => Hold(Keys.D, 150));
+            Assert.True(Room.GetDamageableTile(tile).IsDestructed());
+            Assert.True(map.GetPassable(tile) && !map.GetDamageable(tile));
+
+            WalkTo(1290);
+            THCreature streeg = Room.GetCreatures().Cast<THCreature>().Single(c => c.mCreatureData.mName == "Streeg");
+            Hold(Keys.F, 2);
+            Assert.Contains(Projectiles(), p => p.mWeapon == Trace.mCurrentWeapon && p.mWeapon.mWeaponData.mName == "DataDisruptor");
+            Until(() =>
+            {
+                Hold(Keys.F, 2);
+                Frames(10);
+                return !Room.ContainsCreature(streeg);
+            }, 60, "the Streeg to die");
+            Assert.True(streeg.GetHitPoints() <= 0);
+            Assert.Contains(Field<List<THGameObject>>(Room, "mConsumables"), c => c is THHealthDrop);
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// The address disruptor (R) on the Lab's glitch wall flips the whole group to its
+        /// glitched state: all its tiles hide and become passable, and Trace walks through.
+        /// </summary>
+        [Fact]
+        public void TheAddressDisruptorFlipsTheGlitchWall()
+        {
+            Continue(MakeSave("Area2", "SaveRoom2", "AddressDisruptor1", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4"));
+            ToLab();
+            THTileMap map = Room.GetTileMap();
+            int[] wall = Enumerable.Range(1, 15).Select(y => map.GetTileIndex(70, y)).ToArray();
+            Hold(Keys.Right, 120);
+            Assert.All(wall, t => Assert.False(map.GetPassable(t)));
+            Assert.True(Trace.GetPosition().X < 1120);
+
+            Holding(Keys.R, () => Until(() => map.GetPassable(wall[13]), 60, "the glitch wall to flip"));
+            Assert.All(wall, t => Assert.True(map.GetPassable(t) && map.GetHidden(t)));
+            WalkTo(1140, 120);
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// The Lab's tools, left to right: the grapple (Up and Q in a jump) latches onto the
+        /// ceiling and swings Trace up; a glitch bomb (E) spends one bomb and flips the glitch
+        /// wall; the wall teleport (against the one-tile wall, Right tapped then held) puts Trace
+        /// on its other side; the drone (S) launches, lands as the active hero and drives through
+        /// the floor tunnel Trace cannot pass.
+        /// </summary>
+        [Fact]
+        public void TheGrappleGlitchBombWallTeleportAndDroneWorkInTheLab()
+        {
+            Continue(MakeSave("Area2", "SaveRoom2", "Grapple", "DroneGun", "GlitchTeleport", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4", "HealthNodeFragment5", "HealthNodeFragment7"));
+            ToLab();
+            THGrapple grapple = (THGrapple)Gameplay.GetWeaponFactory().GetWeapon("Grapple");
+            float highest = Trace.GetPosition().Y;
+            Holding(Keys.Up, () =>
+            {
+                Hold(Keys.Space, 8);
+                Hold(Keys.Q, 3);
+                Until(() => grapple.GetLatchTile() >= 0, 60, "the grapple to latch");
+                for (int i = 0; i < 30; ++i)
+                {
+                    Frames(1);
+                    highest = Math.Min(highest, Trace.GetPosition().Y);
+                }
+            });
+            Assert.Equal(Room.GetTileMap().GetTileIndex(65, 0), grapple.GetLatchTile());
+            Assert.IsType<THTraceGrappleSwingState>(Trace.mCurrentState);
+            Assert.True(highest < 200, "Trace swings up to y " + highest);
+            Hold(Keys.Space, 3);
+            Until(() => Trace.mCurrentState is THTraceIdleState, 200, "Trace to land");
+
+            THTileMap map = Room.GetTileMap();
+            int glitchTile = map.GetTileIndex(70, 14);
+            Hold(Keys.Right, 120);
+            Assert.False(map.GetPassable(glitchTile));
+            Assert.Equal(3, Save.GetGlitchBombs());
+            Hold(Keys.E, 10);
+            Assert.Equal(2, Save.GetGlitchBombs());
+            Assert.True(map.GetPassable(glitchTile));
+
+            WalkTo(1190);
+            Hold(Keys.Right, 30);
+            Assert.True(Trace.GetPosition().X < 1216);
+            Frames(5);
+            Press(Keys.Right);
+            Hold(Keys.Right, 80);
+            Assert.True(Trace.GetPosition().X > 1232);
+            Until(() => Trace.mCurrentState is THTraceIdleState, 60, "Trace to stand");
+
+            Press(Keys.S);
+            Until(() => Gameplay.GetHero() is THDrone && Gameplay.GetDrone().mCurrentState is THDroneIdleState, 200, "the drone to land");
+            Hold(Keys.Right, 120);
+            Assert.True(Gameplay.GetDrone().GetPosition().X > 1360);
+            Assert.True(Trace.GetPosition().X < 1328);
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// Through the boss door: the boss room's reveal dialogue plays, the drone stays grounded
+        /// while DeformedTrace lives and the ending region is inert. The gun kills the boss: its
+        /// key point is saved, its defeat dialogue plays, the drone may launch and the region
+        /// wakes. Walking into it starts the ending, then the credits, then the final score; a run
+        /// over four hours with few items gets no alternate ending and goes back to the title.
+        /// </summary>
+        [Fact]
+        public void TheBossFightLeadsToTheEndingCreditsAndFinalScore()
+        {
+            Continue(MakeSave("Area1", "SaveRoom1", "DataDisruptor", "DroneGun"));
+            Game.GetSettingsData().mLastEffectiveTimeFrames = 5 * 60 * 60 * 60;
+            WalkTo(500);
+            Until(() => TopState is THGameplayState && Room.GetName() == "BossRoom", 600, "the boss room");
+            THCutsceneState reveal = Reach<THCutsceneState>(120);
+            Assert.True(Save.IsCompleted("DIALOGUE_DeformedTraceReveal"));
+            Reach<THGameplayState>(300);
+            Assert.True(reveal.IsFinished() && Save.IsCompleted("DIALOGUE_DeformedTraceReveal_COMPLETED"));
+
+            THDroneGun droneGun = (THDroneGun)Gameplay.GetWeaponFactory().GetWeapon("DroneGun");
+            THTriggerRegion ending = Region("Ending");
+            Press(Keys.S);
+            Assert.False(droneGun.CanFire());
+            Assert.IsType<THTrace>(Gameplay.GetHero());
+            Assert.False(ending.ShouldTrigger());
+            Assert.False(Save.IsCompleted("DeformedTrace"));
+
+            KillBoss();
+            Assert.True(Save.IsCompleted("DeformedTrace"));
+            Reach<THCutsceneState>(200);
+            Assert.True(Save.IsCompleted("DIALOGUE_DeformedTraceDefeat"));
+            Reach<THGameplayState>(300);
+            Assert.True(Save.IsCompleted("DIALOGUE_DeformedTraceDefeat_COMPLETED"));
+            Assert.True(droneGun.CanFire());
+            Assert.True(ending.ShouldTrigger());
+
+            Holding(Keys.Left, () => Reach<THEndingState>(600));
+            Reach<THCreditsState>(600);
+            Assert.True(Save.IsCompleted("DIALOGUE_Ending_COMPLETED"));
+            Frames(100);
+            Press(Keys.Space);
+            Reach<THFinalScoreState>(300);
+            Frames(100);
+            Press(Keys.Space);
+            WaitFor<THTitleState>(300);
+            Assert.False(Save.IsCompleted("DIALOGUE_EndingAlt1") || Save.IsCompleted("DIALOGUE_EndingAlt2"));
+        }
+
+        /// <summary>
+        /// Speedrun Go starts a new speedrun game whose timer runs on the HUD. The gun found on
+        /// the way kills the boss, which records its split; the ending then skips the credits for
+        /// the final score, which records the run's time and, for a run under four hours, plays the
+        /// second alternate ending before the title.
+        /// </summary>
+        [Fact]
+        public void ASpeedrunTimesTheRunRecordsTheBossSplitAndEndsOnTheFinalScore()
+        {
+            Game.GetSettingsData().mBestEffectiveTimeFrames = 0;
+            Choose(WaitFor<THTitleState>(), "mSpeedrunText");
+            Choose(WaitFor<THSpeedrunState>(), "mGoText");
+            WaitFor<THGameplayState>(600);
+            WaitForControl();
+            Assert.True(Save.mIsSpeedRun);
+            Assert.Equal(THSaveManager.SPEEDRUN_SAVE, Game.GetCurrentSaveIndex());
+            Assert.True(Save.IsCompleted("DIALOGUE_IntroCutscene_COMPLETED") && Save.IsCompleted("DIALOGUE_WhatIsThisPlace_COMPLETED"));
+            Assert.NotNull(Field<THSpeedrunUI>(Gameplay.GetHUD(), "mSpeedRunUI"));
+            double start = Save.mEffectiveFrames;
+            Frames(60);
+            Assert.Equal(start + 60, Save.mEffectiveFrames, 3);
+
+            Holding(Keys.Left, () => Reach<THAcquireItemState>(300));
+            Reach<THGameplayState>(600);
+            Assert.True(Save.IsAcquired("DataDisruptor"));
+            WalkTo(500);
+            Until(() => TopState is THGameplayState && Room.GetName() == "BossRoom" && Save.IsCompleted("DIALOGUE_DeformedTraceReveal_COMPLETED"), 600, "the boss fight");
+            Assert.Empty(Save.mSpeedrunCheckpoints);
+            KillBoss();
+            Until(() => Save.IsCompleted("DIALOGUE_DeformedTraceDefeat_COMPLETED"), 200, "the boss's death");
+            THSpeedrunCheckpoint split = Assert.Single(Save.mSpeedrunCheckpoints);
+            Assert.Equal(Game.GetText().GetText("NAME_DeformedTrace"), split.mName);
+            Assert.InRange(split.mFrames, (long)start, (long)Save.mEffectiveFrames);
+
+            Holding(Keys.Left, () => Reach<THEndingState>(600));
+            Reach<THFinalScoreState>(600);
+            // The ending records the time as it fades, a few frames before gameplay stops.
+            Assert.InRange(Game.GetSettingsData().mLastEffectiveTimeFrames, split.mFrames, Save.mEffectiveFrames);
+            Assert.Equal(Game.GetSettingsData().mLastEffectiveTimeFrames, Game.GetSettingsData().mBestEffectiveTimeFrames);
+            Frames(100);
+            Press(Keys.Space);
+            WaitFor<THTitleState>(300);
+            Assert.True(Save.IsCompleted("DIALOGUE_EndingAlt2_COMPLETED"));
+        }
+
+        /// <summary>
+        /// GO on the randomizer menu runs the generator on the menu's seed and starts a randomizer
+        /// speedrun whose save holds that placement; each map slot of Area1 that the run reaches
+        /// holds the item the placement gives it.
+        /// </summary>
+        [Fact]
+        public void RandomizerGoStartsARunWithTheSeedsItemsOnTheMap()
+        {
+            Game.GetSettingsData().mRandomizerSeed = "1234567";
+            SerializableDictionary<string, string> placement = Placement("1234567");
+            Choose(WaitFor<THTitleState>(), "mRandomizerText");
+            Choose(WaitFor<THRandomizerState>(), "mGoText");
+            WaitFor<THGameplayState>(600);
+            WaitForControl();
+            Assert.Equal(THSaveManager.RANDOMIZER_SAVE, Game.GetCurrentSaveIndex());
+            Assert.True(Save.mIsRandomizer && Save.mIsSpeedRun);
+            Assert.Equal("1234567", Save.mRandomizerSeed);
+            Assert.Equal(placement, Save.mItemRandom);
+            Assert.Equal(new[] { placement["DataDisruptor"] }, Names(Room.GetItems()));
+
+            Holding(Keys.Right, () => Reach(() => TopState is THGameplayState && Room.GetName() == "Room1", 900, "Room1"));
+            Assert.Equal(new[] { placement["Drill"], placement["PowerNodeFragment1"] }.OrderBy(n => n), Names(Room.GetItems()));
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// Continue on the randomizer menu plays the run in the randomizer slot with its item map:
+        /// Trace picks up the slot's randomized item on the way to the beaten boss's room, and the
+        /// ending leads to the randomizer's final score, which records the seed and time.
+        /// </summary>
+        [Fact]
+        public void RandomizerContinuePlaysTheSavedRunToTheRandomizerFinalScore()
+        {
+            THSaveData run = MakeSave("Area1", "SaveRoom1");
+            run.mIsRandomizer = true;
+            run.mRandomizerSeed = "7654321";
+            run.mItemRandom = Placement("7654321");
+            foreach (string key in new[] { "DeformedTrace", "DIALOGUE_DeformedTraceDefeat", "DIALOGUE_DeformedTraceDefeat_COMPLETED", "DIALOGUE_TraceKilledByElsenova" })
+                run.AddKeyPoint(key);
+            Game.GetSaveManager().SaveGame(run, THSaveManager.RANDOMIZER_SAVE);
+            Choose(WaitFor<THTitleState>(), "mRandomizerText");
+            Choose(WaitFor<THRandomizerState>(), "mContinueText");
+            WaitFor<THGameplayState>(600);
+            WaitForControl();
+            Assert.Equal(THSaveManager.RANDOMIZER_SAVE, Game.GetCurrentSaveIndex());
+            Assert.True(Save.mIsRandomizer && Save.mIsSpeedRun);
+            Assert.Equal(run.mItemRandom, Save.mItemRandom);
+            string found = run.mItemRandom["DataDisruptor"];
+            Assert.False(Save.IsAcquired(found));
+
+            Holding(Keys.Left, () => Reach<THEndingState>(1500));
+            Assert.True(Save.IsAcquired(found));
+            Assert.Equal("BossRoom", Room.GetName());
+            Reach<THRandoFinalScoreState>(600);
+            Assert.Equal("7654321", Game.GetSettingsData().mLastSeed);
+            Assert.InRange(Game.GetSettingsData().mLastRandoEffectiveTimeFrames, 1, Save.mEffectiveFrames);
+            Frames(100);
+            Press(Keys.Q);
+            WaitFor<THTitleState>(300);
+        }
+
+        /// <summary>
+        /// With WEB TRACKER on during play, the tracker's server (the one the game already runs
+        /// on port 19906) sends a loopback WebSocket client a snapshot when Trace's hit points
+        /// change, and nothing while they stay the same.
+        /// </summary>
+        [Fact]
+        public void TheTrackerSendsASnapshotWhenTracesHitPointsChange()
+        {
+            Continue(MakeSave("Area1", "SaveRoom1"));
+            Game.GetSettingsData().mOptInTracker = true;
+            Frames(1);
+            Assert.NotNull(Game.mTracker);
+            ConcurrentQueue<string> received = new ConcurrentQueue<string>();
+            using (ClientWebSocket client = new ClientWebSocket())
+            using (CancellationTokenSource stop = new CancellationTokenSource())
+            {
+                Assert.True(client.ConnectAsync(new Uri("ws://127.0.0.1:19906"), CancellationToken.None).Wait(5000));
+                _ = Task.Run(async () =>
+                {
+                    byte[] buffer = new byte[1 << 20];
+                    while (true)
+                    {
+                        int length = 0;
+                        WebSocketReceiveResult result;
+                        do
+                        {
+                            result = await client.ReceiveAsync(new ArraySegment<byte>(buffer, length, buffer.Length - length), stop.Token);
+                            length += result.Count;
+                        }
+                        while (!result.EndOfMessage);
+                        received.Enqueue(Encoding.UTF8.GetString(buffer, 0, length));
+                    }
+                });
+                // The server registers the client just after its handshake answer.
+                Thread.Sleep(500);
+                Frames(30);
+                Thread.Sleep(200);
+                received.Clear();
+                Frames(30);
+                Thread.Sleep(200);
+                Assert.Empty(received);
+
+                int hitPoints = Save.GetHitPoints();
+                Trace.LeechDamage(25);
+                Assert.Equal(hitPoints - 25, Save.GetHitPoints());
+                Frames(3);
+                string expected = "\"CurrentHP\":" + (hitPoints - 25);
+                for (int i = 0; i < 50 && !received.Any(m => m.Contains(expected)); ++i)
+                    Thread.Sleep(100);
+                Assert.Contains(received, m => m.Contains(expected) && m.Contains("\"AreaName\""));
+                stop.Cancel();
+            }
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// The GameState trigger's factory makes THDemoEndState from "DemoEndState" (and nothing
+        /// from a name it does not know). The demo end thanks the player, records the time and
+        /// leads to the final score; with every item held, the score plays the first alternate
+        /// ending before the title.
+        /// </summary>
+        [Fact]
+        public void TheDemoEndStateLeadsToTheFinalScoreAndTheItemEnding()
+        {
+            Continue(MakeSave("Area1", "SaveRoom1"));
+            THGameStateFactory factory = Game.GetGameStateFactory();
+            Assert.Null(factory.CreateGameState(Game.mContent, "NoSuchState"));
+            foreach (THItemData item in Game.GetItemFactory().mItemData.Values.Where(d => !d.mItemRecord.mExcludedFromCount))
+                Save.AddItemToDictionary(item.mItemRecord);
+            Save.RebuildInventory();
+
+            THGameState demoEnd = factory.CreateGameState(Game.mContent, "DemoEndState");
+            Assert.IsType<THDemoEndState>(demoEnd);
+            Game.AddUIState(demoEnd);
+            Assert.True(Trace.GetInputPaused());
+            Assert.Equal(Save.mEffectiveFrames, Game.GetSettingsData().mLastEffectiveTimeFrames);
+            for (int i = 0; i < 100 && !(TopState is THFinalScoreState); ++i)
+                Press(Keys.Space);
+            Assert.IsType<THFinalScoreState>(TopState);
+            Frames(100);
+            Press(Keys.Space);
+            Reach<THTitleState>(600);
+            Assert.True(Save.IsCompleted("DIALOGUE_EndingAlt1_COMPLETED"));
+        }
+    }
+}
