@@ -20,21 +20,10 @@ namespace WelveRex.Tests
         const int NEW_SLOT = 0;
         const int SAVE_SLOT = 1;
 
-        static THGameplayState Gameplay => THGame.GetGameplay();
-        static THSaveData Save => Game.GetCurrentSave();
-        static THTrace Trace => Gameplay.GetTrace();
-        static string Room => Gameplay.GetCurrentArea().GetName() + "/" + Gameplay.GetCurrentRoom().GetName();
+        /// <summary>The key points of the new game's cutscenes and the save hint, which every prepared save has passed.</summary>
+        static readonly string[] sNewGameKeyPoints = { "DIALOGUE_IntroCutscene", "DIALOGUE_WakeUp", "DIALOGUE_WhatIsThisPlace", "MESSAGE_SaveHint" };
 
-        static void Until(Func<bool> done, string what, int maxFrames = 1200)
-        {
-            for (int i = 0; i < maxFrames; ++i)
-            {
-                if (done())
-                    return;
-                Frames(1);
-            }
-            throw new Xunit.Sdk.XunitException("Waited for " + what + "; on top is " + TopState.GetType().Name);
-        }
+        static string Room => Gameplay.GetCurrentArea().GetName() + "/" + Gameplay.GetCurrentRoom().GetName();
 
         /// <summary>Steps until gameplay has no overlay and Trace, out of the pod, takes input.</summary>
         static void UntilPlayable()
@@ -83,18 +72,6 @@ namespace WelveRex.Tests
             Assert.True(done(), what);
         }
 
-        /// <summary>A private field of a state or window, looked up on its class and the classes below it.</summary>
-        static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
         static bool InRoom(string item)
         {
             return Gameplay.GetCurrentRoom().GetItems().Any(o => o is THItem i && i.mItemData.mItemRecord.mName == item && i.IsAlive());
@@ -112,62 +89,10 @@ namespace WelveRex.Tests
             Press(Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Left, Keys.Left);
         }
 
-        /// <summary>
-        /// A copy of the default save past the new game's cutscenes and the save hint, in a save
-        /// room, holding the named items.
-        /// </summary>
-        static THSaveData PreparedSave(string area, string room, params string[] items)
-        {
-            THSaveData save = new THSaveData();
-            save.CopySaveData(Game.GetDefaultSave());
-            save.mSaveArea = area;
-            save.mSaveRoom = room;
-            save.Initialize();
-            foreach (string point in new[] { "DIALOGUE_IntroCutscene", "DIALOGUE_WakeUp", "DIALOGUE_WhatIsThisPlace", "MESSAGE_SaveHint" })
-                save.AddKeyPoint(point);
-            foreach (string item in items)
-                save.AddItemToDictionary(Game.GetItemFactory().GetItemData(item).mItemRecord);
-            return save;
-        }
-
-        /// <summary>Continue on the second slot; the title lists a slot's save when it opens.</summary>
-        static void Continue()
-        {
-            TopOfTitle();
-            Press(Keys.Down, Keys.Right, Keys.Space);
-            Until(() => THGame.mPrimaryState is THGameplayState && TopState is THSaveStationLoadState, "the station load");
-            UntilPlayable();
-        }
-
-        /// <summary>Writes the save to the second slot, reopens the title (through Options) and continues it.</summary>
-        static void Continue(THSaveData save)
-        {
-            WaitFor<THTitleState>();
-            Game.GetSaveManager().SaveGame(save, SAVE_SLOT);
-            for (int i = 0; i < 8; ++i)
-                Press(Keys.Down);
-            Press(Keys.Space);
-            WaitFor<THOptionsState>();
-            Press(Keys.Q);
-            Continue();
-        }
-
-        /// <summary>
-        /// Leaves gameplay for the title the way the ending does (ScheduleShutdown). Overlays are
-        /// only left when a test failed midway.
-        /// </summary>
-        static void QuitToTitle()
-        {
-            Game.mUIStateManager.RemoveAll();
-            Game.SetGameplayPaused(false);
-            Gameplay.ScheduleShutdown(new THTitleState(THGame.mGraphics.GetDeviceManager(), Game.mContent, true));
-            WaitFor<THTitleState>();
-        }
-
         public void Dispose()
         {
             if (THGame.mPrimaryState is THGameplayState)
-                QuitToTitle();
+                LeaveToTitle();
         }
 
         /// <summary>
@@ -214,7 +139,7 @@ namespace WelveRex.Tests
         [Fact]
         public void SavingAtTheStationWritesTheSlotAndContinueResumesThere()
         {
-            Continue(PreparedSave("Area1", "SaveRoom1"));
+            Continue(PreparedSave("Area1", "SaveRoom1", sNewGameKeyPoints, equipped: false), SAVE_SLOT);
             Assert.Equal("Area1/SaveRoom1", Room);
             Assert.True(InRoom("DataDisruptor"));
             // Just hatched: the station stays dark until Trace has stepped out once.
@@ -241,8 +166,8 @@ namespace WelveRex.Tests
             PressSpaceUntil(() => TopState != saving, "SAVE_COMPLETED to close");
             UntilPlayable();
 
-            QuitToTitle();
-            Continue();
+            LeaveToTitle();
+            Continue(SAVE_SLOT);
             Assert.Equal("Area1/SaveRoom1", Room);
             Assert.True(Save.IsAcquired("DataDisruptor"));
             Assert.False(InRoom("DataDisruptor"));
@@ -255,7 +180,7 @@ namespace WelveRex.Tests
         [Fact]
         public void PickingUpAnItemAddsItToTheSaveAndPlaysItsCutscene()
         {
-            Continue(PreparedSave("Area2", "SaveRoom2"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false), SAVE_SLOT);
             Assert.True(InRoom("GlitchBomb"));
             Hold(Keys.Right, 20);
             Until(() => TopState is THAcquireItemState, "the pickup", 60);
@@ -277,7 +202,7 @@ namespace WelveRex.Tests
         [Fact]
         public void DoorsLeadToTheNextRoomAndAreaAndBack()
         {
-            Continue(PreparedSave("Area2", "SaveRoom2", "DroneGun", "Grapple", "GlitchTeleport", "DataGrenade", "AddressDisruptor1"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false, "DroneGun", "Grapple", "GlitchTeleport", "DataGrenade", "AddressDisruptor1"), SAVE_SLOT);
             HoldUntil(Keys.Left, () => TopState is THRoomTransition, "the room transition");
             UntilPlayable();
             Assert.Equal("Area2/Entry", Room);
@@ -305,7 +230,7 @@ namespace WelveRex.Tests
         [Fact]
         public void DeathInThePitRespawnsTraceAtHisSaveStation()
         {
-            Continue(PreparedSave("Area2", "SaveRoom2", "DroneGun", "Grapple", "GlitchTeleport", "DataGrenade", "AddressDisruptor1"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false, "DroneGun", "Grapple", "GlitchTeleport", "DataGrenade", "AddressDisruptor1"), SAVE_SLOT);
             Save.SubtractHitPoints(100);
             HoldUntil(Keys.Left, () => Gameplay.GetStateManager().GetStateCount() > 0, "the death", 1200);
             Assert.IsType<THDeathState>(Gameplay.GetStateManager().GetState(0));
@@ -329,7 +254,7 @@ namespace WelveRex.Tests
         [Fact]
         public void PauseMenuResumesConfiguresKeysAndWarpsToStart()
         {
-            Continue(PreparedSave("Area2", "SaveRoom2"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false), SAVE_SLOT);
             Press(Keys.Enter);
             Assert.IsType<THPauseMenuState>(TopState);
             Assert.True(Game.GetGameplayPaused());
@@ -372,11 +297,11 @@ namespace WelveRex.Tests
         [Fact]
         public void WeaponSelectOverlayAndQuickSelectKeysEquipWeapons()
         {
-            THSaveData save = PreparedSave("Area2", "SaveRoom2", "DataDisruptor", "DataGrenade", "Nova");
+            THSaveData save = PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false, "DataDisruptor", "DataGrenade", "Nova");
             save.SetWeaponQuickSelect(0, "DataDisruptor");
             save.SetWeaponQuickSelect(1, "DataGrenade");
             save.mCurrentWeapon = "DataDisruptor";
-            Continue(save);
+            Continue(save, SAVE_SLOT);
             THItemSelectUIStyle style = Game.GetSettingsData().mItemSelectUI;
             Game.GetSettingsData().mItemSelectUI = THItemSelectUIStyle.LINEAR;
             Game.mInput.MapKeyAction(Keys.W, THInputActions.WeaponSelectRight);
@@ -429,9 +354,9 @@ namespace WelveRex.Tests
         [Fact]
         public void InventoryScreenPagesEquipAWeaponAndOpenANote()
         {
-            THSaveData save = PreparedSave("Area2", "SaveRoom2", "DataDisruptor", "DataGrenade", "Note6");
+            THSaveData save = PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false, "DataDisruptor", "DataGrenade", "Note6");
             save.mCurrentWeapon = "DataDisruptor";
-            Continue(save);
+            Continue(save, SAVE_SLOT);
             Press(Keys.Tab);
             Assert.IsType<THInventoryScreenState>(TopState);
             Assert.True(Game.GetGameplayPaused());
@@ -488,7 +413,7 @@ namespace WelveRex.Tests
         [Fact]
         public void PasswordPageTakesSecretWindowAndTheConsoleRunsCommands()
         {
-            Continue(PreparedSave("Area2", "SaveRoom2", "PasswordTool"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false, "PasswordTool"), SAVE_SLOT);
             Press(Keys.Tab);
             Frames(20);
             Press(Keys.PageUp);
@@ -634,7 +559,7 @@ namespace WelveRex.Tests
         [Fact]
         public void DialogueRegionPlaysItsCutsceneOnce()
         {
-            Continue(PreparedSave("Area2", "SaveRoom2", "DroneGun", "Grapple", "GlitchTeleport", "DataGrenade", "AddressDisruptor1", "Note6", "HealthNode1"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sNewGameKeyPoints, equipped: false, "DroneGun", "Grapple", "GlitchTeleport", "DataGrenade", "AddressDisruptor1", "Note6", "HealthNode1"), SAVE_SLOT);
             HoldUntil(Keys.Left, () => TopState is THAreaTransition, "the area door");
             UntilPlayable();
             HoldUntil(Keys.Left, () => Trace.GetPosition().X < 1712, "the pit's edge");

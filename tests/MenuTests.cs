@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -24,35 +22,9 @@ namespace WelveRex.Tests
             return (THSettingsData)Game.GetSaveManager().LoadObject(typeof(THSettingsData), "Settings.xml");
         }
 
-        /// <summary>A private field of a screen, looked up on its class and the classes below it.</summary>
-        static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
-        /// <summary>
-        /// Picks a title row counted up from the bottom one: 0 Options, 1 Randomizer, 2 Speedrun.
-        /// Down goes to the bottom from any row, whatever continue stops the slots have.
-        /// </summary>
-        static void ChooseTitleRow(int up)
-        {
-            WaitFor<THTitleState>();
-            for (int i = 0; i < 8; ++i)
-                Press(Keys.Down);
-            for (int i = 0; i < up; ++i)
-                Press(Keys.Up);
-            Press(Keys.Space);
-        }
-
         static void OpenOptions()
         {
-            ChooseTitleRow(0);
+            Choose(WaitFor<THTitleState>(), "mOptionsText");
             WaitFor<THOptionsState>();
         }
 
@@ -219,7 +191,7 @@ namespace WelveRex.Tests
         [Fact]
         public void RandomizerMenuSetsDifficultyProgressionAndSeed()
         {
-            ChooseTitleRow(1);
+            Choose(WaitFor<THTitleState>(), "mRandomizerText");
             THRandomizerState randomizer = WaitFor<THRandomizerState>();
             Assert.False(Field<bool>(randomizer, "mKonamiEntered"));
             // Up wraps from the first stop to Options; counted from there: Progression Hard,
@@ -254,7 +226,7 @@ namespace WelveRex.Tests
         [Fact]
         public void RandomizerOptionsAreSavedOnCancel()
         {
-            ChooseTitleRow(1);
+            Choose(WaitFor<THTitleState>(), "mRandomizerText");
             WaitFor<THRandomizerState>();
             Press(Keys.Up, Keys.Space);
             WaitFor<RandomizerOptionsState>();
@@ -285,7 +257,7 @@ namespace WelveRex.Tests
             Press(Keys.Up, Keys.Up, Keys.Down, Keys.Down, Keys.Left, Keys.Right, Keys.Left, Keys.Right, Keys.Q, Keys.Space);
             Assert.True(Field<bool>(title, "mKonamiEntered"));
             Assert.Null(title.GetNextState());
-            ChooseTitleRow(1);
+            Choose(WaitFor<THTitleState>(), "mRandomizerText");
             Assert.True(Field<bool>(WaitFor<THRandomizerState>(), "mKonamiEntered"));
             BackToTitle();
         }
@@ -297,7 +269,7 @@ namespace WelveRex.Tests
         [Fact]
         public void SpeedrunMenuSetsDifficultyAndOpensLeaderboards()
         {
-            ChooseTitleRow(2);
+            Choose(WaitFor<THTitleState>(), "mSpeedrunText");
             WaitFor<THSpeedrunState>();
             // Up wraps from Go to Leaderboards; Hard is one further up.
             Press(Keys.Up, Keys.Up, Keys.Space);

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.WebSockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -35,7 +34,7 @@ namespace WelveRex.Tests
         /// <summary>A test that failed in play leaves through the same door.</summary>
         public void Dispose()
         {
-            sKeys.Clear();
+            ReleaseAllKeys();
             if (Game.mStateManager.GetStateCount() > 0 && Game.mStateManager.GetState(0) is THGameplayState)
                 LeaveToTitle();
             THSettingsData settings = Game.GetSettingsData();
@@ -49,100 +48,18 @@ namespace WelveRex.Tests
             settings.mOptInTracker = mSettings.mOptInTracker;
         }
 
-        /// <summary>MonoGame's list of keys held down, which GameHarness presses keys into.</summary>
-        static readonly List<Keys> sKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        static THGameplayState Gameplay => THGame.GetGameplay();
-        static THSaveData Save => Game.GetCurrentSave();
-        static THTrace Trace => Gameplay.GetTrace();
-        static THRoom Room => Gameplay.GetCurrentRoom();
-
         /// <summary>
-        /// A save in a save room, past the intro, the wake-up and Area1's message and dialogue
-        /// regions, holding the given items (added as a pickup adds them, without the pickup).
+        /// The key points a prepared save is past: the intro, the wake-up and Area1's message and
+        /// dialogue regions.
         /// </summary>
-        static THSaveData MakeSave(string area, string room, params string[] items)
-        {
-            THSaveData save = new THSaveData();
-            save.CopySaveData(Game.GetDefaultSave());
-            save.mSaveArea = area;
-            save.mSaveRoom = room;
-            save.Initialize();
-            save.AddKeyPoint("DIALOGUE_WakeUp");
-            save.AddKeyPoint("DIALOGUE_WhatIsThisPlace");
-            save.AddKeyPoint("MESSAGE_SaveHint");
-            save.AddKeyPoint("DIALOGUE_StrangeVoices");
-            foreach (string item in items)
-                save.AddItemToDictionary(Game.GetItemFactory().GetItemData(item).mItemRecord);
-            save.RebuildInventory();
-            // Equipped as a pickup equips them: the first weapon and the first tool held.
-            save.mCurrentWeapon = save.GetWeapons().Select(d => d.mItemRecord.mName).FirstOrDefault();
-            save.mCurrentTool = save.GetTools().Select(d => d.mItemRecord.mName).FirstOrDefault();
-            return save;
-        }
+        static readonly string[] sPassedKeyPoints = { "DIALOGUE_WakeUp", "DIALOGUE_WhatIsThisPlace", "MESSAGE_SaveHint", "DIALOGUE_StrangeVoices" };
+
+        static THRoom Room => Gameplay.GetCurrentRoom();
 
         /// <summary>The generator's item map for a seed, as GO makes it.</summary>
         static SerializableDictionary<string, string> Placement(string seed)
         {
             return new Generator(int.Parse(seed)).OutputDict;
-        }
-
-        /// <summary>
-        /// Writes the save to the third slot, passes through the options so the title reads the
-        /// slots again, continues the slot and waits until Trace has hatched and takes input.
-        /// </summary>
-        static void Continue(THSaveData save)
-        {
-            Game.GetSaveManager().SaveGame(save, SLOT);
-            Choose(WaitFor<THTitleState>(), "mOptionsText");
-            WaitFor<THOptionsState>();
-            Press(Keys.Q);
-            THTitleState title = WaitFor<THTitleState>();
-            // Slot 3's row is above the speedrun row; its continue is right of its new game.
-            Choose(title, "mSpeedrunText", false);
-            Press(Keys.Up, Keys.Right);
-            Choose(title, Field<THTextBlock[]>(title, "mContinueTexts")[SLOT]);
-            WaitFor<THGameplayState>(600);
-            Assert.Equal(SLOT, Game.GetCurrentSaveIndex());
-            WaitForControl();
-        }
-
-        /// <summary>
-        /// Moves a menu's cursor down to the stop held in the named field (or the given stop) and,
-        /// unless told not to, presses Space on it.
-        /// </summary>
-        static void Choose(THGameState menu, string stopField, bool press = true)
-        {
-            Choose(menu, Field<object>(menu, stopField), press);
-        }
-
-        static void Choose(THGameState menu, object stop, bool press = true)
-        {
-            THCursorGroup cursor = Field<THCursorGroup>(menu, "mCursorGroup");
-            for (int i = 0; i < 12 && cursor.GetCurrentStop() != stop; ++i)
-                Press(Keys.Down);
-            Assert.Same(stop, cursor.GetCurrentStop());
-            if (press)
-                Press(Keys.Space);
-        }
-
-        /// <summary>Steps until Trace has hatched, stands idle and takes input.</summary>
-        static void WaitForControl()
-        {
-            Until(() => TopState is THGameplayState && Trace.mCurrentState is THTraceIdleState && !Trace.GetInputPaused(), 900, "Trace to take input");
-        }
-
-        /// <summary>Steps frames until done holds, or fails naming what it waited for.</summary>
-        static void Until(Func<bool> done, int maxFrames, string what)
-        {
-            for (int i = 0; i < maxFrames; ++i)
-            {
-                if (done())
-                    return;
-                Frames(1);
-            }
-            string where = THGame.mPrimaryState is THGameplayState ? "; Trace at " + Trace.GetPosition() + " in " + Room.GetName() : "";
-            throw new Xunit.Sdk.XunitException("Waited for " + what + "; on top is " + Describe(TopState) + where);
         }
 
         /// <summary>Steps until the top state is a T, pressing Space through cutscenes and messages on the way.</summary>
@@ -164,26 +81,7 @@ namespace WelveRex.Tests
                 else
                     Frames(6);
             }
-            Until(done, 0, what);
-        }
-
-        static string Describe(THGameState state)
-        {
-            return state is THCutsceneState cutscene ? "cutscene " + Field<THCutsceneData>(cutscene, "mCutsceneData").mName : state.GetType().Name;
-        }
-
-        /// <summary>Runs the action with the key held down.</summary>
-        static void Holding(Keys key, Action action)
-        {
-            sKeys.Add(key);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                sKeys.Remove(key);
-            }
+            Until(done, what, 0);
         }
 
         /// <summary>Holds a direction until Trace's x passes x (or the frames run out).</summary>
@@ -191,7 +89,7 @@ namespace WelveRex.Tests
         {
             Keys key = x > Trace.GetPosition().X ? Keys.Right : Keys.Left;
             Func<bool> there = key == Keys.Right ? () => Trace.GetPosition().X >= x : () => Trace.GetPosition().X <= x;
-            Holding(key, () => Until(there, maxFrames, "Trace to reach x " + x));
+            Holding(key, () => Until(there, "Trace to reach x " + x, maxFrames));
             Frames(2);
         }
 
@@ -199,19 +97,7 @@ namespace WelveRex.Tests
         static void ToLab()
         {
             WalkTo(1040);
-            Until(() => TopState is THGameplayState && Room.GetName() == "Lab", 300, "the Lab");
-        }
-
-        /// <summary>
-        /// Gameplay ends the way the ending does: ScheduleShutdown with the title as next state.
-        /// The pause menu offers no way back to the title.
-        /// </summary>
-        static void LeaveToTitle()
-        {
-            Game.mUIStateManager.RemoveAll();
-            Gameplay.ScheduleShutdown(new THTitleState(THGame.mGraphics.GetDeviceManager(), Game.mContent, true));
-            Game.SetGameplayPaused(false);
-            WaitFor<THTitleState>();
+            Until(() => TopState is THGameplayState && Room.GetName() == "Lab", "the Lab", 300);
         }
 
         /// <summary>The sorted names of creatures or items.</summary>
@@ -230,18 +116,6 @@ namespace WelveRex.Tests
             return projectiles;
         }
 
-        /// <summary>A private field of a game object, looked up on its class and its base classes.</summary>
-        static T Field<T>(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (field != null)
-                    return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
-
         /// <summary>The current room's trigger region made from the named map object.</summary>
         static THTriggerRegion Region(string name)
         {
@@ -257,7 +131,7 @@ namespace WelveRex.Tests
                 Hold(Keys.F, 2);
                 Frames(10);
                 return boss.GetHitPoints() <= 0;
-            }, 120, "the boss to die");
+            }, "the boss to die", 120);
         }
 
         /// <summary>
@@ -270,7 +144,7 @@ namespace WelveRex.Tests
         [Fact]
         public void EachAreaLoadsAndItsMapObjectsLandInTheirRooms()
         {
-            Continue(MakeSave("Area2", "SaveRoom2", "Drill"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sPassedKeyPoints, equipped: true, "Drill"), SLOT);
             Assert.Equal(Room.GetSaveStation().GetWorldCollisionBounds().CreateBoundingRect().GetBottomCenter(), Trace.GetPosition());
             Game.SetGameplayPaused(true);
             var expected = new Dictionary<string, (string[] creatures, string[] items, bool station)>
@@ -347,9 +221,9 @@ namespace WelveRex.Tests
         [Fact]
         public void TheDrillBreaksTheDamageableWallAndTheGunKillsACreature()
         {
-            Continue(MakeSave("Area1", "SaveRoom1", "DataDisruptor", "Drill"));
+            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "Drill"), SLOT);
             WalkTo(1000);
-            Until(() => TopState is THGameplayState && Room.GetName() == "Room1", 300, "Room1");
+            Until(() => TopState is THGameplayState && Room.GetName() == "Room1", "Room1", 300);
             THTileMap map = Room.GetTileMap();
             int tile = map.GetTileIndex(84, 14);
             Hold(Keys.Right, 300);
@@ -368,7 +242,7 @@ namespace WelveRex.Tests
                 Hold(Keys.F, 2);
                 Frames(10);
                 return !Room.ContainsCreature(streeg);
-            }, 60, "the Streeg to die");
+            }, "the Streeg to die", 60);
             Assert.True(streeg.GetHitPoints() <= 0);
             Assert.Contains(Field<List<THGameObject>>(Room, "mConsumables"), c => c is THHealthDrop);
             LeaveToTitle();
@@ -381,7 +255,7 @@ namespace WelveRex.Tests
         [Fact]
         public void TheAddressDisruptorFlipsTheGlitchWall()
         {
-            Continue(MakeSave("Area2", "SaveRoom2", "AddressDisruptor1", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sPassedKeyPoints, equipped: true, "AddressDisruptor1", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4"), SLOT);
             ToLab();
             THTileMap map = Room.GetTileMap();
             int[] wall = Enumerable.Range(1, 15).Select(y => map.GetTileIndex(70, y)).ToArray();
@@ -389,7 +263,7 @@ namespace WelveRex.Tests
             Assert.All(wall, t => Assert.False(map.GetPassable(t)));
             Assert.True(Trace.GetPosition().X < 1120);
 
-            Holding(Keys.R, () => Until(() => map.GetPassable(wall[13]), 60, "the glitch wall to flip"));
+            Holding(Keys.R, () => Until(() => map.GetPassable(wall[13]), "the glitch wall to flip", 60));
             Assert.All(wall, t => Assert.True(map.GetPassable(t) && map.GetHidden(t)));
             WalkTo(1140, 120);
             LeaveToTitle();
@@ -405,7 +279,7 @@ namespace WelveRex.Tests
         [Fact]
         public void TheGrappleGlitchBombWallTeleportAndDroneWorkInTheLab()
         {
-            Continue(MakeSave("Area2", "SaveRoom2", "Grapple", "DroneGun", "GlitchTeleport", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4", "HealthNodeFragment5", "HealthNodeFragment7"));
+            Continue(PreparedSave("Area2", "SaveRoom2", sPassedKeyPoints, equipped: true, "Grapple", "DroneGun", "GlitchTeleport", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4", "HealthNodeFragment5", "HealthNodeFragment7"), SLOT);
             ToLab();
             THGrapple grapple = (THGrapple)Gameplay.GetWeaponFactory().GetWeapon("Grapple");
             float highest = Trace.GetPosition().Y;
@@ -413,7 +287,7 @@ namespace WelveRex.Tests
             {
                 Hold(Keys.Space, 8);
                 Hold(Keys.Q, 3);
-                Until(() => grapple.GetLatchTile() >= 0, 60, "the grapple to latch");
+                Until(() => grapple.GetLatchTile() >= 0, "the grapple to latch", 60);
                 for (int i = 0; i < 30; ++i)
                 {
                     Frames(1);
@@ -424,7 +298,7 @@ namespace WelveRex.Tests
             Assert.IsType<THTraceGrappleSwingState>(Trace.mCurrentState);
             Assert.True(highest < 200, "Trace swings up to y " + highest);
             Hold(Keys.Space, 3);
-            Until(() => Trace.mCurrentState is THTraceIdleState, 200, "Trace to land");
+            Until(() => Trace.mCurrentState is THTraceIdleState, "Trace to land", 200);
 
             THTileMap map = Room.GetTileMap();
             int glitchTile = map.GetTileIndex(70, 14);
@@ -442,10 +316,10 @@ namespace WelveRex.Tests
             Press(Keys.Right);
             Hold(Keys.Right, 80);
             Assert.True(Trace.GetPosition().X > 1232);
-            Until(() => Trace.mCurrentState is THTraceIdleState, 60, "Trace to stand");
+            Until(() => Trace.mCurrentState is THTraceIdleState, "Trace to stand", 60);
 
             Press(Keys.S);
-            Until(() => Gameplay.GetHero() is THDrone && Gameplay.GetDrone().mCurrentState is THDroneIdleState, 200, "the drone to land");
+            Until(() => Gameplay.GetHero() is THDrone && Gameplay.GetDrone().mCurrentState is THDroneIdleState, "the drone to land", 200);
             Hold(Keys.Right, 120);
             Assert.True(Gameplay.GetDrone().GetPosition().X > 1360);
             Assert.True(Trace.GetPosition().X < 1328);
@@ -462,10 +336,10 @@ namespace WelveRex.Tests
         [Fact]
         public void TheBossFightLeadsToTheEndingCreditsAndFinalScore()
         {
-            Continue(MakeSave("Area1", "SaveRoom1", "DataDisruptor", "DroneGun"));
+            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "DroneGun"), SLOT);
             Game.GetSettingsData().mLastEffectiveTimeFrames = 5 * 60 * 60 * 60;
             WalkTo(500);
-            Until(() => TopState is THGameplayState && Room.GetName() == "BossRoom", 600, "the boss room");
+            Until(() => TopState is THGameplayState && Room.GetName() == "BossRoom", "the boss room", 600);
             THCutsceneState reveal = Reach<THCutsceneState>(120);
             Assert.True(Save.IsCompleted("DIALOGUE_DeformedTraceReveal"));
             Reach<THGameplayState>(300);
@@ -526,10 +400,10 @@ namespace WelveRex.Tests
             Reach<THGameplayState>(600);
             Assert.True(Save.IsAcquired("DataDisruptor"));
             WalkTo(500);
-            Until(() => TopState is THGameplayState && Room.GetName() == "BossRoom" && Save.IsCompleted("DIALOGUE_DeformedTraceReveal_COMPLETED"), 600, "the boss fight");
+            Until(() => TopState is THGameplayState && Room.GetName() == "BossRoom" && Save.IsCompleted("DIALOGUE_DeformedTraceReveal_COMPLETED"), "the boss fight", 600);
             Assert.Empty(Save.mSpeedrunCheckpoints);
             KillBoss();
-            Until(() => Save.IsCompleted("DIALOGUE_DeformedTraceDefeat_COMPLETED"), 200, "the boss's death");
+            Until(() => Save.IsCompleted("DIALOGUE_DeformedTraceDefeat_COMPLETED"), "the boss's death", 200);
             THSpeedrunCheckpoint split = Assert.Single(Save.mSpeedrunCheckpoints);
             Assert.Equal(Game.GetText().GetText("NAME_DeformedTrace"), split.mName);
             Assert.InRange(split.mFrames, (long)start, (long)Save.mEffectiveFrames);
@@ -578,7 +452,7 @@ namespace WelveRex.Tests
         [Fact]
         public void RandomizerContinuePlaysTheSavedRunToTheRandomizerFinalScore()
         {
-            THSaveData run = MakeSave("Area1", "SaveRoom1");
+            THSaveData run = PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true);
             run.mIsRandomizer = true;
             run.mRandomizerSeed = "7654321";
             run.mItemRandom = Placement("7654321");
@@ -614,7 +488,7 @@ namespace WelveRex.Tests
         [Fact]
         public void TheTrackerSendsASnapshotWhenTracesHitPointsChange()
         {
-            Continue(MakeSave("Area1", "SaveRoom1"));
+            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true), SLOT);
             Game.GetSettingsData().mOptInTracker = true;
             Frames(1);
             Assert.NotNull(Game.mTracker);
@@ -670,7 +544,7 @@ namespace WelveRex.Tests
         [Fact]
         public void TheDemoEndStateLeadsToTheFinalScoreAndTheItemEnding()
         {
-            Continue(MakeSave("Area1", "SaveRoom1"));
+            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true), SLOT);
             THGameStateFactory factory = Game.GetGameStateFactory();
             Assert.Null(factory.CreateGameState(Game.mContent, "NoSuchState"));
             foreach (THItemData item in Game.GetItemFactory().mItemData.Values.Where(d => !d.mItemRecord.mExcludedFromCount))
