@@ -564,5 +564,156 @@ namespace WelveRex.Tests
             Reach<THTitleState>(600);
             Assert.True(Save.IsCompleted("DIALOGUE_EndingAlt1_COMPLETED"));
         }
+
+        /// <summary>
+        /// An Area2 seed whose secret world entrance in the Lab (SelectEntrance, then the wall
+        /// type) is the flickering wall that the address disruptor opens; seed 1 gives the
+        /// passable wall.
+        /// </summary>
+        const int FLICKERING_ENTRANCE_SEED = 1234567890;
+
+        /// <summary>
+        /// What the area's seed lays out: its glitch groups (a flickering entrance among them) and
+        /// each secret area's rooms, doors, items and exit door.
+        /// </summary>
+        static string Layout(THAreaMap area)
+        {
+            IEnumerable<THMapObject> objects = area.GetTileMap().GetObjectGroup("Glitches").GetObjects();
+            foreach (THSecretArea secret in area.GetSecretAreas())
+                foreach (string group in new[] { "Rooms", "Doors", "Objects", "SecretWorlds" })
+                    objects = objects.Concat(secret.GetTileMap().GetObjectGroup(group).GetObjects());
+            return string.Join(" ", objects.Select(o => o.mName + "@" + o.mObjectData.mXPixels + "," + o.mObjectData.mYPixels + "," + o.mObjectData.mWidthPixels + "," + o.mObjectData.mHeightPixels));
+        }
+
+        /// <summary>
+        /// Area2's layout built again from the save's seed. Its tile set render target is disposed
+        /// here: left to the finalizer, it would wait on the game's thread while LoadRoom waits
+        /// for finalizers.
+        /// </summary>
+        static string RebuiltLayout()
+        {
+            THAreaMap area = new THAreaMap(Game.mContent.ServiceProvider, "Content/Areas/Area2.xml");
+            string layout = Layout(area);
+            area.GetTileSetTexture().Dispose();
+            return layout;
+        }
+
+        /// <summary>Holds a direction until Trace picks up an item, then presses Space until he takes input again.</summary>
+        static void PickUp(Keys direction)
+        {
+            Holding(direction, () => Until(() => TopState is THAcquireItemState, "an item pickup", 900));
+            Until(() =>
+            {
+                if (!(TopState is THGameplayState))
+                    Press(Keys.Space);
+                return TopState is THGameplayState && !Trace.GetInputPaused();
+            }, "the item's message and dialogue to close", 100);
+        }
+
+        /// <summary>
+        /// A new save's secret world (GenerateNewSave gives Area2 one) is built into the Lab from
+        /// the save's Area2 seed, here a flickering wall in the pocket behind the one-tile wall.
+        /// The address disruptor (R) opens it; walking in plays the CRT transition into the secret
+        /// area's first room and, the first time, its dialogue. The generated rooms hold the world's
+        /// primary and secondary items; right through them Trace picks up the nearer one, the
+        /// secondary, and left through the exit door he comes out in the Lab beside the entrance,
+        /// with no dialogue. The same seed rebuilds
+        /// the same layout; another seed builds another.
+        /// </summary>
+        [Fact]
+        public void TheLabsSecretWorldOpensAndHoldsItsItems()
+        {
+            THSaveData save = PreparedSave("Area2", "SaveRoom2", sPassedKeyPoints, equipped: true, "AddressDisruptor1", "GlitchTeleport", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4", "HealthNodeFragment5");
+            Game.GetSecretWorldManager().GenerateNewSave(save);
+            THSecretWorldSaveData world = Assert.Single(save.mSecretWorldSaveData);
+            Assert.Equal("Area2Secret1", world.mSecretWorldName);
+            Assert.Contains(world.mPrimaryItem, new[] { "FatBeam", "WebSlicer", "HeatSeeker" });
+            save.GetAreaSaveData("Area2").mSeed = FLICKERING_ENTRANCE_SEED;
+            Continue(save, SLOT);
+            string layout = Layout(Gameplay.GetCurrentArea());
+            ToLab();
+            THTileMap map = Room.GetTileMap();
+            int glitchTile = map.GetTileIndex(70, 14);
+            Hold(Keys.Right, 120);
+            Holding(Keys.R, () => Until(() => map.GetPassable(glitchTile), "the glitch wall to flip", 60));
+            WalkTo(1190);
+            Hold(Keys.Right, 30);
+            Frames(5);
+            Press(Keys.Right);
+            Hold(Keys.Right, 80);
+            Assert.True(Trace.GetPosition().X > 1232);
+
+            THSecretWorldEntrance entrance = Assert.Single(Room.GetSecretWorldEntranceList());
+            int entranceTile = map.GetTileIndex(82, 14);
+            Hold(Keys.Right, 60);
+            Assert.False(map.GetPassable(entranceTile));
+            Assert.IsType<THGameplayState>(TopState);
+            Holding(Keys.R, () => Until(() => map.GetPassable(entranceTile), "the entrance to flip", 120));
+            Holding(Keys.Right, () => Until(() => TopState is THSecretWorldTransition, "the secret world transition", 120));
+            Until(() => Field<float>(THGame.mGraphics, "mCRTEffectStrength") > 5, "the CRT glitch", 10);
+            Until(() => TopState is THCutsceneState, "the first secret world dialogue", 60);
+            Assert.Equal("DIALOGUE_FirstSecretWorld", Field<THCutsceneData>(TopState, "mCutsceneData").mName);
+            THSecretArea secretArea = Gameplay.GetCurrentSecretArea();
+            Assert.Equal("Area2Secret1", secretArea.GetName());
+            Assert.Same(secretArea, Room.GetAreaMap());
+            Assert.Equal("Area2Secret1Room0", Room.GetName());
+            Assert.Equal(THSecretWorldTransition.SECRET_WORLD_CRT_EFFECT_STRENGTH, Field<float>(THGame.mGraphics, "mCRTEffectStrength"));
+            Reach<THGameplayState>(300);
+            Assert.True(Save.IsCompleted("DIALOGUE_FirstSecretWorld_COMPLETED"));
+
+            List<THMapObject> items = secretArea.GetTileMap().GetObjectGroup("Objects").GetObjects().Where(o => o.mType == THMapObjectType.Item).ToList();
+            Assert.Equal(new[] { world.mPrimaryItem, world.mSecondaryItem }.OrderBy(n => n), items.Select(o => o.mName).OrderBy(n => n));
+            PickUp(Keys.Right);
+            Assert.Same(secretArea, Room.GetAreaMap());
+            Assert.Contains(Room.GetMapObjects(), o => o.mName == world.mSecondaryItem && o.mType == THMapObjectType.Item);
+            Assert.True(Save.IsAcquired(world.mSecondaryItem));
+
+            Holding(Keys.Left, () => Until(() => TopState is THSecretWorldTransition, "the way out", 1500));
+            Assert.Equal("Area2Secret1Room0", Room.GetName());
+            Until(() => TopState is THGameplayState && !Trace.GetPaused(), "the Lab", 60);
+            Frames(30);
+            Assert.IsType<THGameplayState>(TopState);
+            Assert.False(Gameplay.GetSecretAreaActive());
+            Assert.Equal("Lab", Room.GetName());
+            Assert.Equal(0, Field<float>(THGame.mGraphics, "mCRTEffectStrength"));
+            Assert.InRange(Trace.GetPosition().X, 1232, entrance.GetDoorBounds().CreateBoundingRect().Left);
+
+            Game.SetGameplayPaused(true);
+            Assert.Equal(layout, RebuiltLayout());
+            Save.GetAreaSaveData("Area2").mSeed = 1;
+            Assert.NotEqual(layout, RebuiltLayout());
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// The checkpoint region at the left of Area2's save room: walking through it makes the
+        /// room the save's respawn point (area, room and the room's centre), in memory only: the
+        /// slot's file is not written.
+        /// </summary>
+        [Fact]
+        public void TheCheckpointRegionMakesItsRoomTheRespawnPointWithoutSaving()
+        {
+            Continue(PreparedSave("Area2", "SaveRoom2", sPassedKeyPoints, equipped: true, "DroneGun", "Grapple", "GlitchTeleport"), SLOT);
+            string file = System.IO.Path.Combine(SaveHome, "WelveRex", "Saves", "Save" + SLOT + ".sav");
+            DateTime written = System.IO.File.GetLastWriteTimeUtc(file);
+            // As if Trace had last saved at Area1's station.
+            Save.mSaveArea = "Area1";
+            Save.mSaveRoom = "SaveRoom1";
+            Save.mSaveRoomPos = new Microsoft.Xna.Framework.Vector2(720, 136);
+            THTriggerRegion checkpoint = Region("CheckPoint");
+            Assert.True(checkpoint.ShouldTrigger());
+            Frames(30);
+            Assert.Equal("Area1", Save.mSaveArea);
+
+            WalkTo(560);
+            Assert.False(checkpoint.ShouldTrigger());
+            Assert.Equal("Area2", Save.mSaveArea);
+            Assert.Equal("SaveRoom2", Save.mSaveRoom);
+            // SaveRoom2 spans x 512-992 and y 0-272.
+            Assert.Equal(new Microsoft.Xna.Framework.Vector2(752, 136), Save.mSaveRoomPos);
+            Assert.IsType<THGameplayState>(TopState);
+            Assert.Equal(written, System.IO.File.GetLastWriteTimeUtc(file));
+            LeaveToTitle();
+        }
     }
 }
