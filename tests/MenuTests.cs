@@ -41,6 +41,26 @@ namespace WelveRex.Tests
             return text.GetText(key);
         }
 
+        /// <summary>
+        /// Alt+Enter toggles full screen in the settings and on the device, and back; on that
+        /// frame the title takes no Enter.
+        /// </summary>
+        [Fact]
+        public void AltEnterTogglesFullScreen()
+        {
+            WaitFor<THTitleState>();
+            Hold(2, Keys.LeftAlt, Keys.Enter);
+            Frames(4);
+            Assert.True(Settings.mFullscreen);
+            Assert.True(THGame.mGraphics.GetDeviceManager().IsFullScreen);
+            Assert.IsType<THTitleState>(TopState);
+            Hold(2, Keys.LeftAlt, Keys.Enter);
+            Frames(4);
+            Assert.False(Settings.mFullscreen);
+            Assert.False(THGame.mGraphics.GetDeviceManager().IsFullScreen);
+            Assert.IsType<THTitleState>(TopState);
+        }
+
         [Fact]
         public void VideoOptionsApplyTheWindowScaleAndSaveIt()
         {
