@@ -28,7 +28,7 @@ namespace WelveRex.Tests
         /// <summary>
         /// Left from the station, up the step and through the door: in the boss room the player's
         /// keys fly MantaBoss while Trace, driven by the boss's input override, shoots it down
-        /// (the player presses nothing). Its death runs the dream, pressing Space through the
+        /// (here no key is pressed). Its death runs the dream, pressing Space through the
         /// cutscenes, to Trace waking at Ophelia's station with the input back in the player's hands.
         /// </summary>
         [Fact]

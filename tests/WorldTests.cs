@@ -17,11 +17,10 @@ namespace WelveRex.Tests
 {
     /// <summary>
     /// The world jobs in play: areas and rooms as the game loads them, weapons, tools, the boss,
-    /// the ending, randomizer and speedrun runs, the tracker and the demo end. A test starts on
-    /// the title, either from a save written through the game's save manager to the third slot
-    /// and continued there, or from the speedrun or randomizer menu, and ends on the title.
-    /// THDreamState is not tested: only MantaBoss's death starts it, and the world has no
-    /// MantaBoss.
+    /// the ending, randomizer and speedrun runs, the tracker, the demo end, the secret world and
+    /// the checkpoint. A test starts on the title, either from a save written through the game's
+    /// save manager to the third slot and continued there, or from the speedrun or randomizer
+    /// menu, and ends on the title. The dream is in DreamTests.
     /// </summary>
     public class WorldTests : IDisposable
     {
