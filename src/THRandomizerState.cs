@@ -500,9 +500,32 @@ namespace WelveRex
                             // "4294967296" gives 0.
                             RandGen = new Generator((int)(uint)UInt64.Parse(mCurrentSeed));
 
-                            // Overwrites slot 4, the continue slot, with the default save, then
-                            // writes the settings. One result check follows both writes.
-                            THGame.mGame.GetSaveManager().SaveGame(THGame.mGame.GetDefaultSave(), 4);
+                            // The new run starts from a copy of the default save, not from the
+                            // slot-4 save.
+                            THSaveData saveGame = new THSaveData();
+                            saveGame.CopySaveData(THGame.mGame.GetDefaultSave());
+                            saveGame.mIsSpeedRun = true;
+                            saveGame.mIsRandomizer = true;
+                            saveGame.mItemRandom = RandGen.OutputDict;
+                            // The settings seed may lack the zero padding in mCurrentSeed.
+                            // Both parse to the same number, so the stored seed and the
+                            // generator match.
+                            saveGame.mRandomizerSeed = THGame.mGame.GetSettingsData().mRandomizerSeed;
+                            saveGame.mDifficulty = THGame.mGame.GetSettingsData().mSpeedRunDifficulty;
+                            saveGame.mRandomizerDifficulty = THGame.mGame.GetSettingsData().mRandomizerDifficulty;
+                            // The run fields are all set before Initialize and
+                            // RestoreHitPoints are called on the save.
+                            saveGame.Initialize();
+                            saveGame.RestoreHitPoints();
+                            if (mKonamiEntered)
+                            {
+                                THItemData data = THGame.mGame.GetItemFactory().GetItemData("PasswordTool");
+                                saveGame.AddItemToDictionary(data.mItemRecord);
+                            }
+
+                            // Writes the run's save to slot 4, the continue slot, then the
+                            // settings. One result check follows both writes.
+                            THGame.mGame.GetSaveManager().SaveGame(saveGame, 4);
                             THGame.mGame.GetSaveManager().SaveObject(THGame.mGame.GetSettingsData(), "Settings.xml");
                             bool saveOk = true;
                             if (THSaveManager.GetSaveResult() != THSaveResult.Ok)
@@ -519,23 +542,6 @@ namespace WelveRex
                             if (saveOk)
                             {
                                 THGame.mGame.mAudio.mGenericConfirmSound.Play();
-                                // The new run starts from a copy of the default save, not from the
-                                // slot-4 save.
-                                THSaveData saveGame = new THSaveData();
-                                saveGame.CopySaveData(THGame.mGame.GetDefaultSave());
-                                saveGame.mIsSpeedRun = true;
-                                saveGame.mIsRandomizer = true;
-                                saveGame.mItemRandom = RandGen.OutputDict;
-                                // The settings seed may lack the zero padding in mCurrentSeed.
-                                // Both parse to the same number, so the stored seed and the
-                                // generator match.
-                                saveGame.mRandomizerSeed = THGame.mGame.GetSettingsData().mRandomizerSeed;
-                                saveGame.mDifficulty = THGame.mGame.GetSettingsData().mSpeedRunDifficulty;
-                                saveGame.mRandomizerDifficulty = THGame.mGame.GetSettingsData().mRandomizerDifficulty;
-                                // The run fields are all set before Initialize and
-                                // RestoreHitPoints are called on the save.
-                                saveGame.Initialize();
-                                saveGame.RestoreHitPoints();
 
                                 // The tracker is reset before it starts on the new save, and only
                                 // when the player opted in.
@@ -543,13 +549,6 @@ namespace WelveRex
                                 {
                                     THGame.mGame.mTracker.Reset();
                                     THGame.mGame.mTracker.Start(saveGame);
-                                }
-
-                                // The item is added after the tracker has started on this save.
-                                if (mKonamiEntered)
-                                {
-                                    THItemData data = THGame.mGame.GetItemFactory().GetItemData("PasswordTool");
-                                    saveGame.AddItemToDictionary(data.mItemRecord);
                                 }
 
                                 THGame.mGame.SetCurrentSave(saveGame);

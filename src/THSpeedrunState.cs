@@ -236,19 +236,19 @@ namespace WelveRex
                     {
                         if (mCursorGroup.GetCurrentStop() == mGoText)
                         {
-                            // The speedrun slot is overwritten with the default save, and the run
-                            // starts from a copy of it.
-                            THGame.mGame.GetSaveManager().SaveGame(THGame.mGame.GetDefaultSave(), THSaveManager.SPEEDRUN_SAVE);
+                            // The run starts from a copy of the default save, written to the
+                            // speedrun slot so that Continue resumes it.
+                            THSaveData saveGame = new THSaveData();
+                            saveGame.CopySaveData(THGame.mGame.GetDefaultSave());
+                            THGame.mGame.GetSecretWorldManager().GenerateNewSave(saveGame);
+                            saveGame.mIsSpeedRun = true;
+                            saveGame.mDifficulty = THGame.mGame.GetSettingsData().mSpeedRunDifficulty;
+                            saveGame.Initialize();
+                            saveGame.RestoreHitPoints();
+                            THGame.mGame.GetSaveManager().SaveGame(saveGame, THSaveManager.SPEEDRUN_SAVE);
                             if (SaveSettings())
                             {
                                 THGame.mGame.mAudio.mGenericConfirmSound.Play();
-                                THSaveData saveGame = new THSaveData();
-                                saveGame.CopySaveData(THGame.mGame.GetDefaultSave());
-                                THGame.mGame.GetSecretWorldManager().GenerateNewSave(saveGame);
-                                saveGame.mIsSpeedRun = true;
-                                saveGame.mDifficulty = THGame.mGame.GetSettingsData().mSpeedRunDifficulty;
-                                saveGame.Initialize();
-                                saveGame.RestoreHitPoints();
                                 THGame.mGame.SetCurrentSave(saveGame);
                                 THGame.mGame.SetCurrentSaveIndex(THSaveManager.SPEEDRUN_SAVE);
 

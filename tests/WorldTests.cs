@@ -444,28 +444,31 @@ namespace WelveRex.Tests
         }
 
         /// <summary>
-        /// Continue on the randomizer menu plays the run in the randomizer slot with its item map:
-        /// Trace picks up the slot's randomized item on the way to the beaten boss's room, and the
-        /// ending leads to the randomizer's final score, which records the seed and time.
+        /// Continue on the randomizer menu resumes the run that GO wrote to the randomizer slot,
+        /// with its seed and item map, though Trace left it without saving at a station. Trace
+        /// picks up the slot's randomized item on the way to the boss's room (beaten here), and
+        /// the ending leads to the randomizer's final score, which records the seed and time.
         /// </summary>
         [Fact]
         public void RandomizerContinuePlaysTheSavedRunToTheRandomizerFinalScore()
         {
-            THSaveData run = PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true);
-            run.mIsRandomizer = true;
-            run.mRandomizerSeed = "7654321";
-            run.mItemRandom = Placement("7654321");
-            foreach (string key in new[] { "DeformedTrace", "DIALOGUE_DeformedTraceDefeat", "DIALOGUE_DeformedTraceDefeat_COMPLETED", "DIALOGUE_TraceKilledByElsenova" })
-                run.AddKeyPoint(key);
-            Game.GetSaveManager().SaveGame(run, THSaveManager.RANDOMIZER_SAVE);
+            Game.GetSettingsData().mRandomizerSeed = "7654321";
+            Choose(WaitFor<THTitleState>(), "mRandomizerText");
+            Choose(WaitFor<THRandomizerState>(), "mGoText");
+            WaitFor<THGameplayState>(600);
+            WaitForControl();
+            LeaveToTitle();
             Choose(WaitFor<THTitleState>(), "mRandomizerText");
             Choose(WaitFor<THRandomizerState>(), "mContinueText");
             WaitFor<THGameplayState>(600);
             WaitForControl();
             Assert.Equal(THSaveManager.RANDOMIZER_SAVE, Game.GetCurrentSaveIndex());
             Assert.True(Save.mIsRandomizer && Save.mIsSpeedRun);
-            Assert.Equal(run.mItemRandom, Save.mItemRandom);
-            string found = run.mItemRandom["DataDisruptor"];
+            Assert.Equal("7654321", Save.mRandomizerSeed);
+            Assert.Equal(Placement("7654321"), Save.mItemRandom);
+            foreach (string key in new[] { "DeformedTrace", "DIALOGUE_DeformedTraceDefeat", "DIALOGUE_DeformedTraceDefeat_COMPLETED", "DIALOGUE_TraceKilledByElsenova" })
+                Save.AddKeyPoint(key);
+            string found = Save.mItemRandom["DataDisruptor"];
             Assert.False(Save.IsAcquired(found));
 
             Holding(Keys.Left, () => Reach<THEndingState>(1500));
