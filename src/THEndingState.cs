@@ -83,13 +83,13 @@ namespace WelveRex
              
               // SPEEDRUN TRACKING
 
+              settingData.mLastEffectiveTimeFrames = saveData.mEffectiveFrames;
               if (saveData.mIsSpeedRun && !saveData.mIsRandomizer)
               {
                 if (!THGame.mGame.GetTrophyManager().IsUnlocked(THTrophies.Speedrunner))
                 {
                   THGame.mGame.GetTrophyManager().Unlock(THTrophies.Speedrunner);
                 }
-                settingData.mLastEffectiveTimeFrames = saveData.mEffectiveFrames;
               }
               if (saveData.mIsSpeedRun && !saveData.mIsRandomizer)
               {

@@ -58,7 +58,9 @@ namespace WelveRex
 					if (trace != null)
 					{
 						mIsFiring = trace.mInput.ActionDown(THInputActions.Fire);
-						if (mIsFiring)
+						// The press itself is fired by the hero (mFiredWeaponThisFrame); holding
+						// Fire fires again each time the cooldown allows.
+						if (mIsFiring && !trace.mFiredWeaponThisFrame)
 						{
 							trace.FireWeapon();
 						}

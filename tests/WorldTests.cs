@@ -12,6 +12,7 @@ using WelveRex.Source.Engine;
 using Xunit;
 using static WelveRex.Tests.GameHarness;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace WelveRex.Tests
 {
@@ -215,14 +216,28 @@ namespace WelveRex.Tests
         /// <summary>
         /// In Area1's Room1 the drill (D, held against the damageable wall) breaks the wall tile
         /// at its height, which becomes passable; then the gun (F, aimed back left) fires
-        /// projectiles that wear the circling Streeg down until it dies and drops health.
+        /// projectiles that wear the circling Streeg down until it dies and drops health. First,
+        /// on the way in, the heat seeker (key 1, and key 1 again back to the gun) fires one
+        /// missile a press, which, shot left, turns toward a creature on the right.
         /// </summary>
         [Fact]
         public void TheDrillBreaksTheDamageableWallAndTheGunKillsACreature()
         {
-            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "Drill"), SLOT);
+            THSaveData save = PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "Drill", "HeatSeeker");
+            save.SetWeaponQuickSelect(0, "HeatSeeker");
+            Continue(save, SLOT);
             WalkTo(1000);
             Until(() => TopState is THGameplayState && Room.GetName() == "Room1", "Room1", 300);
+            WalkTo(1100);
+            Press(Keys.Left, Keys.D1);
+            Hold(Keys.F, 2);
+            THProjectile missile = Assert.Single(Projectiles(), p => p is THHeatSeekerProjectile);
+            Vector2 launch = missile.mVelocity;
+            Frames(10);
+            Assert.True(launch.X < 0 && Vector2.Dot(Vector2.Normalize(launch), Vector2.Normalize(missile.mVelocity)) < 0.9f, "the missile turns toward a creature: " + launch + " to " + missile.mVelocity);
+            Press(Keys.D1);
+            Assert.Equal("DataDisruptor", Trace.GetCurrentWeapon().mWeaponData.mName);
+
             THTileMap map = Room.GetTileMap();
             int tile = map.GetTileIndex(84, 14);
             Hold(Keys.Right, 300);
@@ -244,6 +259,30 @@ namespace WelveRex.Tests
             }, "the Streeg to die", 60);
             Assert.True(streeg.GetHitPoints() <= 0);
             Assert.Contains(Field<List<THGameObject>>(Room, "mConsumables"), c => c is THHealthDrop);
+
+            LeaveToTitle();
+        }
+
+        /// <summary>
+        /// The red coat's overclock: Right tapped twice before Room1's damageable wall dashes
+        /// Trace through it, up to the door behind it, and the tile destroyer breaks the wall's
+        /// tiles on his way.
+        /// </summary>
+        [Fact]
+        public void TheRedCoatsOverclockDashesThroughTheDamageableWallAndBreaksIt()
+        {
+            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "Drill", "PowerNodeFragment1", "RedCoat"), SLOT);
+            WalkTo(1000);
+            Until(() => TopState is THGameplayState && Room.GetName() == "Room1", "Room1", 300);
+            THTileMap map = Room.GetTileMap();
+            int tile = map.GetTileIndex(84, 14);
+            Hold(Keys.Right, 300);
+            Assert.True(Trace.GetPosition().X < 1344);
+            Frames(5);
+            Press(Keys.Right, Keys.Right);
+            Assert.True(Trace.GetPosition().X > 1376);
+            Assert.True(map.GetPassable(tile) && !map.GetDamageable(tile));
+            Until(() => TopState is THGameplayState && Room.GetName() == "Room2", "the door behind the wall", 300);
             LeaveToTitle();
         }
 
@@ -269,7 +308,8 @@ namespace WelveRex.Tests
         }
 
         /// <summary>
-        /// The Lab's tools, left to right: the grapple (Up and Q in a jump) latches onto the
+        /// The drone (S) launched in the open save room falls, lands as the active hero and goes
+        /// back to Trace (Q). The Lab's tools, left to right: the grapple (Up and Q in a jump) latches onto the
         /// ceiling and swings Trace up; a glitch bomb (E) spends one bomb and flips the glitch
         /// wall; the wall teleport (against the one-tile wall, Right tapped then held) puts Trace
         /// on its other side; the drone (S) launches, lands as the active hero and drives through
@@ -279,6 +319,10 @@ namespace WelveRex.Tests
         public void TheGrappleGlitchBombWallTeleportAndDroneWorkInTheLab()
         {
             Continue(PreparedSave("Area2", "SaveRoom2", sPassedKeyPoints, equipped: true, "Grapple", "DroneGun", "GlitchTeleport", "GlitchBomb", "PasswordTool", "PowerNode1", "PowerNodeFragment4", "HealthNodeFragment5", "HealthNodeFragment7"), SLOT);
+            Press(Keys.S);
+            Until(() => Gameplay.GetHero() is THDrone && Gameplay.GetDrone().mCurrentState is THDroneIdleState, "the drone to land in the save room", 200);
+            Press(Keys.Q);
+            Until(() => Gameplay.GetHero() is THTrace && !Trace.GetInputPaused(), "Trace to take input again", 200);
             ToLab();
             THGrapple grapple = (THGrapple)Gameplay.GetWeaponFactory().GetWeapon("Grapple");
             float highest = Trace.GetPosition().Y;
@@ -329,14 +373,16 @@ namespace WelveRex.Tests
         /// Through the boss door: the boss room's reveal dialogue plays, the drone stays grounded
         /// while DeformedTrace lives and the ending region is inert. The gun kills the boss: its
         /// key point is saved, its defeat dialogue plays, the drone may launch and the region
-        /// wakes. Walking into it starts the ending, then the credits, then the final score; a run
-        /// over four hours with few items gets no alternate ending and goes back to the title.
+        /// wakes. Walking into it starts the ending, then the credits, then the final score, which
+        /// shows the run's own time; a run over four hours with few items gets no alternate ending
+        /// and goes back to the title.
         /// </summary>
         [Fact]
         public void TheBossFightLeadsToTheEndingCreditsAndFinalScore()
         {
-            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "DroneGun"), SLOT);
-            Game.GetSettingsData().mLastEffectiveTimeFrames = 5 * 60 * 60 * 60;
+            THSaveData save = PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "DroneGun");
+            save.mEffectiveFrames = 5 * 60 * 60 * 60;
+            Continue(save, SLOT);
             WalkTo(500);
             Until(() => TopState is THGameplayState && Room.GetName() == "BossRoom", "the boss room", 600);
             THCutsceneState reveal = Reach<THCutsceneState>(120);
@@ -366,7 +412,10 @@ namespace WelveRex.Tests
             Assert.True(Save.IsCompleted("DIALOGUE_Ending_COMPLETED"));
             Frames(100);
             Press(Keys.Space);
-            Reach<THFinalScoreState>(300);
+            THFinalScoreState score = Reach<THFinalScoreState>(300);
+            double time = Game.GetSettingsData().mLastEffectiveTimeFrames;
+            Assert.InRange(time, 5 * 60 * 60 * 60, Save.mEffectiveFrames);
+            Assert.Equal(THUtil.FramesToString((long)Math.Round(time), true), Field<THTextBlock>(score, "mElapsedTimeText").GetText());
             Frames(100);
             Press(Keys.Space);
             WaitFor<THTitleState>(300);
@@ -538,24 +587,22 @@ namespace WelveRex.Tests
         }
 
         /// <summary>
-        /// The GameState trigger's factory makes THDemoEndState from "DemoEndState" (and nothing
-        /// from a name it does not know). The demo end thanks the player, records the time and
-        /// leads to the final score; with every item held, the score plays the first alternate
-        /// ending before the title.
+        /// Up the ledge right of Ophelia's station and through the door into the Passage: its
+        /// GameState trigger has the factory make THDemoEndState (the factory makes nothing from a
+        /// name it does not know). The demo end thanks the player, records the time and leads to
+        /// the final score; with every item held, the score plays the first alternate ending
+        /// before the title.
         /// </summary>
         [Fact]
-        public void TheDemoEndStateLeadsToTheFinalScoreAndTheItemEnding()
+        public void TheDemoEndRegionLeadsToTheFinalScoreAndTheItemEnding()
         {
-            Continue(PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true), SLOT);
-            THGameStateFactory factory = Game.GetGameStateFactory();
-            Assert.Null(factory.CreateGameState(Game.mContent, "NoSuchState"));
-            foreach (THItemData item in Game.GetItemFactory().mItemData.Values.Where(d => !d.mItemRecord.mExcludedFromCount))
-                Save.AddItemToDictionary(item.mItemRecord);
-            Save.RebuildInventory();
-
-            THGameState demoEnd = factory.CreateGameState(Game.mContent, "DemoEndState");
-            Assert.IsType<THDemoEndState>(demoEnd);
-            Game.AddUIState(demoEnd);
+            string[] items = Game.GetItemFactory().mItemData.Values.Where(d => !d.mItemRecord.mExcludedFromCount).Select(d => d.mItemRecord.mName).ToArray();
+            Continue(PreparedSave("Area6", "Ophelia", sPassedKeyPoints, equipped: true, items), SLOT);
+            Assert.Null(Game.GetGameStateFactory().CreateGameState(Game.mContent, "NoSuchState"));
+            WalkTo(800);
+            Hold(20, Keys.Right, Keys.Space);
+            Holding(Keys.Right, () => Until(() => TopState is THDemoEndState, "the demo end", 900));
+            Assert.Equal("Passage", Room.GetName());
             Assert.True(Trace.GetInputPaused());
             Assert.Equal(Save.mEffectiveFrames, Game.GetSettingsData().mLastEffectiveTimeFrames);
             for (int i = 0; i < 100 && !(TopState is THFinalScoreState); ++i)
