@@ -111,11 +111,12 @@ namespace WelveRex
 
 		/// <summary>
 		/// Play is called at most once per render frame, and any further call in the same frame is
-		/// dropped. Pitch 0 plays at normal pitch.
+		/// dropped, as is every play of the metallic ping while METAL_PING is on. Pitch 0 plays at
+		/// normal pitch.
 		/// </summary>
 		internal void Play (float pitch)
 		{
-			if (mLastFramePlayed == THGame.mGame.GetTotalRenderFrames())
+			if (mLastFramePlayed == THGame.mGame.GetTotalRenderFrames() || (this == THGame.mGame.mAudio.mMetallicPingSound && THGame.mGame.GetSettingsData().mDisablePing))
 			{
 				return;
 			}

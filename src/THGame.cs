@@ -195,9 +195,9 @@ namespace WelveRex
             mSecretWorldManager = new THSecretWorldManager();
             mSecretWorldManager.Initialize();
 
-            // GetSystemLanguage always returns English, so startup text is always English until
-            // InitializeLanguage is called again.
-            InitializeLanguage(GetSystemLanguage());
+            // The language saved in the options, once the player has set one; else the system
+            // language, which GetSystemLanguage always gives as English.
+            InitializeLanguage(mSettingsData.mLanguageSet ? mSettingsData.mLanguage : GetSystemLanguage());
 
             // Only deserialized here. LoadContent initializes it and restores its hit points.
             mDefaultSave = (THSaveData)THXMLDataLoader.Deserialize("Content/XML/DefaultSaveData.XML", typeof(THSaveData));

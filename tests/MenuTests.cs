@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -98,9 +99,12 @@ namespace WelveRex.Tests
             Assert.Equal(9, Settings.mMusicVolume);
             Assert.Equal(fullSfx * 0.9f, SoundEffect.MasterVolume, 4);
             Assert.Equal(fullMusic * 0.9f, MediaPlayer.Volume, 4);
-            // METAL_PING ON.
+            // METAL_PING ON: the metallic ping is not played, and is again once it is OFF.
             Press(Keys.Down, Keys.Space);
             Assert.True(Settings.mDisablePing);
+            List<SoundEffectInstance> pings = Field<List<SoundEffectInstance>>(Game.mAudio.mMetallicPingSound, "mInstances");
+            Game.mAudio.mMetallicPingSound.Play();
+            Assert.DoesNotContain(pings, p => p.State == SoundState.Playing);
             Press(Keys.Q);
             WaitFor<THOptionsState>();
             BackToTitle();
@@ -112,11 +116,16 @@ namespace WelveRex.Tests
             Settings.mSFXVolume = Settings.mMusicVolume = 10;
             Settings.mDisablePing = false;
             Game.mAudio.ApplySettings();
+            Game.mAudio.mMetallicPingSound.Play();
+            Assert.Contains(pings, p => p.State == SoundState.Playing);
         }
 
         [Fact]
         public void LanguageSwitchLoadsThatLanguagesTextAndBack()
         {
+            // The shared game started with no language saved, so in the system language; a
+            // language saved here is the one the next start begins in.
+            Assert.Equal(Game.GetSystemLanguage(), Game.GetLanguage());
             OpenOptions();
             // English is the first language; German is two to its right.
             Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Right, Keys.Right, Keys.Space);
