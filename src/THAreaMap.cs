@@ -110,6 +110,26 @@ namespace WelveRex
 
             InitializeMapObjects();
 
+            // The area's totals that the HUD, the map page and the tracker hold the save's
+            // explored screens and items against: each automap screen its rooms cover, once, and
+            // the items of its rooms, named as the randomizer places them. The save's areas may be
+            // shared with other saves, so the items are filled afresh.
+            HashSet<Point> screens = new HashSet<Point>();
+            areaSaveData.mItems.Clear();
+            foreach (THRoom room in mRooms)
+            {
+                Rectangle bounds = room.GetAutoMapBounds();
+                for (int y = bounds.Top; y < bounds.Bottom; y++)
+                    for (int x = bounds.Left; x < bounds.Right; x++)
+                        screens.Add(new Point(x, y));
+                foreach (THMapObject mapObject in mTileMap.GetObjectsInBounds("Objects", room.GetPixelBounds()))
+                {
+                    if (mapObject.mType == THMapObjectType.Item)
+                        areaSaveData.mItems.Add(THGame.mGame.GetCurrentSave().mIsRandomizer ? THGame.mGame.GetCurrentSave().mItemRandom[mapObject.mName] : mapObject.mName);
+                }
+            }
+            areaSaveData.mScreenCount = screens.Count;
+
             mTileMap.SetMasterTiles((THTileMapTile[])mTileMap.GetTiles().Clone());
         }
 

@@ -369,6 +369,8 @@ namespace WelveRex.Tests
             Point reminder = map.GetReminder(0);
             Assert.NotEqual(new Point(-1, -1), reminder);
             THMapWindow mapWindow = Field<THMapWindow>(TopState, "mMapWindow");
+            // Area2 is barely explored and Trace holds one of its items: neither complete marker.
+            Assert.False(Field<THUITexturedQuad>(mapWindow, "mItemsCompleted").GetVisible() || Field<THUITexturedQuad>(mapWindow, "mAreaCompleted").GetVisible());
             Press(Keys.D1);
             Assert.NotNull(Field<THMessageBox>(mapWindow, "mConfirmBox"));
             PressSpaceUntil(() => Field<THMessageBox>(mapWindow, "mConfirmBox") == null, "the answer No");

@@ -421,7 +421,8 @@ namespace WelveRex.Tests
         /// <summary>
         /// GO on the randomizer menu runs the generator on the menu's seed and starts a randomizer
         /// speedrun whose save holds that placement; each map slot of Area1 that the run reaches
-        /// holds the item the placement gives it.
+        /// holds the item the placement gives it. With Show percent on (the randomizer's options)
+        /// the HUD shows the share of Area1's four screens seen and of its five items held.
         /// </summary>
         [Fact]
         public void RandomizerGoStartsARunWithTheSeedsItemsOnTheMap()
@@ -429,6 +430,9 @@ namespace WelveRex.Tests
             Game.GetSettingsData().mRandomizerSeed = "1234567";
             SerializableDictionary<string, string> placement = Placement("1234567");
             Choose(WaitFor<THTitleState>(), "mRandomizerText");
+            Choose(WaitFor<THRandomizerState>(), "mOptionsText");
+            Choose(WaitFor<RandomizerOptionsState>(), "mPercentOnText");
+            Press(Keys.Q);
             Choose(WaitFor<THRandomizerState>(), "mGoText");
             WaitFor<THGameplayState>(600);
             WaitForControl();
@@ -437,9 +441,17 @@ namespace WelveRex.Tests
             Assert.Equal("1234567", Save.mRandomizerSeed);
             Assert.Equal(placement, Save.mItemRandom);
             Assert.Equal(new[] { placement["DataDisruptor"] }, Names(Room.GetItems()));
+            THTextBlock screens = Field<THTextBlock>(Gameplay.GetHUD(), "mScreenCountText");
+            THTextBlock items = Field<THTextBlock>(Gameplay.GetHUD(), "mItemCountText");
+            Assert.Equal(("25%", "0%"), (screens.GetText(), items.GetText()));
+            Holding(Keys.Left, () => Reach<THAcquireItemState>(300));
+            Reach<THGameplayState>(600);
+            Frames(1);
+            Assert.Equal(("25%", "20%"), (screens.GetText(), items.GetText()));
 
             Holding(Keys.Right, () => Reach(() => TopState is THGameplayState && Room.GetName() == "Room1", 900, "Room1"));
             Assert.Equal(new[] { placement["Drill"], placement["PowerNodeFragment1"] }.OrderBy(n => n), Names(Room.GetItems()));
+            Game.GetSettingsData().mEnablePercent = false;
             LeaveToTitle();
         }
 
