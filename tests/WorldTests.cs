@@ -28,7 +28,7 @@ namespace WelveRex.Tests
         /// <summary>The third save slot, which the title shows as slot 3.</summary>
         const int SLOT = 2;
 
-        /// <summary>The settings an ending or the tracker test changes, put back after each test.</summary>
+        /// <summary>The settings an ending, the tracker or the percent test changes, put back after each test.</summary>
         readonly THSettingsData mSettings = new THSettingsData(Game.GetSettingsData());
 
         /// <summary>A test that failed in play leaves through the same door.</summary>
@@ -46,6 +46,7 @@ namespace WelveRex.Tests
             settings.mLastSeed = mSettings.mLastSeed;
             settings.mRandomizerSeed = mSettings.mRandomizerSeed;
             settings.mOptInTracker = mSettings.mOptInTracker;
+            settings.mEnablePercent = mSettings.mEnablePercent;
         }
 
         /// <summary>
@@ -500,7 +501,6 @@ namespace WelveRex.Tests
 
             Holding(Keys.Right, () => Reach(() => TopState is THGameplayState && Room.GetName() == "Room1", 900, "Room1"));
             Assert.Equal(new[] { placement["Drill"], placement["PowerNodeFragment1"] }.OrderBy(n => n), Names(Room.GetItems()));
-            Game.GetSettingsData().mEnablePercent = false;
             LeaveToTitle();
         }
 
