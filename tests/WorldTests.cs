@@ -260,7 +260,6 @@ namespace WelveRex.Tests
             }, "the Streeg to die", 60);
             Assert.True(streeg.GetHitPoints() <= 0);
             Assert.Contains(Field<List<THGameObject>>(Room, "mConsumables"), c => c is THHealthDrop);
-
             LeaveToTitle();
         }
 
@@ -310,11 +309,11 @@ namespace WelveRex.Tests
 
         /// <summary>
         /// The drone (S) launched in the open save room falls, lands as the active hero and goes
-        /// back to Trace (Q). The Lab's tools, left to right: the grapple (Up and Q in a jump) latches onto the
-        /// ceiling and swings Trace up; a glitch bomb (E) spends one bomb and flips the glitch
-        /// wall; the wall teleport (against the one-tile wall, Right tapped then held) puts Trace
-        /// on its other side; the drone (S) launches, lands as the active hero and drives through
-        /// the floor tunnel Trace cannot pass.
+        /// back to Trace (Q). The Lab's tools, left to right: the grapple (Up and Q in a jump)
+        /// latches onto the ceiling and swings Trace up; a glitch bomb (E) spends one bomb and
+        /// flips the glitch wall; the wall teleport (against the one-tile wall, Right tapped then
+        /// held) puts Trace on its other side; the drone (S) launches, lands as the active hero
+        /// and drives through the floor tunnel Trace cannot pass.
         /// </summary>
         [Fact]
         public void TheGrappleGlitchBombWallTeleportAndDroneWorkInTheLab()
