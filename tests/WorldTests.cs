@@ -217,14 +217,15 @@ namespace WelveRex.Tests
         /// <summary>
         /// In Area1's Room1 the drill (D, held against the damageable wall) breaks the wall tile
         /// at its height, which becomes passable; then the gun (F, aimed back left) fires
-        /// projectiles that wear the circling Streeg down until it dies and drops health. First,
-        /// on the way in, the heat seeker (key 1, and key 1 again back to the gun) fires one
+        /// projectiles that wear the circling Streeg down until it dies and drops health, and the
+        /// drone (S, driven right with F held) drills the wall's next tile and drives through it.
+        /// First, on the way in, the heat seeker (key 1, and key 1 again back to the gun) fires one
         /// missile a press, which, shot left, turns toward a creature on the right.
         /// </summary>
         [Fact]
         public void TheDrillBreaksTheDamageableWallAndTheGunKillsACreature()
         {
-            THSaveData save = PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "Drill", "HeatSeeker");
+            THSaveData save = PreparedSave("Area1", "SaveRoom1", sPassedKeyPoints, equipped: true, "DataDisruptor", "Drill", "HeatSeeker", "DroneGun");
             save.SetWeaponQuickSelect(0, "HeatSeeker");
             Continue(save, SLOT);
             WalkTo(1000);
@@ -260,6 +261,15 @@ namespace WelveRex.Tests
             }, "the Streeg to die", 60);
             Assert.True(streeg.GetHitPoints() <= 0);
             Assert.Contains(Field<List<THGameObject>>(Room, "mConsumables"), c => c is THHealthDrop);
+
+            int low = map.GetTileIndex(85, 15);
+            Assert.False(Room.GetDamageableTile(low).IsDestructed());
+            Press(Keys.Right);
+            Press(Keys.S);
+            Until(() => Gameplay.GetHero() is THDrone && Gameplay.GetDrone().mCurrentState is THDroneIdleState, "the drone to land", 200);
+            Holding(Keys.Right, () => Hold(Keys.F, 150));
+            Assert.True(Room.GetDamageableTile(low).IsDestructed());
+            Assert.True(Gameplay.GetDrone().GetPosition().X > 1376);
             LeaveToTitle();
         }
 
