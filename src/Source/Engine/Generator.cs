@@ -381,8 +381,7 @@ namespace WelveRex.Source.Engine
             // progressional, and its power is added, so the force at the last ID is skipped.
             if (currentLocation.LocationId < final_range)
             {
-                random_item = GetRandomItem(currentLocation);
-                CheckPlaceItem(random_item, currentLocation, required_power);
+                RandomizeItem(currentLocation, required_power);
             }
             else
             {
