@@ -73,7 +73,7 @@ namespace WelveRex.Source.Engine
 
         public void SetKeyPointSplit(THSaveData data, string keypointName)
         {
-            if (keypointName == "")
+            if (keypointName != "")
             {
                 CheckSplits(keypointName, data.mEffectiveFrames);
             }
