@@ -74,11 +74,12 @@ namespace WelveRex
             mSlideState = THRoomSlideState.SUCK_CHARACTER_INTO_DOOR;
 
             THDoor door = THGame.GetGameplay().GetCurrentRoom().GetDoor(mSourceDoor);
-            // With no source door the state stays in its first stage with input and hero paused,
-            // and that stage reads the door again.
+            // With no source door the state goes straight to resuming play, which undoes the
+            // pauses above.
             if (door == null)
             {
                 THDebug.Print(THLogPriority.ERROR, "Door " + mSourceDoor + " was not found in this room.  Did the character go outside the room bounds?");    
+                mSlideState = THRoomSlideState.RESUME_PLAY;
                 return;
             }
 
