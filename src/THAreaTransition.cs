@@ -91,6 +91,7 @@ namespace WelveRex
 			if (door == null)
 			{
 				THDebug.Print(THLogPriority.ERROR, "Door " + mSourceDoor + " was not found in this room.  Did the character go outside the room bounds?");
+				mSlideState = THRoomSlideState.RESUME_PLAY;
 				return;
 			}
 			// The hero is pulled toward the door from the side it is on. For a horizontal door
