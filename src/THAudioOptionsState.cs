@@ -126,7 +126,10 @@ namespace WelveRex
 
 		public override void Shutdown()
 		{
-			mBackgroundSet.Shutdown();
+			if (mBackgroundSet != null)
+			{
+				mBackgroundSet.Shutdown();
+			}
 			mDrawBuffer.Dispose();
 			base.Shutdown();
 		}
@@ -430,7 +433,10 @@ namespace WelveRex
 			int beatcount = (int)THGame.mGame.mAudio.GetBeatCount();
 			// Everything is drawn into this state's own buffer, which is returned to the caller.
 			THGame.mGraphics.SetRenderTarget(mDrawBuffer);
-			mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+			if (mBackgroundSet != null)
+			{
+				mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+			}
 			if (mWindow != null)
 			{
 				mWindow.Draw(spriteBatch);

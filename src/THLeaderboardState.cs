@@ -250,7 +250,9 @@ namespace WelveRex {
 		}
 
 		public override void Shutdown() {
-			mBackgroundSet.Shutdown();
+			if (mBackgroundSet != null) {
+				mBackgroundSet.Shutdown();
+			}
 
 			mDrawBuffer.Dispose();
 
@@ -535,7 +537,9 @@ namespace WelveRex {
 			// The state draws into its own buffer and returns it for the caller to show.
 			THGame.mGraphics.SetRenderTarget(mDrawBuffer);
 
-			mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+			if (mBackgroundSet != null) {
+				mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+			}
 
 			if (mWindow != null) {
 				mWindow.Draw(spriteBatch);

@@ -161,7 +161,10 @@ namespace WelveRex
 
 		public override void Shutdown()
 		{
-			mBackgroundSet.Shutdown();
+			if (mBackgroundSet != null)
+			{
+				mBackgroundSet.Shutdown();
+			}
 			mDrawBuffer.Dispose();
 			base.Shutdown();
 		}
@@ -497,7 +500,10 @@ namespace WelveRex
             THGame.mGame.mAudio.GetBeatCount();
 
             THGame.mGraphics.SetRenderTarget(mDrawBuffer);
-			mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+			if (mBackgroundSet != null)
+			{
+				mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+			}
 
 			if(mWindow != null)
 				mWindow.Draw(spriteBatch);

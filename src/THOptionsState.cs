@@ -198,7 +198,9 @@ namespace WelveRex {
     }
     
     public override void Shutdown() {
-      mBackgroundSet.Shutdown();
+      if (mBackgroundSet != null) {
+        mBackgroundSet.Shutdown();
+      }
       mDrawBuffer.Dispose();
       
       base.Shutdown();
@@ -528,7 +530,9 @@ namespace WelveRex {
       THGame.mGraphics.SetRenderTarget(mDrawBuffer);
       // Draw order puts the background first, then the menu window, then any input-config window
       // on top.
-      mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+      if (mBackgroundSet != null) {
+        mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+      }
 
       if (mWindow != null) {
         mWindow.Draw(spriteBatch);

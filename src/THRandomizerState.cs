@@ -323,7 +323,10 @@ namespace WelveRex
         /// </summary>
         public override void Shutdown()
         {
-            mBackgroundSet.Shutdown();
+            if (mBackgroundSet != null)
+            {
+                mBackgroundSet.Shutdown();
+            }
             mDrawBuffer.Dispose();
             base.Shutdown();
         }
@@ -847,7 +850,10 @@ namespace WelveRex
             THGame.mGame.mAudio.GetBeatCount();
             THGame.mGraphics.SetRenderTarget(mDrawBuffer);
 
-            mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+            if (mBackgroundSet != null)
+            {
+                mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+            }
             if (mWindow != null)
             {
                 mWindow.Draw(spriteBatch);
