@@ -335,9 +335,10 @@ namespace WelveRex
                             donaught.Die(false);
                     }
                 }
-                // Assumes a current cell exists at this point; the machine is already dying, so
+                // A current cell may not exist at this point; the machine is already dying, so
                 // the cell's BeginDeath skips calling back into it.
-                mCurrentPowerCell.BeginDeath();
+                if (mCurrentPowerCell != null)
+                    mCurrentPowerCell.BeginDeath();
             }
             else
             {
