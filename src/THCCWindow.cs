@@ -504,6 +504,7 @@ namespace WelveRex
 		{
 			if (InputExecute())
 			{
+				if (mPrevState == THConsoleSubState.PhysicalKeyboard) LeavePhysicalKeyboardState();
 				THGame.mGame.mAudio.mGenericConfirmSound.Play();
 				mSubState = THConsoleSubState.Close;
 			}
