@@ -513,11 +513,10 @@ namespace WelveRex
 			// now we need to compute the tangential vector
 			// so we just subtract the normal component!
 			aTangentVelocity = aVelocityNormalized - (normal * aAngle_cos);
-			// scale the tangent vector by the sin of the angle and the entire velocity to get the added tangent velocity
-			float aScale = velocity.Length() * (float)Math.Sin(aAngle);
-			// Scaling again by |v| sin(angle) gives a speed of |v| sin^2(angle). For example,
-			// speed 10 hitting at 120 degrees to the normal (cos -0.5, sin 0.866) slides on at
-			// about 10 * 0.75 = 7.5.
+			// the tangent already has length sin(angle), so scaling by the entire velocity gives the tangent velocity
+			float aScale = velocity.Length();
+			// For example, speed 10 hitting at 120 degrees to the normal (cos -0.5, sin 0.866)
+			// slides on at about 10 * 0.866 = 8.66.
 			aTangentVelocity = aTangentVelocity * aScale;
 			return aTangentVelocity;
 		}

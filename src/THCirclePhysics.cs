@@ -351,8 +351,8 @@ internal class THCirclePhysics : THRectanglePhysics {
     }
 
     /// <summary>
-    /// The tangent û − n(n·û) has length sin θ and is then scaled by |v|·sin θ, so the resulting
-    /// speed is |v|·sin²θ. For example, v=(4,−4) with n=(0,1) gives about (2.83, 0).
+    /// The tangent û − n(n·û) has length sin θ and is then scaled by |v|, so the resulting
+    /// speed is |v|·sin θ. For example, v=(4,−4) with n=(0,1) gives (4, 0).
     /// </summary>
     public static Microsoft.Xna.Framework.Vector2 ComputeTangentialVelocity(Microsoft.Xna.Framework.Vector2 velocity, Microsoft.Xna.Framework.Vector2 normal) {
         Microsoft.Xna.Framework.Vector2 unitVelocity = velocity;
@@ -360,7 +360,7 @@ internal class THCirclePhysics : THRectanglePhysics {
         float dot = Microsoft.Xna.Framework.Vector2.Dot(normal, unitVelocity);
         double angle = System.Math.Acos(dot);
         Microsoft.Xna.Framework.Vector2 tangent = unitVelocity - normal * dot;
-        float velocityMag = velocity.Length() * (float)System.Math.Sin(angle);
+        float velocityMag = velocity.Length();
         return tangent * velocityMag;
     }
 
