@@ -312,8 +312,9 @@ namespace WelveRex
         }
 
         /// <summary>
-        /// Center handling is the same for every type: flip the local offset, scale it, then rotate
-        /// it about the origin. mCenter is therefore read as an offset from the owner.
+        /// Center handling is the same for every type other than MULTI: flip the local offset, scale
+        /// it, then rotate it about the origin. mCenter is therefore read as an offset from the owner.
+        /// A MULTI takes its center from its already transformed children.
         /// </summary>
         internal void LocalRotateAndScale(float angle, Vector2 scale, SpriteEffects flip)
         {
@@ -352,11 +353,11 @@ namespace WelveRex
 
             case THCollidableType.ORIENTEDRECTANGLE:
                 mExtents *= scale;
-                angle += mAngle;
+                float totalAngle = angle + mAngle;
 
-                if (angle < 0)
-                    angle += 2 * (float)Math.PI;
-                float targetAngle = angle % (2 * (float)Math.PI);
+                if (totalAngle < 0)
+                    totalAngle += 2 * (float)Math.PI;
+                float targetAngle = totalAngle % (2 * (float)Math.PI);
                 mAngle = targetAngle;
 
                 break;
@@ -376,7 +377,7 @@ namespace WelveRex
                 
                 // Update the bounds of the multi-collidable
                 UpdateMultiCollidableBounds();
-                break;
+                return;
             }
 
             Vector2 flippedCenter = mCenter;
@@ -508,7 +509,7 @@ namespace WelveRex
                 this.mCenter = this.mChildCollidables[0].mCenter;
                 this.mExtents = this.mChildCollidables[0].GetExtents();
                 this.mRadius = this.mChildCollidables[0].GetRadius();
-                RectangleF boundingRect = CreateBoundingRect();
+                RectangleF boundingRect = this.mChildCollidables[0].CreateBoundingRect();
 
                 for (int i = 1; i < this.mChildCollidables.Length; ++i)
                 {
@@ -933,7 +934,9 @@ namespace WelveRex
                         return Vector2.Zero;
 
                     // Concentric circles give a zero vector here, which Normalize can't turn into
-                    // a direction.
+                    // a direction, so +X is used instead.
+                    if (direction == Vector2.Zero)
+                        direction = Vector2.UnitX;
                     direction.Normalize();
 
                     float depth = totalRadius - distance;
@@ -1016,16 +1019,16 @@ namespace WelveRex
                 {
                     float depth = intersectionDepth.Length();
 
-                    results.mCollisionPos = GetCenter();
-
                     if (depth >= maxDepth)
                     {
+                        results.mCollisionPos = GetCenter();
                         maxDepth = depth;
                         foundCollision = true;
 
                         results.mSourceFlags = mCollisionFlags;
                         results.mTargetFlags = other.mCollisionFlags;
                         results.mNormal = Vector2.Normalize(intersectionDepth);
+                        results.mCollisionDirs = 0;
 
                         // X sets mCollisionDirs with "=" and Y ORs into it, so X has to be handled
                         // first for the two to combine.
@@ -1104,11 +1107,11 @@ namespace WelveRex
             {
                 THCollidable childCollidable = childCollidables[i];
 
+                int firstNewResult = resultsList.Count;
                 if (ComputeAOECollision(childCollidable, resultsList))
                 {
-                    // Every entry in resultsList, including ones added earlier, is stamped with
-                    // the current child index.
-                    for (int j = 0; j < resultsList.Count; ++j)
+                    // Entries added for this child are stamped with the current child index.
+                    for (int j = firstNewResult; j < resultsList.Count; ++j)
                     {
                         THCollisionResults tempResults = resultsList[j];
                         tempResults.mMultiCollidableIndex = i;
@@ -1135,11 +1138,13 @@ namespace WelveRex
             {
                 THCollidable childCollidable = childCollidables[i];
                 float depth = 0.0f;
+                THCollisionResults childResults = results;
 
-                if (ComputeDeepestCollision(childCollidable, ref depth, ref results))
+                if (ComputeDeepestCollision(childCollidable, ref depth, ref childResults))
                 {
-                    if ((results.mTargetFlags & 2) == 0)
+                    if ((childResults.mTargetFlags & 2) == 0)
                     {
+                        results = childResults;
                         maxDepth = depth;
                         results.mMultiCollidableIndex = i;
                         foundCollision = true;
@@ -1147,6 +1152,7 @@ namespace WelveRex
                     }
                     else if (depth > maxDepth)
                     {
+                        results = childResults;
                         maxDepth = depth;
                         results.mMultiCollidableIndex = i;
                         foundCollision = true;
