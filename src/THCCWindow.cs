@@ -628,12 +628,12 @@ namespace WelveRex
 		private bool InputAddChar(char character)
 		{
 			// When the insert is refused, the post-increment is taken back, so a full line leaves
-			// the cursor where it was. The limit checked is the cursor column, mLineLength - 1.
+			// the cursor where it was. The limit checked is the input length, mLineLength - 1.
 			int prevCursorIndex = mInputCursorIndex++;
 			int max = (mLineLength - 1);
-			if (prevCursorIndex == max)
+			if (mInput.Length >= max)
 			{
-				mInputCursorIndex = max;
+				mInputCursorIndex = prevCursorIndex;
 				return false;
 			}
 

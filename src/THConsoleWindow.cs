@@ -626,8 +626,8 @@ namespace WelveRex
             int maxIndex = mLineLength-1;
             // The input, prompt included, holds at most mLineLength - 1 characters. When it is
             // full the cursor is put back and nothing is inserted.
-            if (index == maxIndex) {
-                mInputCursorIndex = maxIndex;
+            if (mInput.Length >= maxIndex) {
+                mInputCursorIndex = index;
                 return false;
             }
             mInput.Insert(index, character);
