@@ -388,9 +388,9 @@ namespace WelveRex
                     leftoverHealth--;
                 }
 
-                // Each count is the whole amount divided by that pickup's value, truncated. An
-                // amount below a pickup's value spawns none of that kind.
-                int numSmallHealth = healthToDrop / (int)smallHeal.mValue;
+                // Large pickups are counted from the whole amount and small ones from the
+                // remainder, each truncated. An amount below a pickup's value spawns none of that kind.
+                int numSmallHealth = (healthToDrop - leftoverHealth) / (int)smallHeal.mValue;
 
                 // Pickups scatter within half the larger side of the bounds, and never less than 8
                 // units.
