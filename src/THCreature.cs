@@ -384,7 +384,7 @@ namespace WelveRex
                 // Calculate the number of each health item we want to drop
                 int maxLargeHealthNeeded = totalHealthToDrop / (int)largeHealthData.mValue;
 
-                int numSmallsToDrop = totalHealthToDrop / (int)smallHealthData.mValue;
+                int numSmallsToDrop = (totalHealthToDrop - maxLargeHealthNeeded * (int)largeHealthData.mValue) / (int)smallHealthData.mValue;
 
                 // Drop a maximum of half of the largest dimension of the enemy's sprite rect in pixels, or 8 pixels, whichever is greater
                 float maxOffset = Math.Max(Math.Max(spriteRect.Width, spriteRect.Height), 16.0f) / 2.0f;
