@@ -64,8 +64,7 @@ namespace WelveRex
 
         /// <summary>
         /// Copy constructor. mGlitchLevel, mGlitchAffectsThroughput, mIdleAnim, mBombDropChance and
-        /// mMultiSpriteXML handling differ: mIdleAnim, mGlitchAffectsThroughput and mBombDropChance
-        /// are not copied, so they keep their field defaults.
+        /// mMultiSpriteXML are copied from the source like the other fields.
         /// </summary>
         public THCreatureData(THCreatureData other)
         {
@@ -79,6 +78,8 @@ namespace WelveRex
             mProxySpriteSheet = other.mProxySpriteSheet;
             mSpriteSheet = other.mSpriteSheet;
             mColorScheme = other.mColorScheme;
+            mIdleAnim = other.mIdleAnim;
+            mGlitchAffectsThroughput = other.mGlitchAffectsThroughput;
             mGlitchable = other.mGlitchable;
             mHurtSound = other.mHurtSound;
             if (other.mAdditionalSounds != null)
@@ -97,6 +98,7 @@ namespace WelveRex
             mDeathDuration = other.mDeathDuration;
             mDeathExplosionPeriod = other.mDeathExplosionPeriod;
             mHealthDropChance = other.mHealthDropChance;
+            mBombDropChance = other.mBombDropChance;
             mGlitchCreature = other.mGlitchCreature;
             mGlitchVisual = other.mGlitchVisual;
             // The melee weapon data is shared by reference, not duplicated.
