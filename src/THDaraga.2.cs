@@ -122,8 +122,8 @@ namespace WelveRex
                             List<THProjectile> projectiles = THGame.GetGameplay().GetEffectsManager().
                                 GetProjectiles(THRenderLayer.BACK, THRenderType.Alpha);
 
-                            // Only the first drone-gun projectile in the list is tested. The loop
-                            // breaks whether or not that projectile is within reach.
+                            // Every drone-gun projectile in the list is tested; the first one
+                            // within reach is swallowed.
                             foreach (THProjectile proj in projectiles)
                             {
                                 if (proj is THDroneGunProjectile)
@@ -166,10 +166,6 @@ namespace WelveRex
                                         }
 
                                         mState = THDaragaState.RISE;
-                                        break;
-                                    }
-                                    else
-                                    {
                                         break;
                                     }
                                 }

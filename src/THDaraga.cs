@@ -123,7 +123,7 @@ namespace WelveRex
                                 Vector2 delta = mSprite.GetAttachmentPoint(mMouthIndex) - p.mPosition;
                                 if (delta.Length() > SWALLOW_RADIUS)
                                 {
-                                    break;
+                                    continue;
                                 }
 
                                 // The held projectile is pinned to attachment 1 every update until
