@@ -584,7 +584,7 @@ namespace WelveRex
                                 	THSecretArea secretArea = vanillaArea.GetSecretArea(secretAreaName);
                                     sourceRoom = secretArea.GetRoom(roomName);
                                     THGame.GetGameplay().SetCurrentSecretArea(secretArea);
-                                    THGame.GetGameplay().LoadRoom(secretArea, mCharacter, roomName);
+                                    THGame.GetGameplay().LoadRoom(secretArea, THGame.GetGameplay().GetTrace(), roomName);
 
                                     // For Crevix, add the pixelation effect back because that's the astral plane
                                     THGame.mGraphics.SetCRTEffectAmount(1.5f, 0.0f);

@@ -547,7 +547,7 @@ namespace WelveRex {
 
                                         room = secret_area.GetRoom(trace_room_name);
                                         THGame.GetGameplay().SetCurrentSecretArea(secret_area);
-                                        THGame.GetGameplay().LoadRoom(secret_area, mCharacter, trace_room_name);
+                                        THGame.GetGameplay().LoadRoom(secret_area, THGame.GetGameplay().GetTrace(), trace_room_name);
 
                                         THGame.mGraphics.SetCRTEffectAmount(1.5f, 0.0f);
                                     }
