@@ -258,7 +258,7 @@ namespace WelveRex
                             mMuzzleTicks += TICKS_PER_MUZZLE;
 
                             ++mCurrentMuzzle;
-                            if(mCurrentMuzzle < NUM_MUZZLES)
+                            if(mCurrentMuzzle < NUM_MUZZLES && mWeapons[0].GetFireSoundEffect() != null)
                             {
                                 mWeapons[0].GetFireSoundEffect().Play(THGame.mGame.GetDateTimeRandom().NextFloat(-0.5f, 0.5f));
                             }
