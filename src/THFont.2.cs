@@ -279,19 +279,19 @@ namespace WelveRex
 			long totalHours = totalMinutes / 60;
 
 			int hours = (int)totalHours;
-			DrawNumber(spriteBatch, hours, 2, position, Color.White);
+			DrawNumber(spriteBatch, hours, 2, position, color);
 			position.X += mCharWidth * 2;
-			DrawCharacter(spriteBatch, ':', position, Color.White);
+			DrawCharacter(spriteBatch, ':', position, color);
 			position.X += mCharWidth;
-			DrawNumber(spriteBatch, (int)l, 2, position, Color.White);
+			DrawNumber(spriteBatch, (int)l, 2, position, color);
 			position.X += mCharWidth * 2;
-			DrawCharacter(spriteBatch, ':', position, Color.White);
+			DrawCharacter(spriteBatch, ':', position, color);
 			position.X += mCharWidth;
-			DrawNumber(spriteBatch, (int)k, 2, position, Color.White);
+			DrawNumber(spriteBatch, (int)k, 2, position, color);
 			position.X += mCharWidth * 2;
-			DrawCharacter(spriteBatch, ':', position, Color.White);
+			DrawCharacter(spriteBatch, ':', position, color);
 			position.X += mCharWidth;
-			DrawNumber(spriteBatch, (int)j, 2, position, Color.White);
+			DrawNumber(spriteBatch, (int)j, 2, position, color);
 		}
 		
 		/// <summary>

@@ -312,19 +312,19 @@ namespace WelveRex
             int minutesInt = (int)(minutes % 60);
             int hours = (int)(minutes / 60);
 
-            DrawNumber(spriteBatch, hours, 2, position, Color.White);
+            DrawNumber(spriteBatch, hours, 2, position, color);
             position.X += (mCharWidth * 2);
-            DrawCharacter(spriteBatch, ':', position, Color.White);
+            DrawCharacter(spriteBatch, ':', position, color);
             position.X += mCharWidth;
-            DrawNumber(spriteBatch, minutesInt, 2, position, Color.White);
+            DrawNumber(spriteBatch, minutesInt, 2, position, color);
             position.X += (mCharWidth * 2);
-            DrawCharacter(spriteBatch, ':', position, Color.White);
+            DrawCharacter(spriteBatch, ':', position, color);
             position.X += mCharWidth;
-            DrawNumber(spriteBatch, seconds, 2, position, Color.White);
+            DrawNumber(spriteBatch, seconds, 2, position, color);
             position.X += (mCharWidth * 2);
-            DrawCharacter(spriteBatch, ':', position, Color.White);
+            DrawCharacter(spriteBatch, ':', position, color);
             position.X += mCharWidth;
-            DrawNumber(spriteBatch, ticks, 2, position, Color.White);
+            DrawNumber(spriteBatch, ticks, 2, position, color);
         }
 
 		/// <summary>
