@@ -42,14 +42,15 @@ namespace WelveRex
             viewportPos.X = (int)viewportPos.X;
             viewportPos.Y = (int)viewportPos.Y;
 
-            // Brightness and the fade alpha are combined into a colour multiplier, but this value
-            // is never handed to the effect.
+            // Brightness and the fade alpha are combined into a colour multiplier, which is handed
+            // to the effect as ColorMultiply.
             Vector4 colorMultiply = mBackgroundData.mColorMultiply * brightness;
             colorMultiply.W *= mAlpha;
 
             THGraphics.SetEffectParameter(backgroundEffect, "RenderTargetSize", THGame.mGraphics.GetDrawDimensions());
             THGraphics.SetEffectParameter(backgroundEffect, "ViewportSize", camera.GetSize());
             THGraphics.SetEffectParameter(backgroundEffect, "ViewportPos", viewportPos);
+            THGraphics.SetEffectParameter(backgroundEffect, "ColorMultiply", colorMultiply);
             
             THGraphics.SetEffectParameter(backgroundEffect, "StartColor", mBackgroundData.mGradientData.mStartColor);
             THGraphics.SetEffectParameter(backgroundEffect, "EndColor", mBackgroundData.mGradientData.mEndColor);
