@@ -587,12 +587,14 @@ namespace WelveRex
 
             // The cast to decimal comes before the division so integer division cannot floor the
             // ratio to 0. The result is floored, so 2 of 3 screens shows 66%, not 67%.
-            decimal screenCountUpdate = Math.Floor((decimal)mCurrentAreaScreenCount[(int)current_index] /
+            decimal screenCountUpdate = mTotalAreaScreenCount[(int)current_index] == 0 ? 0 :
+                                        Math.Floor((decimal)mCurrentAreaScreenCount[(int)current_index] /
                                                              mTotalAreaScreenCount[(int)current_index] * 100);
 
             mScreenCountText.SetText(screenCountUpdate.ToString() + "%");
 
-            decimal itemCountUpdate = Math.Floor((decimal)mCurrentAreaItemCount[(int)current_index] /
+            decimal itemCountUpdate = mTotalAreaItemCount[(int)current_index] == 0 ? 0 :
+                                      Math.Floor((decimal)mCurrentAreaItemCount[(int)current_index] /
                                                           mTotalAreaItemCount[(int)current_index] * 100);
 
             mItemCountText.SetText(itemCountUpdate.ToString() + "%");
