@@ -302,12 +302,20 @@ namespace WelveRex
 				// swap the controls for the old and new buttons.
 				THInputActions oldPushAction = mButtonToAction[button];
 
-				// Give the action's previous button to the old action.
-				Buttons oldPushKey = mActionToButton[action];
-				mButtonToAction[oldPushKey] = oldPushAction;
+				if (mActionToButton.ContainsKey(action))
+				{
+					// Give the action's previous button to the old action.
+					Buttons oldPushKey = mActionToButton[action];
+					mButtonToAction[oldPushKey] = oldPushAction;
 
-				// Set the new key to use the old action.
-				mActionToButton[oldPushAction] = oldPushKey;
+					// Set the new key to use the old action.
+					mActionToButton[oldPushAction] = oldPushKey;
+				}
+				else
+				{
+					// The action had no button, so the old action is left unbound.
+					mActionToButton.Remove(oldPushAction);
+				}
 
 			}
 			else if (mActionToButton.ContainsKey(action))
@@ -329,12 +337,20 @@ namespace WelveRex
 				// swap the controls for the old and new buttons.
 				THInputActions oldPushAction = mKeyToAction[key];
 
-				// Give the action's previous key to the old action.
-				Keys oldPushKey = mActionToKey[action];
-				mKeyToAction[oldPushKey] = oldPushAction;
+				if (mActionToKey.ContainsKey(action))
+				{
+					// Give the action's previous key to the old action.
+					Keys oldPushKey = mActionToKey[action];
+					mKeyToAction[oldPushKey] = oldPushAction;
 
-				// Set the new key to use the old action.
-				mActionToKey[oldPushAction] = oldPushKey;
+					// Set the new key to use the old action.
+					mActionToKey[oldPushAction] = oldPushKey;
+				}
+				else
+				{
+					// The action had no key, so the old action is left unbound.
+					mActionToKey.Remove(oldPushAction);
+				}
 
 			}
 			else if (mActionToKey.ContainsKey(action))
