@@ -317,13 +317,19 @@ namespace WelveRex
             {
                 //Remapping button, swap the actions between the old and new buttons
                 THInputActions tOldAction = mButtonToAction[button];
-                // Requires that action already has a button whenever button is taken. If it has
-                // none, this indexer throws KeyNotFoundException. Example: Jump on A and Fire on
-                // B, then MapButtonAction(B, Jump) leaves Fire on A and Jump on B.
-                Buttons tOldButton = mActionToButton[action];
+                // If action has no button yet, the old action is left without one. Example: Jump
+                // on A and Fire on B, then MapButtonAction(B, Jump) leaves Fire on A and Jump on B.
+                if (mActionToButton.ContainsKey(action))
+                {
+                    Buttons tOldButton = mActionToButton[action];
 
-                mButtonToAction[tOldButton] = tOldAction;
-                mActionToButton[tOldAction] = tOldButton;
+                    mButtonToAction[tOldButton] = tOldAction;
+                    mActionToButton[tOldAction] = tOldButton;
+                }
+                else
+                {
+                    mActionToButton.Remove(tOldAction);
+                }
             }
             else if (mActionToButton.ContainsKey(action))
             {
@@ -347,12 +353,18 @@ namespace WelveRex
             {
                 //Remapping key, swap the actions between the old and new keys
                 THInputActions tOldAction = mKeyToAction[key];
-                // Requires that action already has a key whenever key is taken, or the indexer
-                // throws KeyNotFoundException.
-                Keys tOldKey = mActionToKey[action];
+                // If action has no key yet, the old action is left without one.
+                if (mActionToKey.ContainsKey(action))
+                {
+                    Keys tOldKey = mActionToKey[action];
 
-                mKeyToAction[tOldKey] = tOldAction;
-                mActionToKey[tOldAction] = tOldKey;
+                    mKeyToAction[tOldKey] = tOldAction;
+                    mActionToKey[tOldAction] = tOldKey;
+                }
+                else
+                {
+                    mActionToKey.Remove(tOldAction);
+                }
             }
             else if (mActionToKey.ContainsKey(action))
             {
