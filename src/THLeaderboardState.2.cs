@@ -374,7 +374,10 @@ namespace WelveRex
 
         public override void Shutdown()
         {
-            mBackgroundSet.Shutdown();
+            if (mBackgroundSet != null)
+            {
+                mBackgroundSet.Shutdown();
+            }
             mDrawBuffer.Dispose();
 
             base.Shutdown();
@@ -741,7 +744,10 @@ namespace WelveRex
             // to compose.
             THGame.mGraphics.SetRenderTarget(mDrawBuffer);
 
-            mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+            if (mBackgroundSet != null)
+            {
+                mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+            }
 
             if (mWindow != null)
             {
