@@ -527,10 +527,8 @@ namespace WelveRex
 										// runs once. It does nothing when the queued animation is
 										// already current.
 										PlayAnimation(mQueuedAnimationName, true);
-										// The queued frame is capped at the key frame count, not
-										// count - 1, so a queued frame past the end can leave the
-										// index one beyond the last frame.
-										mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount());
+										// The queued frame is capped at the last key frame.
+										mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount() - 1);
 									} else {
 										mIsFinished = true;
 										mFrameIndex = mCurrentAnimation.GetKeyFrameCount() - 1;
@@ -551,7 +549,7 @@ namespace WelveRex
 										// one before it played in reverse.
 										mReverse = false;
 										PlayAnimation(mQueuedAnimationName, true);
-										mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount());
+										mFrameIndex = Math.Min(mQueuedAnimationFrame, mCurrentAnimation.GetKeyFrameCount() - 1);
 
 									} else {
 										mIsFinished = true;
