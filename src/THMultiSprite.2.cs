@@ -241,7 +241,7 @@ namespace WelveRex
             // With no draw-order data, layers are drawn in the order the hierarchy registers them;
             // otherwise the constructor rebuilds mRenderLayers from the draw-order list after the
             // tree exists.
-            if (mMultiSpriteData.mDrawOrderData == null)
+            if (mMultiSpriteData.mDrawOrderData == null || mMultiSpriteData.mDrawOrderData.mLayers == null || mMultiSpriteData.mDrawOrderData.mLayers.Count == 0)
             {
                 mRenderLayers.Add(layer);
             }
