@@ -161,9 +161,9 @@ namespace WelveRex
             mHierarchyRoot = new THMSHierarchyLayer(this, null, content, contentPath, mMultiSpriteData.mHierarchyData.mLayers[0], spriteSheetData.mSpriteData, texture);
 
 
-            // When a draw order exists, AddRenderLayer does not append, so mRenderLayers is built
+            // When a draw order lists layers, AddRenderLayer does not append, so mRenderLayers is built
             // here in file order. If the draw-order element is present but lists no layers, the
-            // render list stays empty.
+            // layers keep the order they were registered in.
             if(mMultiSpriteData.mDrawOrderData != null)
             {
                 if(mMultiSpriteData.mDrawOrderData.mLayers != null)
@@ -361,7 +361,7 @@ namespace WelveRex
             // A later layer with the same animation index replaces the earlier one in the
             // dictionary. Without a draw order, layers are drawn in the order they are registered.
             mRenderLayerDictionary[layer.mAnimationIndex] = layer;
-            if (mMultiSpriteData.mDrawOrderData == null)
+            if (mMultiSpriteData.mDrawOrderData == null || mMultiSpriteData.mDrawOrderData.mLayers == null || mMultiSpriteData.mDrawOrderData.mLayers.Count == 0)
             {
                 mRenderLayers.Add(layer);
             }
