@@ -97,7 +97,7 @@ namespace WelveRex
 
                 // Lore entries fill the grid in list order, row by row. Any entries past the 32
                 // cells are not shown.
-                if (i < mLore.Count)
+                if ((mLore != null) && (i < mLore.Count))
                 {
                     loreBaseSprite.PlayAnimation(mLore[i].mIconAnimation, true);
                     THUISprite icon = new THUISprite(loreBaseSprite, iconPos);
@@ -271,7 +271,7 @@ namespace WelveRex
             if (currentStop != mCursorGroup.GetCurrentIndex())
             {
                 mCursorGroup.SetCursorAtStop(currentStop, true);
-                if (currentStop < mLore.Count)
+                if ((mLore != null) && (currentStop < mLore.Count))
                 {
                     mHighlightedItem = mLore[currentStop].mItemRecord.mName;
                     SetDescriptiveText(mLore[currentStop]);
