@@ -172,6 +172,7 @@ namespace WelveRex
                                 }
                                 else
                                 {
+                                    mPosition = newPosition;
                                     // While rolling on ground, the roll sound repeats every 30
                                     // frames.
                                     mSoundTicks -= elapsedFrames;
