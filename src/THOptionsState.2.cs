@@ -406,9 +406,9 @@ namespace WelveRex
                         if (mLanguageOptions.Contains(stop))
                         {
                             THLanguageOption chosenLanguage = (THLanguageOption)mLanguageOptions.IndexOf(stop);
-                            // Picking the language that is already stored does nothing, so the
+                            // Picking the language that is already chosen does nothing, so the
                             // text is not reloaded.
-                            if (THGame.mGame.GetSettingsData().mLanguage != chosenLanguage)
+                            if (!THGame.mGame.GetSettingsData().mLanguageSet || THGame.mGame.GetSettingsData().mLanguage != chosenLanguage)
                             {
                                 THGame.mGame.GetSettingsData().mLanguage = chosenLanguage;
                                 THGame.mGame.GetSettingsData().mLanguageSet = true;
