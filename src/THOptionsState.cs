@@ -447,10 +447,11 @@ namespace WelveRex {
           THTextBlock currentStop = mCursorGroup.GetCurrentStop() as THTextBlock;
           
           // Stops are matched by reference, and the list index is the language enum value. Text is
-          // rebuilt only when the choice differs from the stored language.
+          // rebuilt when the choice differs from the stored language or no language has been set yet.
           if (mLanguageOptions.Contains(currentStop)) {
             THLanguageOption language = (THLanguageOption)mLanguageOptions.IndexOf(currentStop);
-            if (THGame.mGame.GetSettingsData().mLanguage != language) {
+            if ((THGame.mGame.GetSettingsData().mLanguage != language) ||
+                (THGame.mGame.GetSettingsData().mLanguageSet == false)) {
               THGame.mGame.GetSettingsData().mLanguage = language;
               THGame.mGame.GetSettingsData().mLanguageSet = true;
               
