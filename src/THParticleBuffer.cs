@@ -534,14 +534,14 @@ namespace WelveRex
             Vector2 vertexMin = mParticles[i].mVertexOffset0 * scale;
             Vector2 vertexMax = mParticles[i].mVertexOffset3 * scale;
             Vector2 diff = vertexMax - vertexMin;
-            // Only the rotated diagonal is measured, so the size can shrink toward zero at some
-            // angles instead of enclosing the rotated quad. The box is centred on the particle
-            // position, not its origin.
+            // Both rotated edges are measured, so the size encloses the rotated quad. The box is
+            // centred on the particle position, not its origin.
             Matrix rot = Matrix.CreateRotationZ(mParticles[i].mRotation);
-            diff = Vector2.Transform(diff, rot);
+            Vector2 edgeX = Vector2.Transform(new Vector2(diff.X, 0f), rot);
+            Vector2 edgeY = Vector2.Transform(new Vector2(0f, diff.Y), rot);
 
-            bounds.Width = Math.Abs(diff.X);
-            bounds.Height = Math.Abs(diff.Y);
+            bounds.Width = Math.Abs(edgeX.X) + Math.Abs(edgeY.X);
+            bounds.Height = Math.Abs(edgeX.Y) + Math.Abs(edgeY.Y);
             Vector2 offset = new Vector2(-bounds.Width * 0.5f, -bounds.Height * 0.5f);
             bounds.Location = offset;
             return bounds;
