@@ -323,9 +323,10 @@ namespace WelveRex
 			{
 				//Strip the cutscene at the start
 				password = password.Substring(8);
-				// Int32.Parse throws if the text after "CUTSCENE" is not a number.
-				int cutsceneIndex = Int32.Parse(password);
-				if (cutsceneIndex < THGame.mGame.GetCutsceneFactory().GetCutsceneCount())
+				// The text after "CUTSCENE" must be a number within the cutscene list.
+				int cutsceneIndex;
+				if (Int32.TryParse(password, out cutsceneIndex) && cutsceneIndex >= 0
+					&& cutsceneIndex < THGame.mGame.GetCutsceneFactory().GetCutsceneCount())
 				{
 					string cutsceneName = THGame.mGame.GetCutsceneFactory().GetCutsceneName(cutsceneIndex);
 					THCutsceneState cutscene = THGame.mGame.GetCutsceneFactory().CreateCutscene(cutsceneName, THGame.GetGameplay().GetContent(), null);
@@ -340,9 +341,10 @@ namespace WelveRex
 			{
 				//Strip the track at the start
 				password = password.Substring(5);
-				// Int32.Parse throws if the text after "TRACK" is not a number.
-				int trackIndex = Int32.Parse(password);
-				if (trackIndex < THGame.mGame.mAudio.GetSongCount())
+				// The text after "TRACK" must be a number within the song list.
+				int trackIndex;
+				if (Int32.TryParse(password, out trackIndex) && trackIndex >= 0
+					&& trackIndex < THGame.mGame.mAudio.GetSongCount())
 				{
 					THGame.mGame.mAudio.PlaySong(trackIndex, true);
 				}
