@@ -24,8 +24,8 @@ namespace WelveRex
 			THTileMapTile[] tiles = tileMap.GetTiles();
 
             // An index past the end counts as a collision, so points below the map stop there.
-            // Negative indices are not caught here.
-            if (tileIndex >= tiles.Length)
+            // A negative index counts as a collision too.
+            if (tileIndex < 0 || tileIndex >= tiles.Length)
             {
                 THDebug.PrintVerbose("Tile index out of range!");
                 results.mTileIndex = tileIndex;
