@@ -56,14 +56,13 @@ namespace WelveRex
             THFastRandom rng = mBuffer.GetRandom();
             for (int i = 0; i < num_particles; ++i)
             {
-                // u and v are cell indices, but the rectangle below divides them by the texture
-                // size without multiplying by the cell size, so the offset is u pixels rather than
-                // u cells.
+                // u and v are cell indices; the rectangle below multiplies them by the cell size
+                // and divides by the texture size, so the offset is u cells.
                 int u = rng.Next(0, num_x_pixels);
                 int v = rng.Next(0, num_y_pixels);
                 particles[start_index].mTexCoords = new RectangleF(
-                                                                    u / (float)texture.Width,
-                                                                    v / (float)texture.Height,
+                                                                    u * mPixelWidth / (float)texture.Width,
+                                                                    v * mPixelHeight / (float)texture.Height,
                                                                     mPixelWidth / (float)texture.Width,
                                                                     mPixelHeight / (float)texture.Height);
                 particles[start_index].mVertexOffset0 = topleft;
