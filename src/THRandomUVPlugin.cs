@@ -89,6 +89,8 @@ namespace WelveRex
 
             mBaseStaticTextureRangeMin = range;
             mBaseStaticTextureRangeMax = range + chanceForRandomness;
+            mStaticTextureRangeMin = mBaseStaticTextureRangeMin;
+            mStaticTextureRangeMax = mBaseStaticTextureRangeMax;
 
             if(mRandomizeData.mAnimateRandomUV)
             {
@@ -123,8 +125,8 @@ namespace WelveRex
             {
                 THFastRandom ffr = THGame.mGame.GetDateTimeRandom();
 
-                // Until the first rest begins, the range fields passed to the effect keep their
-                // default of 0.
+                // Until the first rest begins, the range fields passed to the effect hold the
+                // base window.
                 if (mIsAtRest)
                 {
                     mIsAtRest = false;
