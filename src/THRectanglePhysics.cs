@@ -731,7 +731,10 @@ namespace WelveRex
                         {
                             // Touching a square tile is a hit. Touching a sloped tile counts only
                             // if the box actually reaches the solid side of a nearby slope.
-                            return tiles[tileIndex].mCollisionShape != THTileCollisionShape.PIXEL || ComputeStaticRectToPixelTileCollision(ref collisionBounds, tileMap);
+                            if (tiles[tileIndex].mCollisionShape != THTileCollisionShape.PIXEL || ComputeStaticRectToPixelTileCollision(ref collisionBounds, tileMap))
+                            {
+                                return true;
+                            }
                         }
                     }
                 }
