@@ -201,7 +201,8 @@ namespace WelveRex
 				float commandLength = commandedVector.Length();
 				// Input counts only past the dead zone and while it has not dropped more than 0.1
 				// below the last accepted length. This keeps the stick springing back to center
-				// from changing the choice. mPreviousInputLength only changes here.
+				// from changing the choice. mPreviousInputLength is set here and cleared once the
+				// stick is back inside the dead zone.
 				if (commandLength >= RING_SELECT_DEAD_ZONE
 					&& commandLength > mPreviousInputLength - RING_SELECT_STICK_RETURN_TOLERANCE
 					)
@@ -271,6 +272,10 @@ namespace WelveRex
 				}
 				else
 				{
+					if (commandLength < RING_SELECT_DEAD_ZONE)
+					{
+						mPreviousInputLength = 0;
+					}
 
 					// With no accepted input, the angle eases back to the selected item's
 					// direction.
