@@ -233,6 +233,7 @@ namespace WelveRex
                                 mSprite.PlayAnimation("RuggWalk");
                                 mState = RuggState.WALK;
                                 mCoolDownTicks = COOLDOWN_TICKS;
+                                mVelocity.X = (mMovingDir == RuggMovingDirs.Right) ? IDLE_SPEED : -IDLE_SPEED;
                             }
                         }
                         break;
