@@ -961,14 +961,14 @@ namespace WelveRex
         }
 
         /// <summary>
-        /// Checkpoint names are looked up under a prefixed key. As written, a key that is present
-        /// returns early, and only absent keys go on to text lookup and record the split at the
+        /// Checkpoint names are looked up under a prefixed key. A key that is absent returns
+        /// early, and only present keys go on to text lookup and record the split at the
         /// rounded effective frame count.
         /// </summary>
         internal void AddSpeedrunCheckpoint(string name)
         {
             name = "NAME_" + name;
-            if (THGame.mGame.GetText().ContainsKey(name))
+            if (!THGame.mGame.GetText().ContainsKey(name))
             {
                 return;
             }
