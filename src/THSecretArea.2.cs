@@ -88,10 +88,14 @@ namespace WelveRex
         /// <summary>
         /// Picks a different index from previousIndex. It draws from Count - 1 slots and skips over
         /// the previous one. With 4 templates and previous 2, draws 0, 1, 2 map to 0, 1, 3. With a
-        /// single template the draw is 0, which becomes 1 and lies past the end of the list.
+        /// single template there is nothing else to pick, so previousIndex is kept.
         /// </summary>
         public int GetRandomTemplateIndex(int previousIndex)
         {
+            if (mRoomTemplates.Count < 2)
+            {
+                return previousIndex;
+            }
             int templateIndex = mRandom.Next(0, mRoomTemplates.Count - 1);
             if (templateIndex >= previousIndex)
             {
@@ -380,9 +384,13 @@ namespace WelveRex
                 }
             }
 
-            // stamp is dereferenced without a null check. A position that no template can fill
-            // with open doors makes this throw.
+            // A position that no template can fill with open doors leaves the screen unstamped.
             THScreenStamp stamp = GetRandomStamp(mCurrentTemplate, ref cell, position);
+            if (stamp == null)
+            {
+                THDebug.Print("AREAGEN: \t\t\tNo stamp for position " + position + ", leaving screen " + screenIndex + " empty.");
+                return;
+            }
             THScreenStamp visualStamp = null;
             if (stamp.mTemplateName != mCurrentTemplate.GetName())
             {

@@ -360,9 +360,14 @@ namespace WelveRex
                 }
             }
 
-            // Expected to be non-null: some pooled template must offer this position without
-            // blocking the cell's door walls.
+            // Null when no pooled template offers this position without blocking the cell's door
+            // walls; the screen is then left unstamped.
             THScreenStamp randomStamp = GetRandomStamp( mCurrentTemplate, ref cell, templatePosition );
+            if( randomStamp == null )
+            {
+                THDebug.Print( "AREAGEN: \t\t\tNo stamp for position " + templatePosition + ", leaving screen " + screenIndex + " empty." );
+                return;
+            }
             THScreenStamp visualVariant = null;
             // A stamp from another template supplies the layout and objects. The current
             // template's own stamp for this position, if it has one, is then used to repaint the
