@@ -80,13 +80,14 @@ namespace WelveRex
         }
 
         /// <summary>
-        /// Draws from one fewer slot and skips over previousIndex, so it never returns it. Example:
+        /// Draws from one fewer slot and skips over previousIndex, so it never returns it unless
+        /// the pool holds a single template. Example:
         /// 4 templates, previous 1: a draw of 0, 1 or 2 becomes 0, 2 or 3.
         /// </summary>
         public int GetRandomTemplateIndex( int previousIndex )
         {
             int index = mRandom.Next( 0, mRoomTemplates.Count - 1 );
-            if( index >= previousIndex )
+            if( index >= previousIndex && mRoomTemplates.Count > 1 )
             {
                 index++;
             }
