@@ -9,8 +9,9 @@ namespace WelveRex
     /// <summary>
     /// Loads room templates from a separate stamps map, pairs each saved secret world with a level
     /// entrance of matching difficulty, and stamps a random kind of entrance into the level's tile
-    /// map. One instance holds the state for one parent map. Entrances and entrance kinds are
-    /// removed from their lists once used, so each one is handed out only once per instance.
+    /// map. One instance holds the state for one parent map. Entrances are removed from their
+    /// lists once used, so each one is handed out only once per instance. Entrance kinds are
+    /// removed too, except the last kind left for a difficulty, which stays reusable.
     /// </summary>
     class THSecretAreaGenerator
     {
@@ -259,8 +260,11 @@ namespace WelveRex
             int chosenIndedx = mRandom.Next(0, availableEntranceTypes.Count);
             THSecretEntranceStampType chosenEntrance = availableEntranceTypes[chosenIndedx];
             // Removes the kind from the shared per-difficulty list, so each entrance kind is used
-            // at most once per generator.
-            availableEntranceTypes.Remove(chosenEntrance);
+            // at most once per generator until only one kind is left, which is then reused.
+            if (availableEntranceTypes.Count > 1)
+            {
+                availableEntranceTypes.Remove(chosenEntrance);
+            }
             
             // MISSINGWALL and PASSWORD are handled here but are not in any difficulty list, so
             // this method never chooses them. PASSWORD stamps nothing.

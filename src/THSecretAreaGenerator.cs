@@ -200,8 +200,11 @@ namespace WelveRex
             int random = mRandom.Next(0, secretEntranceTypes.Count);
             THSecretEntranceStampType type = secretEntranceTypes[random];
             // The type is removed from the shared list, so later entrances of this difficulty draw
-            // from the remaining types.
-            secretEntranceTypes.Remove(type);
+            // from the remaining types; the last type left stays and is reused.
+            if (secretEntranceTypes.Count > 1)
+            {
+                secretEntranceTypes.Remove(type);
+            }
 
             switch (type)
             {
