@@ -141,9 +141,9 @@ namespace WelveRex
 						float t = 1f - (mFrameCount / mFrameTotal);	// reverse the equation
 						float newCRTStrength = 0f;
 						if( mEnteringSecretArea )
-							newCRTStrength = MathHelper.Lerp(CRT_TRANSITION_STRENGTH, SECRET_WORLD_CRT_EFFECT_STRENGTH, t);
+							newCRTStrength = MathHelper.Lerp(SECRET_WORLD_CRT_EFFECT_STRENGTH, CRT_TRANSITION_STRENGTH, t);
 						else 
-							newCRTStrength = MathHelper.Lerp(CRT_TRANSITION_STRENGTH, 0, t);
+							newCRTStrength = MathHelper.Lerp(0, CRT_TRANSITION_STRENGTH, t);
 						THGame.mGraphics.SetCRTEffectAmount(newCRTStrength, 0);
 						THGame.mGraphics.SetCRTVSyncError(t * CRT_SYNC_ERROR_AMOUNT);
 					}

@@ -134,11 +134,11 @@ namespace WelveRex
                         float newCRTStrength = 0.0f;
                         if (mEnteringSecretArea)
                         {
-                            newCRTStrength = MathHelper.Lerp(CRT_TRANSITION_STRENGTH, SECRET_WORLD_CRT_EFFECT_STRENGTH, lerpPercent);
+                            newCRTStrength = MathHelper.Lerp(SECRET_WORLD_CRT_EFFECT_STRENGTH, CRT_TRANSITION_STRENGTH, lerpPercent);
                         }
                         else
                         {
-                            newCRTStrength = MathHelper.Lerp(CRT_TRANSITION_STRENGTH, 0.0f, lerpPercent);
+                            newCRTStrength = MathHelper.Lerp(0.0f, CRT_TRANSITION_STRENGTH, lerpPercent);
                         }                        
 
                         THGame.mGraphics.SetCRTEffectAmount(newCRTStrength, 0.0f);
