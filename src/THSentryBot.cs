@@ -187,7 +187,7 @@ namespace WelveRex
                 THGame.GetGameplay().GetTrace().DoMissingNoGlitch();
             }
 
-            if (mSentryBotType == THSentryBotType.SentryBot_Meta)
+            if (mSentryBotType == THSentryBotType.SentryBot_Meta && glitchType == THGlitchType.ADDRESS)
             {
                 THGame.GetGameplay().GetTrace().AddGlitchedFollower(this);
             }
