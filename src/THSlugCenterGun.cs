@@ -29,7 +29,7 @@ namespace WelveRex
 			if (mIsAlive)
 			{
 				mWeapon.Fire(this, "Muzzle0", THAllegiance.FOE, MathHelper.ToRadians(160));
-				mSprite.PlayAnimation("SlugGunCenteFire", true);
+				mSprite.PlayAnimation("SlugGunCenterFire", true);
 				mSprite.QueueAnimation("SlugGunCenterIdle", 0);
 			}
 		}
