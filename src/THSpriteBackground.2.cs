@@ -132,10 +132,10 @@ namespace WelveRex
             THGraphics.SetEffectParameter(spriteEffect, "ViewportPos", vector2);
             float pulseValue = THGame.mGame.mAudio.GetPulseValue(mBackgroundData.mBeatsPerPulse, 1f, -0.5f);
             Vector4 vector4_2 = vector4 * pulseValue;
-            vector4_2.W = mBackgroundData.mColorMultiply.W;
-            // Phase advances every 2 * mBeatsPerPulse beats and cycles through 3. A mBeatsPerPulse
-            // below 1 truncates to 0 and divides by zero.
-            int num1 = (int)THGame.mGame.mAudio.GetBeatCount() / ((int)mBackgroundData.mBeatsPerPulse * 2);
+            vector4_2.W = mBackgroundData.mColorMultiply.W * mAlpha;
+            // Phase advances every 2 * mBeatsPerPulse beats and cycles through 3. The division is
+            // done in floating point so fractional mBeatsPerPulse values are kept.
+            int num1 = (int)((float)THGame.mGame.mAudio.GetBeatCount() / (mBackgroundData.mBeatsPerPulse * 2f));
             num1 %= 3;
             int num3 = (int)Math.Floor((double)(vector2.X / mBackgroundData.mSpriteData.mSpacing.X));
             int num4 = (int)Math.Floor((double)(vector2.Y / mBackgroundData.mSpriteData.mSpacing.Y));

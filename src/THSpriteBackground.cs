@@ -132,9 +132,9 @@ namespace WelveRex
 			Vector4 color = vector2 * pulseValue;
 			color.W = this.mBackgroundData.mColorMultiply.W;
 			// Phase steps every 2 x beats-per-pulse beats and cycles 0,1,2, e.g. 1 beat per pulse
-			// at beat 7: 7/2 = 3, 3 % 3 = 0. Beats-per-pulse below 1 truncates to 0 and divides by
-			// zero.
-			int num = (int)THGame.mGame.mAudio.GetBeatCount() / ((int)this.mBackgroundData.mBeatsPerPulse * 2);
+			// at beat 7: 7/2 = 3, 3 % 3 = 0. The division is done in floating point so fractional
+			// beats-per-pulse values are kept.
+			int num = (int)(THGame.mGame.mAudio.GetBeatCount() / (this.mBackgroundData.mBeatsPerPulse * 2f));
 			num %= 3;
 			int num2 = (int)Math.Floor((double)(vector.X / this.mBackgroundData.mSpriteData.mSpacing.X));
 			int num3 = (int)Math.Floor((double)(vector.Y / this.mBackgroundData.mSpriteData.mSpacing.Y));
