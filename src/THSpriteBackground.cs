@@ -130,7 +130,7 @@ namespace WelveRex
 			THGraphics.SetEffectParameter(spriteEffect, "ViewportPos", vector);
 			float pulseValue = THGame.mGame.mAudio.GetPulseValue(this.mBackgroundData.mBeatsPerPulse, 1f, -0.5f);
 			Vector4 color = vector2 * pulseValue;
-			color.W = this.mBackgroundData.mColorMultiply.W;
+			color.W = this.mBackgroundData.mColorMultiply.W * this.mAlpha;
 			// Phase steps every 2 x beats-per-pulse beats and cycles 0,1,2, e.g. 1 beat per pulse
 			// at beat 7: 7/2 = 3, 3 % 3 = 0. The division is done in floating point so fractional
 			// beats-per-pulse values are kept.
