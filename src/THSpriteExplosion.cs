@@ -155,6 +155,8 @@ namespace WelveRex
             mWeapon = weapon;
             mCharacter = character;
             mAllegiance = allegiance;
+            mAttachSprite = null;
+            mAttachmentPoint = null;
             // Restarting here allows the same instance to be exploded again.
             mSprite.RestartAnimation();
             mFinished = false;
