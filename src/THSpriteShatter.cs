@@ -149,13 +149,12 @@ namespace WelveRex
             float xSize = explosionData.mFragmentSize;
             float ySize = explosionData.mFragmentSize;
 
-            // The first column is narrowed by half the overshoot. For example, width 50 with size
-            // 16 gives 4 columns, an overshoot of 14, and a first column 9 px wide.
+            // The first column absorbs the whole overshoot. For example, width 50 with size
+            // 16 gives 4 columns, an overshoot of 14, and a first column 2 px wide.
             if (!THUtil.IsEqualFloat(sourceBounds.Width % explosionData.mFragmentSize, 0.0f))
             {
                 float width = numXFragments * explosionData.mFragmentSize;
                 float diff = width - sourceBounds.Width;
-                diff *= 0.5f;
                 xSize = explosionData.mFragmentSize - diff;
             }
 
@@ -270,6 +269,11 @@ namespace WelveRex
                     {
                         break;
                     }
+                }
+
+                if (count >= numFragments)
+                {
+                    break;
                 }
 
                 yTexturePosition += particleSize.Y;
