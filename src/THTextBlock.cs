@@ -53,7 +53,7 @@ namespace WelveRex
         internal void SetFont(THFont font)
         {
             mFont = font;
-            font.IsPremultiplied();
+            mUsesCustomDraw = font.IsPremultiplied();
         }
 
         internal THFont GetFont()
@@ -353,7 +353,7 @@ namespace WelveRex
                     }
                     else
                     {
-                        rectangle.X = mWrapWidth - lastLineWidth;
+                        rectangle.X = (int)pos.X + mWrapWidth;
                     }
 
                     rectangle.Y += 3;
