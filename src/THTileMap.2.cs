@@ -435,11 +435,12 @@ namespace WelveRex
                                     {
                                         THTileProperties destProp = new THTileProperties(mTiles[destIndex].GetProperties()); // Copy
                                         destProp.mRenderLayer = sourceProp.mRenderLayer;
+                                        mTiles[destIndex].SetProperties(destProp);
                                     }
                                     else
                                     {
                                         THTileProperties newProp = new THTileProperties();
-                                        newProp.mRenderLayer = THRenderLayer.BACK;
+                                        newProp.mRenderLayer = sourceProp.mRenderLayer;
                                         mTiles[destIndex].SetProperties(newProp);
                                     }
 

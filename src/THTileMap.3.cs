@@ -390,9 +390,8 @@ namespace WelveRex
                                     else
                                     {
                                         THTileProperties properties = new THTileProperties();
-                                        // When the destination has no properties, the layer is set
-                                        // to BACK no matter what the source layer is.
-                                        properties.mRenderLayer = THRenderLayer.BACK;
+                                        // The destination has no properties: record the source layer.
+                                        properties.mRenderLayer = otherProperties.mRenderLayer;
                                         mTiles[index2].SetProperties(properties);
                                     }
                                 }
