@@ -158,9 +158,10 @@ namespace WelveRex
                             // The normal is the direction rotated by (d.Y, -d.X). With Y pointing
                             // down, a line from (0,16) to (16,0) gives d ≈ (0.71,-0.71) and a
                             // normal of (-0.71,-0.71), which faces up and left, away from the
-                            // solid corner. Points that coincide give a zero direction before
-                            // Normalize.
+                            // solid corner. Points that coincide fall back to that corner diagonal
+                            // before Normalize.
                             Vector2 d = tileSetTile.mLineSegment.mPoint2 - tileSetTile.mLineSegment.mPoint1;
+                            if (d == Vector2.Zero) d = new Vector2(THConstants.TILE_SIZE, -THConstants.TILE_SIZE);
                             d = Vector2.Normalize(d);
                             tileSetTile.mLineSegment.mNormal = new Vector2(d.Y, -d.X);
                         }
@@ -191,6 +192,7 @@ namespace WelveRex
                             }
 
                             Vector2 d = tileSetTile.mLineSegment.mPoint2 - tileSetTile.mLineSegment.mPoint1;
+                            if (d == Vector2.Zero) d = new Vector2(THConstants.TILE_SIZE, THConstants.TILE_SIZE);
                             d = Vector2.Normalize(d);
                             tileSetTile.mLineSegment.mNormal = new Vector2(d.Y, -d.X);
                         }
@@ -220,6 +222,7 @@ namespace WelveRex
                             }
 
                             Vector2 d = tileSetTile.mLineSegment.mPoint2 - tileSetTile.mLineSegment.mPoint1;
+                            if (d == Vector2.Zero) d = new Vector2(THConstants.TILE_SIZE, THConstants.TILE_SIZE);
                             d = Vector2.Normalize(d);
                             tileSetTile.mLineSegment.mNormal = new Vector2(-d.Y, d.X);
                         }
@@ -249,6 +252,7 @@ namespace WelveRex
                             }
 
                             Vector2 d = tileSetTile.mLineSegment.mPoint2 - tileSetTile.mLineSegment.mPoint1;
+                            if (d == Vector2.Zero) d = new Vector2(THConstants.TILE_SIZE, -THConstants.TILE_SIZE);
                             d = Vector2.Normalize(d);
                             tileSetTile.mLineSegment.mNormal = new Vector2(-d.Y, d.X);
                         }
