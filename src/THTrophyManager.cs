@@ -14,7 +14,7 @@ namespace WelveRex
 			// Every defined trophy value gets an entry here, so IsUnlocked never throws
 			// KeyNotFoundException for a defined THTrophies value.
 			foreach (THTrophies trophy in (THTrophies[]) Enum.GetValues(typeof(THTrophies))) {
-				mIsUnlocked[trophy] = true;
+				mIsUnlocked[trophy] = false;
 			}
 		}
 
