@@ -88,7 +88,7 @@ namespace WelveRex
         float mFrameCount;
         float mTotalElapsedFrames;
 
-        List<THNanogate> mNanogates;
+        List<THNanogate> mNanogates = new List<THNanogate>();
 
         Vector2 mNanogateSource;
         Vector2 mNanogateTarget;
