@@ -595,6 +595,7 @@ namespace WelveRex
                                 collided = true;
                             }
                         }
+                        mCollisionResultsScratch.Clear();
                     }
                 }
             }
@@ -919,9 +920,8 @@ namespace WelveRex
             }
             else
             {
-                // Without a character there is no sprite. The muzzle flash code below still calls
-                // character.GetAllegiance(), so a null character only works for weapons with no
-                // muzzle flash.
+                // Without a character there is no sprite. The muzzle flash code below then uses
+                // the passed allegiance.
                 Fire(null, null, position, muzzleName, allegiance, angle);
             }
         }
@@ -980,7 +980,7 @@ namespace WelveRex
                 THSpriteExplosionData spriteExplosionData = THGame.GetGameplay().GetEffectsManager().GetSpriteExplosionData(GetMuzzleFlashName());
                 // The flash is attached to the weapon sprite's named muzzle, so it follows that
                 // muzzle rather than the spawn position.
-                THSpriteExplosion spriteExplosion = new THSpriteExplosion(spriteExplosionData, this, character, weaponSprite, muzzleName, character.GetAllegiance());
+                THSpriteExplosion spriteExplosion = new THSpriteExplosion(spriteExplosionData, this, character, weaponSprite, muzzleName, character != null ? character.GetAllegiance() : allegiance);
                 spriteExplosion.SetOverallScale(GetMuzzleFlashScale());
                 if(mWeaponData.mFlashCausesDamage == true)
                 {
