@@ -683,12 +683,12 @@ namespace WelveRex.Tests
         /// <summary>
         /// A new save's secret world (GenerateNewSave gives Area2 one) is built into the Lab from
         /// the save's Area2 seed, here a flickering wall in the pocket behind the one-tile wall.
-        /// The address disruptor (R) opens it; walking in plays the CRT transition into the secret
-        /// area's first room and, the first time, its dialogue. The generated rooms hold the world's
-        /// primary and secondary items; right through them Trace picks up the nearer one, the
-        /// secondary, and left through the exit door he comes out in the Lab beside the entrance,
-        /// with no dialogue. The same seed rebuilds
-        /// the same layout; another seed builds another.
+        /// The address disruptor (R) opens it; walking in plays the CRT transition, whose glitch
+        /// fades from its peak, into the secret area's first room and, the first time, its
+        /// dialogue. The generated rooms hold the world's primary and secondary items; right through
+        /// them Trace picks up the nearer one, the secondary, and left through the exit door he
+        /// comes out in the Lab beside the entrance, with no dialogue. The same seed rebuilds the
+        /// same layout; another seed builds another.
         /// </summary>
         [Fact]
         public void TheLabsSecretWorldOpensAndHoldsItsItems()
@@ -721,6 +721,17 @@ namespace WelveRex.Tests
             Holding(Keys.R, () => Until(() => map.GetPassable(entranceTile), "the entrance to flip", 120));
             Holding(Keys.Right, () => Until(() => TopState is THSecretWorldTransition, "the secret world transition", 120));
             Until(() => Field<float>(THGame.mGraphics, "mCRTEffectStrength") > 5, "the CRT glitch", 10);
+            bool glitchingIn() => TopState is THSecretWorldTransition && Field<object>(TopState, "mSubState").ToString() == "GLICH_IN";
+            Until(glitchingIn, "the glitch into the secret world", 30);
+            // Past the teleport the glitch fades from its peak down to the secret world's strength.
+            float last = Field<float>(THGame.mGraphics, "mCRTEffectStrength");
+            while (glitchingIn())
+            {
+                float strength = Field<float>(THGame.mGraphics, "mCRTEffectStrength");
+                Assert.InRange(strength, THSecretWorldTransition.SECRET_WORLD_CRT_EFFECT_STRENGTH, last);
+                last = strength;
+                Frames(1);
+            }
             Until(() => TopState is THCutsceneState, "the first secret world dialogue", 60);
             Assert.Equal("DIALOGUE_FirstSecretWorld", Field<THCutsceneData>(TopState, "mCutsceneData").mName);
             THSecretArea secretArea = Gameplay.GetCurrentSecretArea();
