@@ -161,7 +161,10 @@ namespace WelveRex
 
 		public override void Shutdown()
 		{
-			mBackgroundSet.Shutdown();
+			if (mBackgroundSet != null)
+			{
+				mBackgroundSet.Shutdown();
+			}
 			mDrawBuffer.Dispose();
 			base.Shutdown();
 		}
@@ -403,9 +406,9 @@ namespace WelveRex
                         if (mLanguageOptions.Contains(stop))
                         {
                             THLanguageOption chosenLanguage = (THLanguageOption)mLanguageOptions.IndexOf(stop);
-                            // Picking the language that is already stored does nothing, so the
+                            // Picking the language that is already chosen does nothing, so the
                             // text is not reloaded.
-                            if (THGame.mGame.GetSettingsData().mLanguage != chosenLanguage)
+                            if (!THGame.mGame.GetSettingsData().mLanguageSet || THGame.mGame.GetSettingsData().mLanguage != chosenLanguage)
                             {
                                 THGame.mGame.GetSettingsData().mLanguage = chosenLanguage;
                                 THGame.mGame.GetSettingsData().mLanguageSet = true;
@@ -497,7 +500,10 @@ namespace WelveRex
             THGame.mGame.mAudio.GetBeatCount();
 
             THGame.mGraphics.SetRenderTarget(mDrawBuffer);
-			mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+			if (mBackgroundSet != null)
+			{
+				mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+			}
 
 			if(mWindow != null)
 				mWindow.Draw(spriteBatch);

@@ -198,7 +198,9 @@ namespace WelveRex {
     }
     
     public override void Shutdown() {
-      mBackgroundSet.Shutdown();
+      if (mBackgroundSet != null) {
+        mBackgroundSet.Shutdown();
+      }
       mDrawBuffer.Dispose();
       
       base.Shutdown();
@@ -445,10 +447,11 @@ namespace WelveRex {
           THTextBlock currentStop = mCursorGroup.GetCurrentStop() as THTextBlock;
           
           // Stops are matched by reference, and the list index is the language enum value. Text is
-          // rebuilt only when the choice differs from the stored language.
+          // rebuilt when the choice differs from the stored language or no language has been set yet.
           if (mLanguageOptions.Contains(currentStop)) {
             THLanguageOption language = (THLanguageOption)mLanguageOptions.IndexOf(currentStop);
-            if (THGame.mGame.GetSettingsData().mLanguage != language) {
+            if ((THGame.mGame.GetSettingsData().mLanguage != language) ||
+                (THGame.mGame.GetSettingsData().mLanguageSet == false)) {
               THGame.mGame.GetSettingsData().mLanguage = language;
               THGame.mGame.GetSettingsData().mLanguageSet = true;
               
@@ -528,7 +531,9 @@ namespace WelveRex {
       THGame.mGraphics.SetRenderTarget(mDrawBuffer);
       // Draw order puts the background first, then the menu window, then any input-config window
       // on top.
-      mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+      if (mBackgroundSet != null) {
+        mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1.0f, THRenderLayer.BACK);
+      }
 
       if (mWindow != null) {
         mWindow.Draw(spriteBatch);

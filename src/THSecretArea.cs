@@ -80,13 +80,14 @@ namespace WelveRex
         }
 
         /// <summary>
-        /// Draws from one fewer slot and skips over previousIndex, so it never returns it. Example:
+        /// Draws from one fewer slot and skips over previousIndex, so it never returns it unless
+        /// the pool holds a single template. Example:
         /// 4 templates, previous 1: a draw of 0, 1 or 2 becomes 0, 2 or 3.
         /// </summary>
         public int GetRandomTemplateIndex( int previousIndex )
         {
             int index = mRandom.Next( 0, mRoomTemplates.Count - 1 );
-            if( index >= previousIndex )
+            if( index >= previousIndex && mRoomTemplates.Count > 1 )
             {
                 index++;
             }
@@ -360,9 +361,14 @@ namespace WelveRex
                 }
             }
 
-            // Expected to be non-null: some pooled template must offer this position without
-            // blocking the cell's door walls.
+            // Null when no pooled template offers this position without blocking the cell's door
+            // walls; the screen is then left unstamped.
             THScreenStamp randomStamp = GetRandomStamp( mCurrentTemplate, ref cell, templatePosition );
+            if( randomStamp == null )
+            {
+                THDebug.Print( "AREAGEN: \t\t\tNo stamp for position " + templatePosition + ", leaving screen " + screenIndex + " empty." );
+                return;
+            }
             THScreenStamp visualVariant = null;
             // A stamp from another template supplies the layout and objects. The current
             // template's own stamp for this position, if it has one, is then used to repaint the
