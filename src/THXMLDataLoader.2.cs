@@ -1,7 +1,7 @@
 using System;
 
 using System.Xml.Serialization;
-using IonicZip;
+using Ionic.Zip;
 using System.Collections.Generic;
 using System.IO;
 

@@ -45,7 +45,7 @@ namespace WelveRex
 				if (resourceStream != null)
 				{
 					THDebug.Print("Successfully retrieved zip file from resource stream.");
-					using (IonicZip.ZipFile zipFile = IonicZip.ZipFile.Read(resourceStream))
+					using (Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(resourceStream))
 					{
 						string entryFileName = xmlFile;
 						// The archive stores paths without the leading "Content/". This means
@@ -57,7 +57,7 @@ namespace WelveRex
 						{
 							stream = new MemoryStream();
 							
-							IonicZip.ZipEntry zipEntry = zipFile[entryFileName];
+							Ionic.Zip.ZipEntry zipEntry = zipFile[entryFileName];
 							THDebug.Print("calling zipEntry.Extract()");
 							zipEntry.Extract(stream);
 							
