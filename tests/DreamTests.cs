@@ -8,7 +8,7 @@ using Vector2 = Microsoft.Xna.Framework.Vector2;
 namespace WelveRex.Tests
 {
     /// <summary>
-    /// The dream job: MantaBoss's death starts THDreamState (defeat cutscene, collapse, rescue,
+    /// The dream: MantaBoss's death starts THDreamState (defeat cutscene, collapse, rescue,
     /// dream cutscene, Area6's Ophelia, camera pan, wake-up, meeting). The test continues a save
     /// at Ophelia's station in the third slot and ends on the title.
     /// </summary>

@@ -11,7 +11,7 @@ using Point = Microsoft.Xna.Framework.Point;
 namespace WelveRex.Tests
 {
     /// <summary>
-    /// The gameplay jobs, played from the title with the keyboard. New games use slot 1 of the
+    /// Gameplay, played from the title with the keyboard. New games use slot 1 of the
     /// title, prepared saves slot 2 (written through the game's save manager and continued from
     /// the title). Each test ends back on the title screen (Dispose).
     /// </summary>

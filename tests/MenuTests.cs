@@ -10,7 +10,7 @@ using static WelveRex.Tests.GameHarness;
 namespace WelveRex.Tests
 {
     /// <summary>
-    /// The menu jobs, reached from the title screen with the keyboard as a player does (arrows
+    /// The menus, reached from the title screen with the keyboard as a player does (arrows
     /// move, Space chooses, Q goes back). Each test ends on the title screen with the settings it
     /// changed put back.
     /// </summary>

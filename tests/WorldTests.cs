@@ -17,7 +17,7 @@ using Vector2 = Microsoft.Xna.Framework.Vector2;
 namespace WelveRex.Tests
 {
     /// <summary>
-    /// The world jobs in play: areas and rooms as the game loads them, weapons, tools, the boss,
+    /// The world in play: areas and rooms as the game loads them, weapons, tools, the boss,
     /// the ending, randomizer and speedrun runs, the tracker, the demo end, the secret world and
     /// the checkpoint. A test starts on the title, either from a save written through the game's
     /// save manager to the third slot and continued there, or from the speedrun or randomizer
