@@ -88,7 +88,7 @@ namespace WelveRex
 		/// </summary>
 		public static bool ComputeSwingRadius(THTrace trace, out Vector2 latchPosition, out float muzzleToFeetDistance, out float currentRadius, out float targetRadius, out float maxRadius, out Vector2 muzzlePos)
 		{
-			THSprite tHSprite = (THSprite)trace.GetSprite();
+			THSprite sprite = (THSprite)trace.GetSprite();
 			latchPosition = trace.mGrapple.GetLatchPosition();
 			muzzlePos = trace.GetMuzzlePos();
 			// Keeps the muzzle below the latch and behind it relative to facing, so the line hangs
@@ -105,22 +105,22 @@ namespace WelveRex
 			{
 				muzzlePos.X = latchPosition.X - 0.1f;
 			}
-			Vector2 vector2 = latchPosition - muzzlePos;
-			currentRadius = vector2.Length();
+			Vector2 muzzleToLatch = latchPosition - muzzlePos;
+			currentRadius = muzzleToLatch.Length();
 			maxRadius = 66f;
 			// Key frame 3 is MID_SWING_FRAME, the hanging pose; its attachment point gives the
 			// muzzle-to-feet length.
-			THFrameData item = tHSprite.GetAnimation("GrappleSwing").GetKeyFrame(3);
-			muzzleToFeetDistance = Math.Abs(item.mAttachmentPoints[0].mY);
-			int num = 0;
+			THFrameData hangFrame = sprite.GetAnimation("GrappleSwing").GetKeyFrame(MID_SWING_FRAME);
+			muzzleToFeetDistance = Math.Abs(hangFrame.mAttachmentPoints[0].mY);
+			int groundTile = 0;
 			// The hero's position is passed by ref, so a successful elevate can move the hero.
-			if (THRectanglePhysics.ElevateToTerrain(THGame.GetGameplay().GetCurrentRoom(), ref trace.mPosition, tHSprite.GetLocalCollisionBounds().CreateBoundingRect(), true, true, out num, (THHero)trace))
+			if (THRectanglePhysics.ElevateToTerrain(THGame.GetGameplay().GetCurrentRoom(), ref trace.mPosition, sprite.GetLocalCollisionBounds().CreateBoundingRect(), true, true, out groundTile, trace))
 			{
 				// Shortens the line so the feet stay 1 unit above the found ground. For example,
 				// ground 60 below the latch with muzzle-to-feet 14 gives 45. That value also
 				// becomes the max radius.
-				float single = trace.mPosition.Y-latchPosition.Y;
-				targetRadius = single - muzzleToFeetDistance;
+				float latchToGround = trace.mPosition.Y-latchPosition.Y;
+				targetRadius = latchToGround - muzzleToFeetDistance;
 				targetRadius -= 1f;
 				maxRadius = targetRadius;
 				if (targetRadius < 12f)
@@ -155,11 +155,11 @@ namespace WelveRex
 			base.Init(character);
 			mGrounded = false;
 			mGrappling = true;
-			THSprite tHSprite = (THSprite)this.mTrace.GetSprite();
+			THSprite sprite = (THSprite)this.mTrace.GetSprite();
 			this.mTrace.SetGroundCreature(null);
 			this.mRetractToMinLength = retract;
-			Vector2 vector2;
-			if (!THTraceGrappleSwingState.ComputeSwingRadius(this.mTrace, out this.mLatchPosition, out this.mMuzzleToFeetDistance, out this.mRadius, out this.mReelInRadius, out this.mMaxRadius, out vector2))
+			Vector2 muzzlePos;
+			if (!THTraceGrappleSwingState.ComputeSwingRadius(this.mTrace, out this.mLatchPosition, out this.mMuzzleToFeetDistance, out this.mRadius, out this.mReelInRadius, out this.mMaxRadius, out muzzlePos))
 			{
 				this.mTrace.mGrapple.GetDetachSound().Play();
 				return THTraceGrappleSwingState.ExitSwing(this.mTrace, THJumpSubState.FALL, 0f);
@@ -167,43 +167,43 @@ namespace WelveRex
 			// The snapped arc bounds set where the animation poses are drawn. The unsnapped
 			// bounds, shifted by the UNSNAPPED offsets and mirrored, set where the feet are placed
 			// for collision.
-			Vector2 vector21 = new Vector2(-2f, -1f);
-			Vector2 vector22 = new Vector2(2f, -1f);
-			vector21.Normalize();
-			vector22.Normalize();
-			this.mSnappedMinAngle = THUtil.GetAngleFromVector(vector21);
-			this.mSnappedMaxAngle = THUtil.GetAngleFromVector(vector22);
-			vector22 = vector22 * this.mReelInRadius;
-			vector22.X = vector22.X - 2f;
-			vector22.Y = vector22.Y - 8f;
-			vector22.Normalize();
-			vector21 = vector22;
-			vector21.X = -vector22.X;
-			this.mUnsnappedMinAngle = THUtil.GetAngleFromVector(vector21);
-			this.mUnsnappedMaxAngle = THUtil.GetAngleFromVector(vector22);
+			Vector2 minAngleDir = new Vector2(-2f, -1f);
+			Vector2 maxAngleDir = new Vector2(2f, -1f);
+			minAngleDir.Normalize();
+			maxAngleDir.Normalize();
+			this.mSnappedMinAngle = THUtil.GetAngleFromVector(minAngleDir);
+			this.mSnappedMaxAngle = THUtil.GetAngleFromVector(maxAngleDir);
+			maxAngleDir = maxAngleDir * this.mReelInRadius;
+			maxAngleDir.X = maxAngleDir.X - UNSNAPPED_X_OFFSET;
+			maxAngleDir.Y = maxAngleDir.Y - UNSNAPPED_Y_OFFSET;
+			maxAngleDir.Normalize();
+			minAngleDir = maxAngleDir;
+			minAngleDir.X = -maxAngleDir.X;
+			this.mUnsnappedMinAngle = THUtil.GetAngleFromVector(minAngleDir);
+			this.mUnsnappedMaxAngle = THUtil.GetAngleFromVector(maxAngleDir);
 			THTileMap currentTileMap = THGame.GetGameplay().GetCurrentTileMap();
 			this.mLatchTileIndex = this.mTrace.mGrapple.GetLatchTile();
 			this.mLatchTileBounds = currentTileMap.GetBounds(this.mLatchTileIndex);
-			Vector2 vector23 = this.mLatchPosition - vector2;
+			Vector2 lineVector = this.mLatchPosition - muzzlePos;
 			this.mTrace.mSprite.PlayAnimation("GrappleSwing", true);
 			if (this.mRetractToMinLength)
 			{
 				this.mReelInRadius = 12f;
 			}
 			THGame.GetGameplay().GetCamera().SetPositionSmoothing(30f);
-			tHSprite.SetPaused(true);
-			Vector2 vector24 = vector23;
+			sprite.SetPaused(true);
+			Vector2 lineDirection = lineVector;
 			// A zero vector cannot be normalized, so a hero directly at the latch is treated as
 			// hanging straight below it.
-			if (vector24 == Vector2.Zero)
+			if (lineDirection == Vector2.Zero)
 			{
-				vector24 = -Vector2.UnitY;
+				lineDirection = -Vector2.UnitY;
 			}
 			else
 			{
-				vector24.Normalize();
+				lineDirection.Normalize();
 			}
-			float angleFromVector = THUtil.GetAngleFromVector(vector24);
+			float angleFromVector = THUtil.GetAngleFromVector(lineDirection);
 			// Clamps the start angle onto the arc, then maps it to a 0 to 1 lerp.
 			if (angleFromVector < this.mUnsnappedMinAngle)
 			{
@@ -213,8 +213,8 @@ namespace WelveRex
 			{
 				angleFromVector = this.mUnsnappedMaxAngle;
 			}
-			float single = this.mUnsnappedMaxAngle - this.mUnsnappedMinAngle;
-			this.mSwingLerp = (angleFromVector - this.mUnsnappedMinAngle) / single;
+			float arcAngle = this.mUnsnappedMaxAngle - this.mUnsnappedMinAngle;
+			this.mSwingLerp = (angleFromVector - this.mUnsnappedMinAngle) / arcAngle;
 			// 0.7518797 is 1 / 1.33. It inverts the SWING_POW easing in ComputeSwingCollision, so
 			// the first frame keeps the current angle.
 			this.mSwingLerp = this.ComputeSwingPower(this.mSwingLerp, 0.7518797f);
@@ -226,30 +226,30 @@ namespace WelveRex
 			{
 				this.mSwingDir = THFacingDirs.Right;
 			}
-			Vector2 vector25 = THUtil.GetVectorFromAngle(angleFromVector);
-			float single1 = this.mReelInRadius + this.mMuzzleToFeetDistance;
-			Vector2 vector26 = this.mLatchPosition - vector25 * single1;
-			Vector2 vector27 = vector26;
-			Vector2 vector28 = vector26;
-			THCollisionResults tHCollisionResult;
-			int num = tHSprite.GetFrameIndex();
+			Vector2 startDirection = THUtil.GetVectorFromAngle(angleFromVector);
+			float feetRadius = this.mReelInRadius + this.mMuzzleToFeetDistance;
+			Vector2 feetPos = this.mLatchPosition - startDirection * feetRadius;
+			Vector2 startFeetPos = feetPos;
+			Vector2 nextFeetPos = feetPos;
+			THCollisionResults results;
+			int savedFrameIndex = sprite.GetFrameIndex();
 			THFacingDirs facing = this.mTrace.GetFacing();
-			Vector2 vector29 = this.mTrace.GetPosition();
-			float single2 = 1f;
-			int num1 = 0;
-			bool flag = false;
+			Vector2 savedPosition = this.mTrace.GetPosition();
+			float stepFrames = 1f;
+			int iterations = 0;
+			bool foundClearStep = false;
 			// Pre-simulates up to 7 steps along the swing until one step is clear of the room. It
 			// also stops if the lerp reaches an end of the arc.
 			do
 			{
-				if (this.ComputeSwingCollision(this.mSwingLerp, single2, vector26, out vector28, out tHCollisionResult))
+				if (this.ComputeSwingCollision(this.mSwingLerp, stepFrames, feetPos, out nextFeetPos, out results))
 				{
-					vector26 = vector28;
-					single2 = 1f;
-					num1++;
+					feetPos = nextFeetPos;
+					stepFrames = 1f;
+					iterations++;
 					if (this.mSwingDir == THFacingDirs.Right)
 					{
-						this.mSwingLerp = this.mSwingLerp - single2 * 0.0238095243f;
+						this.mSwingLerp = this.mSwingLerp - stepFrames * PERCENT_PER_FRAME;
 						if (this.mSwingLerp > 0f)
 						{
 							continue;
@@ -258,7 +258,7 @@ namespace WelveRex
 					}
 					else
 					{
-						this.mSwingLerp = this.mSwingLerp + single2 * 0.0238095243f;
+						this.mSwingLerp = this.mSwingLerp + stepFrames * PERCENT_PER_FRAME;
 						if (this.mSwingLerp < 1f)
 						{
 							continue;
@@ -268,24 +268,24 @@ namespace WelveRex
 				}
 				else
 				{
-					THDebug.Print(string.Concat(new object[] { "GRAPPLE:\tDone pre-simulating. startPos: ", vector27, ", endPos: ", vector28, ", iterations: ", num1 }));
-					this.mLastFeetpos = vector28;
-					flag = true;
+					THDebug.Print(string.Concat(new object[] { "GRAPPLE:\tDone pre-simulating. startPos: ", startFeetPos, ", endPos: ", nextFeetPos, ", iterations: ", iterations }));
+					this.mLastFeetpos = nextFeetPos;
+					foundClearStep = true;
 					break;
 				}
 			}
-			while (!flag && num1 < 7);
+			while (!foundClearStep && iterations < mMaxPreSimulationFrames);
 			// ComputeSwingCollision sets the frame, facing and position as it runs, so these are
 			// restored before the hero drops.
-			if (!flag)
+			if (!foundClearStep)
 			{
-				tHSprite.SetFrameIndex(num);
+				sprite.SetFrameIndex(savedFrameIndex);
 				this.mTrace.mSprite.SetFacing(facing);
 				this.mTrace.SetFacing(facing);
-				this.mTrace.SetPosition(vector29);
+				this.mTrace.SetPosition(savedPosition);
 				this.mTrace.mVelocity = Vector2.Zero;
 				this.mTrace.mGrapple.GetDetachSound().Play();
-				return THTraceGrappleSwingState.ExitSwing(this.mTrace, THJumpSubState.FALL, single2);
+				return THTraceGrappleSwingState.ExitSwing(this.mTrace, THJumpSubState.FALL, stepFrames);
 			}
 			this.mTrace.mGrapple.EnterSwing();
 			return this;
@@ -324,16 +324,16 @@ namespace WelveRex
 		private THCollidable ComputeVirtualSwingBounds(Vector2 currentFeetPos, Vector2 lastFeetPos, RectangleF latchTileBounds)
 		{
 			THCollidable localCollisionBounds = this.mTrace.mSprite.GetLocalCollisionBounds();
-			RectangleF rectangleF = localCollisionBounds.CreateBoundingRect();
-			float single = currentFeetPos.Y - latchTileBounds.Bottom;
-			float single1 = Math.Min(lastFeetPos.Y - latchTileBounds.Bottom, single);
+			RectangleF bounds = localCollisionBounds.CreateBoundingRect();
+			float feetBelowTile = currentFeetPos.Y - latchTileBounds.Bottom;
+			float height = Math.Min(lastFeetPos.Y - latchTileBounds.Bottom, feetBelowTile);
 
-			single1 = single1 - 1f;
-			single1 = Math.Min(single1, rectangleF.Height);
-			float single2 = rectangleF.Height - single1;
-			rectangleF.Height = single1;
-			rectangleF.Y = rectangleF.Y + single2;
-			localCollisionBounds.InitFromRectangle(rectangleF);
+			height = height - 1f;
+			height = Math.Min(height, bounds.Height);
+			float trim = bounds.Height - height;
+			bounds.Height = height;
+			bounds.Y = bounds.Y + trim;
+			localCollisionBounds.InitFromRectangle(bounds);
 			return localCollisionBounds;
 		}
 
@@ -356,26 +356,26 @@ namespace WelveRex
 			THTraceGrappleSwingState.Cleanup(trace);
 			// The jump state is initialised first; the position fix-ups below then apply to the
 			// hero it takes over.
-			trace.mJumpState.Init((THCharacter)trace, subState);
+			trace.mJumpState.Init(trace, subState);
 			THCollidable localCollisionBounds = trace.mSprite.GetLocalCollisionBounds();
-			RectangleF rectangleF = localCollisionBounds.CreateBoundingRect();
-			rectangleF.Offset(trace.mPosition);
-			float single = 0f;
+			RectangleF bounds = localCollisionBounds.CreateBoundingRect();
+			bounds.Offset(trace.mPosition);
+			float deltaY = 0f;
 			// Pushes the hero down out of any ceiling, then runs one collision step to settle any
 			// overlap left in the room.
-			THRectanglePhysics.GetCeilingDelta(ref rectangleF, THGame.GetGameplay().GetCurrentTileMap(), out single);
-			if (single > 0f)
+			THRectanglePhysics.GetCeilingDelta(ref bounds, THGame.GetGameplay().GetCurrentTileMap(), out deltaY);
+			if (deltaY > 0f)
 			{
-				trace.mPosition.Y = trace.mPosition.Y + single;
+				trace.mPosition.Y = trace.mPosition.Y + deltaY;
 				trace.mVelocity = Vector2.Zero;
 			}
 			localCollisionBounds = trace.mSprite.GetLocalCollisionBounds();
-			THCollisionResults tHCollisionResult;
-			THRectanglePhysics.ComputeCharacterVersusRoomCollision(trace, THGame.GetGameplay().GetCurrentRoom(), trace.mPosition, localCollisionBounds, trace.mVelocity, elapsedFrames, false, out tHCollisionResult);
-			if (tHCollisionResult.mCollisionDirs != THCollisionDirs.None)
+			THCollisionResults results;
+			THRectanglePhysics.ComputeCharacterVersusRoomCollision(trace, THGame.GetGameplay().GetCurrentRoom(), trace.mPosition, localCollisionBounds, trace.mVelocity, elapsedFrames, false, out results);
+			if (results.mCollisionDirs != THCollisionDirs.None)
 			{
-				trace.SetPosition(tHCollisionResult.mNewPosition);
-				trace.mVelocity = tHCollisionResult.mNewVelocity;
+				trace.SetPosition(results.mNewPosition);
+				trace.mVelocity = results.mNewVelocity;
 			}
 			return trace.mJumpState;
 		}
@@ -386,48 +386,48 @@ namespace WelveRex
 		/// </summary>
 		public bool ComputeSwingCollision(float swingLerp, float elapsedFrames, Vector2 lastFeetPos, out Vector2 unsnappedFeetPosition, out THCollisionResults results)
 		{
-			float lerp = this.ComputeSwingPower(swingLerp, 1.33f);
-			int num = this.ComputeFrameIndex(lerp, 7);
-			THSprite tHSprite = (THSprite)this.mTrace.GetSprite();
-			float single = (float)num;
+			float lerp = this.ComputeSwingPower(swingLerp, SWING_POW);
+			int frameIndex = this.ComputeFrameIndex(lerp, ANIMATION_FRAMES);
+			THSprite sprite = (THSprite)this.mTrace.GetSprite();
+			float frameLerp = (float)frameIndex;
 			// Divides by 6, the last frame index, so frame 6 lands on the max snapped angle.
-			single = single / 6f;
-			Vector2 vectorFromAngle = THUtil.GetVectorFromAngle(MathHelper.Lerp(this.mSnappedMinAngle, this.mSnappedMaxAngle, single));
-			Vector2 vector2 = this.mLatchPosition - vectorFromAngle * this.mRadius;
+			frameLerp = frameLerp / 6f;
+			Vector2 vectorFromAngle = THUtil.GetVectorFromAngle(MathHelper.Lerp(this.mSnappedMinAngle, this.mSnappedMaxAngle, frameLerp));
+			Vector2 attachPos = this.mLatchPosition - vectorFromAngle * this.mRadius;
 			this.mTrace.SetFacing(this.mSwingDir);
 			if (this.mSwingDir == THFacingDirs.Left)
 			{
-				tHSprite.SetFacing(THFacingDirs.Left);
+				sprite.SetFacing(THFacingDirs.Left);
 			}
 			else
 			{
-				tHSprite.SetFacing(THFacingDirs.Right);
+				sprite.SetFacing(THFacingDirs.Right);
 				// The frames are ordered for facing left, so they are mirrored when facing right.
-				num = 6 - num;
+				frameIndex = 6 - frameIndex;
 			}
-			tHSprite.SetFrameIndex(num);
-			Vector2 vector21 = tHSprite.GetAttachmentOffset(0);
-			Vector2 vector22 = vector2 - vector21;
-			this.mTrace.SetPosition(vector22);
-			Vector2 vectorFromAngle1 = THUtil.GetVectorFromAngle(MathHelper.Lerp(this.mUnsnappedMinAngle, this.mUnsnappedMaxAngle, lerp));
-			float single1 = this.mReelInRadius + this.mMuzzleToFeetDistance;
-			unsnappedFeetPosition = this.mLatchPosition - vectorFromAngle1 * single1;
-			Vector2 vector23 = Vector2.Zero;
+			sprite.SetFrameIndex(frameIndex);
+			Vector2 attachmentOffset = sprite.GetAttachmentOffset(0);
+			Vector2 heroPos = attachPos - attachmentOffset;
+			this.mTrace.SetPosition(heroPos);
+			Vector2 unsnappedDir = THUtil.GetVectorFromAngle(MathHelper.Lerp(this.mUnsnappedMinAngle, this.mUnsnappedMaxAngle, lerp));
+			float feetRadius = this.mReelInRadius + this.mMuzzleToFeetDistance;
+			unsnappedFeetPosition = this.mLatchPosition - unsnappedDir * feetRadius;
+			Vector2 feetVelocity = Vector2.Zero;
 			if (elapsedFrames > 0f)
 			{
-				vector23 = (unsnappedFeetPosition - lastFeetPos) / elapsedFrames;
+				feetVelocity = (unsnappedFeetPosition - lastFeetPos) / elapsedFrames;
 			}
 			// The per-frame move is clamped to 4 units on each axis for the collision step.
-			vector23.X = MathHelper.Clamp(vector23.X, -4f, 4f);
-			vector23.Y = MathHelper.Clamp(vector23.Y, -4f, 4f);
-			THCollidable tHCollidable = this.ComputeVirtualSwingBounds(unsnappedFeetPosition, lastFeetPos, this.mLatchTileBounds);
-			if (tHCollidable.GetWidth() <= 2f)
+			feetVelocity.X = MathHelper.Clamp(feetVelocity.X, -4f, 4f);
+			feetVelocity.Y = MathHelper.Clamp(feetVelocity.Y, -4f, 4f);
+			THCollidable virtualBounds = this.ComputeVirtualSwingBounds(unsnappedFeetPosition, lastFeetPos, this.mLatchTileBounds);
+			if (virtualBounds.GetWidth() <= 2f)
 			{
 				THDebug.PrintVerbose("virtualBounds width < 2.0f!  Exiting collision.");
 				results = new THCollisionResults();
 				return true;
 			}
-			THRectanglePhysics.ComputeCharacterVersusRoomCollision(this.mTrace, THGame.GetGameplay().GetCurrentRoom(), lastFeetPos, tHCollidable, vector23, elapsedFrames, false, out results);
+			THRectanglePhysics.ComputeCharacterVersusRoomCollision(this.mTrace, THGame.GetGameplay().GetCurrentRoom(), lastFeetPos, virtualBounds, feetVelocity, elapsedFrames, false, out results);
 			if (results.mCollisionDirs != THCollisionDirs.None)
 			{
 				return true;
@@ -445,14 +445,13 @@ namespace WelveRex
 			{
 				// A Grapple press reels the target in at REEL_SPEED, 2 units per frame, down to
 				// 12.
-				this.mReelInRadius = this.mReelInRadius - elapsedFrames * 2f;
+				this.mReelInRadius = this.mReelInRadius - elapsedFrames * REEL_SPEED;
 				if (this.mReelInRadius < 12f)
 				{
 					this.mReelInRadius = 12f;
 					this.mRetractToMinLength = false;
 				}
 			}
-			THSprite tHSprite = (THSprite)this.mTrace.GetSprite();
 			// Up and Down adjust the length by 1 unit per frame, only once reeling has caught up.
 			// Both radii are kept equal within 12 to mMaxRadius.
 			if (this.mRadius <= this.mReelInRadius)
@@ -478,22 +477,22 @@ namespace WelveRex
 			}
 			else
 			{
-				this.mRadius = this.mRadius - elapsedFrames * 2f;
+				this.mRadius = this.mRadius - elapsedFrames * REEL_SPEED;
 				if (this.mRadius < this.mReelInRadius)
 				{
 					this.mRadius = this.mReelInRadius;
 				}
 			}
-			bool flag = false;
-			float single = this.mSwingLerp;
+			bool release = false;
+			float previousLerp = this.mSwingLerp;
 			if (this.mSwingDir != THFacingDirs.Right)
 			{
-				this.mSwingLerp = this.mSwingLerp + elapsedFrames * 0.0238095243f;
+				this.mSwingLerp = this.mSwingLerp + elapsedFrames * PERCENT_PER_FRAME;
 				if (this.mSwingLerp >= 1f)
 				{
 					if (this.mTrace.mInput.ActionDown(THInputActions.Left))
 					{
-						flag = true;
+						release = true;
 						this.mSwingLerp = 1f;
 					}
 					else
@@ -507,12 +506,12 @@ namespace WelveRex
 			}
 			else
 			{
-				this.mSwingLerp = this.mSwingLerp - elapsedFrames * 0.0238095243f;
+				this.mSwingLerp = this.mSwingLerp - elapsedFrames * PERCENT_PER_FRAME;
 				if (this.mSwingLerp <= 0f)
 				{
 					if (this.mTrace.mInput.ActionDown(THInputActions.Right))
 					{
-						flag = true;
+						release = true;
 						this.mSwingLerp = 0f;
 					}
 					else
@@ -522,16 +521,16 @@ namespace WelveRex
 					}
 				}
 			}
-			if (!flag && this.mTrace.mInput.ActionDepressed(THInputActions.Jump))
+			if (!release && this.mTrace.mInput.ActionDepressed(THInputActions.Jump))
 			{
-				flag = true;
+				release = true;
 			}
-			THCollisionResults tHCollisionResult;
-			Vector2 vector2;
-			if (this.ComputeSwingCollision(this.mSwingLerp, elapsedFrames, this.mLastFeetpos, out vector2, out tHCollisionResult))
+			THCollisionResults results;
+			Vector2 feetPos;
+			if (this.ComputeSwingCollision(this.mSwingLerp, elapsedFrames, this.mLastFeetpos, out feetPos, out results))
 			{
-				Vector2 vector21 = tHCollisionResult.mNewPosition;
-				if (tHCollisionResult.mCollisionDirs != THCollisionDirs.None)
+				Vector2 blockedPosition = results.mNewPosition;
+				if (results.mCollisionDirs != THCollisionDirs.None)
 				{
 					// If blocked past the midpoint, the swing reverses from the previous lerp. The
 					// re-test at 0 frames decides whether it continues or drops.
@@ -540,8 +539,8 @@ namespace WelveRex
 						if (this.mSwingLerp > 0.5f)
 						{
 							this.mSwingDir = THFacingDirs.Right;
-							this.mSwingLerp = single;
-							if (!this.ComputeSwingCollision(this.mSwingLerp, 0f, this.mLastFeetpos, out vector2, out tHCollisionResult))
+							this.mSwingLerp = previousLerp;
+							if (!this.ComputeSwingCollision(this.mSwingLerp, 0f, this.mLastFeetpos, out feetPos, out results))
 							{
 								this.mTrace.mJumpSound.Play();
 								return this;
@@ -551,8 +550,8 @@ namespace WelveRex
 					else if (this.mSwingLerp < 0.5f)
 					{
 						this.mSwingDir = THFacingDirs.Left;
-						this.mSwingLerp = single;
-						if (!this.ComputeSwingCollision(this.mSwingLerp, 0f, this.mLastFeetpos, out vector2, out tHCollisionResult))
+						this.mSwingLerp = previousLerp;
+						if (!this.ComputeSwingCollision(this.mSwingLerp, 0f, this.mLastFeetpos, out feetPos, out results))
 						{
 							this.mTrace.mJumpSound.Play();
 							return this;
@@ -560,35 +559,35 @@ namespace WelveRex
 					}
 					// This is skipped when no collision direction is set, as in the narrow-bounds
 					// case.
-					this.mTrace.SetPosition(vector21);
+					this.mTrace.SetPosition(blockedPosition);
 				}
 				this.mTrace.mVelocity = Vector2.Zero;
 				this.mTrace.mGrapple.GetDetachSound().Play();
 				return THTraceGrappleSwingState.ExitSwing(this.mTrace, THJumpSubState.FALL, elapsedFrames);
 			}
-			if (flag)
+			if (release)
 			{
-				THJumpSubState tHJumpSubState;
+				THJumpSubState jumpSubState;
 				this.mTrace.mMovingDir = this.mSwingDir;
-				this.mTrace.mVelocity = tHCollisionResult.mNewVelocity;
-				this.mTrace.SetPosition(vector2);
-				if (tHCollisionResult.mNewVelocity.Y <= 0f)
+				this.mTrace.mVelocity = results.mNewVelocity;
+				this.mTrace.SetPosition(feetPos);
+				if (results.mNewVelocity.Y <= 0f)
 				{
 					// Vertical launch speed is 0.7 of the jump velocity at either end of the arc
 					// and 0 at the midpoint.
-					float single1 = Math.Abs(this.mSwingLerp * 2f - 1f);
-					this.mTrace.mVelocity.Y = single1 * this.mTrace.GetInitialJumpVelocity() * 0.7f;
-					tHJumpSubState = THJumpSubState.MIDJUMP;
+					float edgeLerp = Math.Abs(this.mSwingLerp * 2f - 1f);
+					this.mTrace.mVelocity.Y = edgeLerp * this.mTrace.GetInitialJumpVelocity() * 0.7f;
+					jumpSubState = THJumpSubState.MIDJUMP;
 				}
 				else
 				{
-					tHJumpSubState = THJumpSubState.FALL;
+					jumpSubState = THJumpSubState.FALL;
 				}
-				return THTraceGrappleSwingState.ExitSwing(this.mTrace, tHJumpSubState, elapsedFrames);
+				return THTraceGrappleSwingState.ExitSwing(this.mTrace, jumpSubState, elapsedFrames);
 			}
 			// Saved only when the swing continues; it is the start point for the next frame's
 			// velocity.
-			this.mLastFeetpos = vector2;
+			this.mLastFeetpos = feetPos;
 			return this;
 		}
 	}
