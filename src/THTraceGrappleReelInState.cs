@@ -51,16 +51,16 @@ namespace WelveRex
 			this.mGrounded = false;
 			this.mGrappling = true;
 			this.mTrace.SetGroundCreature(null);
-			THSprite tHSprite = (THSprite)this.mTrace.GetSprite();
+			THSprite sprite = (THSprite)this.mTrace.GetSprite();
 			this.mRetract = retract;
-			Vector2 vector2;
-			if (!THTraceGrappleSwingState.ComputeSwingRadius(this.mTrace, out this.mLatchPosition, out this.mMuzzleToFeetDistance, out this.mRadius, out this.mReelInRadius, out this.mMaxRadius, out vector2))
+			Vector2 muzzlePos;
+			if (!THTraceGrappleSwingState.ComputeSwingRadius(this.mTrace, out this.mLatchPosition, out this.mMuzzleToFeetDistance, out this.mRadius, out this.mReelInRadius, out this.mMaxRadius, out muzzlePos))
 			{
 				this.mTrace.mGrapple.GetDetachSound().Play();
 				return THTraceGrappleSwingState.ExitSwing(this.mTrace, THJumpSubState.FALL, 0f);
 			}
 			this.mTrace.mSprite.PlayAnimation("GrappleReelIn", true);
-			Vector2 attachmentOffset = tHSprite.GetAttachmentOffset(0);
+			Vector2 attachmentOffset = sprite.GetAttachmentOffset(0);
 			// Replaces the swing-pose value from ComputeSwingRadius with the reel-in animation's
 			// attachment offset.
 			this.mMuzzleToFeetDistance = Math.Abs(attachmentOffset.Y);
@@ -69,10 +69,10 @@ namespace WelveRex
 				this.mReelInRadius = 12f;
 			}
 			THGame.GetGameplay().GetCamera().SetPositionSmoothing(30f);
-			Vector2 vector21 = -Vector2.UnitY * this.mRadius;
+			Vector2 latchOffset = -Vector2.UnitY * this.mRadius;
 			// Places the hero directly below the latch, mRadius down from it.
-			Vector2 vector22 = this.mLatchPosition - vector21 - attachmentOffset;
-			this.mTrace.SetPosition(vector22);
+			Vector2 heroPos = this.mLatchPosition - latchOffset - attachmentOffset;
+			this.mTrace.SetPosition(heroPos);
 			this.mTrace.mGrapple.EnterSwing();
 			return this;
 		}
@@ -85,7 +85,7 @@ namespace WelveRex
 			}
 			if (this.mRetract)
 			{
-				this.mReelInRadius = this.mReelInRadius - elapsedFrames * 2f;
+				this.mReelInRadius = this.mReelInRadius - elapsedFrames * REEL_SPEED;
 				if (this.mReelInRadius < 12f)
 				{
 					this.mReelInRadius = 12f;
@@ -117,40 +117,40 @@ namespace WelveRex
 			{
 				// Unlike the swing state, catching up to the target here also ends a Grapple-press
 				// retract.
-				this.mRadius = this.mRadius - elapsedFrames * 2f;
+				this.mRadius = this.mRadius - elapsedFrames * REEL_SPEED;
 				if (this.mRadius < this.mReelInRadius)
 				{
 					this.mRadius = this.mReelInRadius;
 					this.mRetract = false;
 				}
 			}
-			Vector2 mPosition = this.mTrace.mPosition;
-			Vector2 vector2 = this.mLatchPosition + Vector2.UnitY * this.mRadius;
+			Vector2 startPosition = this.mTrace.mPosition;
+			Vector2 attachPos = this.mLatchPosition + Vector2.UnitY * this.mRadius;
 			Vector2 attachmentOffset = this.mTrace.mSprite.GetAttachmentOffset(0);
-			Vector2 vector21 = vector2 - attachmentOffset;
-			Vector2 vector22 = Vector2.Zero;
+			Vector2 targetPosition = attachPos - attachmentOffset;
+			Vector2 velocity = Vector2.Zero;
 			if (elapsedFrames > 0)
 			{
 				// Velocity is chosen so that one collision step covers the whole move to the
 				// target.
-				vector22 = (vector21 - mPosition) / elapsedFrames;
+				velocity = (targetPosition - startPosition) / elapsedFrames;
 			}
-			THCollisionResults tHCollisionResult;
-			THRectanglePhysics.ComputeCharacterVersusRoomCollision(this.mTrace, THGame.GetGameplay().GetCurrentRoom(), mPosition, this.mTrace.mSprite.GetLocalCollisionBounds(), vector22, elapsedFrames, false, out tHCollisionResult);
-			if (tHCollisionResult.mCollisionDirs != THCollisionDirs.None)
+			THCollisionResults results;
+			THRectanglePhysics.ComputeCharacterVersusRoomCollision(this.mTrace, THGame.GetGameplay().GetCurrentRoom(), startPosition, this.mTrace.mSprite.GetLocalCollisionBounds(), velocity, elapsedFrames, false, out results);
+			if (results.mCollisionDirs != THCollisionDirs.None)
 			{
-				this.mTrace.SetPosition(tHCollisionResult.mNewPosition);
+				this.mTrace.SetPosition(results.mNewPosition);
 				this.mTrace.mVelocity = Vector2.Zero;
 				this.mTrace.mGrapple.GetDetachSound().Play();
 				// Only a pure floor hit can land the hero in idle; any other hit drops into a
 				// fall.
-				if (tHCollisionResult.mCollisionDirs == THCollisionDirs.Bottom)
+				if (results.mCollisionDirs == THCollisionDirs.Bottom)
 				{
-					Vector2 vector23 = this.mTrace.mPosition;
-					int num = 0;
-					if (THRectanglePhysics.ElevateToTerrain(THGame.GetGameplay().GetCurrentRoom(), ref vector23, this.mTrace.mSprite.GetLocalCollisionBounds().CreateBoundingRect(), false, false, out num, (THHero)this.mTrace))
+					Vector2 landPosition = this.mTrace.mPosition;
+					int groundTile = 0;
+					if (THRectanglePhysics.ElevateToTerrain(THGame.GetGameplay().GetCurrentRoom(), ref landPosition, this.mTrace.mSprite.GetLocalCollisionBounds().CreateBoundingRect(), false, false, out groundTile, this.mTrace))
 					{
-						this.mTrace.SetPosition(vector23);
+						this.mTrace.SetPosition(landPosition);
 						this.mTrace.mLandSound.Play();
 						this.mTrace.mSprite.PlayAnimation("IdleAggro", true);
 						THTraceGrappleSwingState.Cleanup(this.mTrace);
@@ -160,7 +160,7 @@ namespace WelveRex
 				this.mTrace.mGrapple.GetDetachSound().Play();
 				return THTraceGrappleSwingState.ExitSwing(this.mTrace, THJumpSubState.FALL, elapsedFrames);
 			}
-			this.mTrace.SetPosition(vector21);
+			this.mTrace.SetPosition(targetPosition);
 			if (this.mTrace.mInput.ActionDepressed(THInputActions.Jump))
 			{
 				return THTraceGrappleSwingState.ExitSwing(this.mTrace, THJumpSubState.FALL, elapsedFrames);
