@@ -36,10 +36,10 @@ namespace WelveRex
 		}
 		public override THCharacterState Update(float elapsedFrames)
 		{
-			int num;
+			int groundTile;
 			// No ground under the feet means Trace is already hanging, so the state goes straight
 			// to reel-in or swing without a grapple press.
-			if (!THRectanglePhysics.ElevateToTerrain(THGame.GetGameplay().GetCurrentRoom(), ref mTrace.mPosition, mTrace.mSprite.GetLocalCollisionBounds().CreateBoundingRect(), true, true, out num, mTrace))
+			if (!THRectanglePhysics.ElevateToTerrain(THGame.GetGameplay().GetCurrentRoom(), ref mTrace.mPosition, mTrace.mSprite.GetLocalCollisionBounds().CreateBoundingRect(), true, true, out groundTile, mTrace))
 			{
 				if (mTrace.GetAimingDir() == THAimingDirs.U)
 				{
