@@ -56,8 +56,8 @@ namespace WelveRex
         /// <summary>
         /// Starts at 600, the value GetMaxBreathPoints reports and the value breathing refills to.
         /// </summary>
-        protected int mBreathPoints = 600;
-        protected float mDrowningFrames = 60f;
+        protected int mBreathPoints = THHeroFlags.MAX_BREATH_POINTS;
+        protected float mDrowningFrames = THHeroFlags.DROWNING_PERIOD;
         protected int mLowHealthBeepCount;
         protected string mCurrentRoomName;
         protected string mCurrentAreaName;
@@ -654,7 +654,7 @@ namespace WelveRex
 
         public int GetMaxBreathPoints()
         {
-            return 600;
+            return THHeroFlags.MAX_BREATH_POINTS;
         }
 
         public override THDamageResult TakeDamage(THWeapon weapon, THCharacter attacker, ref THCollisionResults collisionResults)
@@ -1039,7 +1039,7 @@ namespace WelveRex
                     THGame.GetGameplay().GetCurrentRoom().UpdateCameraBoundsAgainst(mSprite);
 
                     // If hp low, play low health beep every 2 beats
-                    if ((float)GetHitPoints() / (float)GetMaxHitPoints() < 0.2f)
+                    if ((float)GetHitPoints() / (float)GetMaxHitPoints() < THHeroFlags.LOW_HEALTH_PERCENT)
                     {
                         float multiplier = 1f;
                         THTrackListing trackListing = THGame.mGame.mAudio.GetCurrentTrack();
@@ -1061,14 +1061,14 @@ namespace WelveRex
                             // Beeps up to a count of 8 play at full volume. The next 8 fade toward
                             // a floor of 0.33. Example: count 12 gives 1 - 4/8 = 0.5, which maps
                             // to lerp(0.33, 1, 0.5) ≈ 0.665. From count 16 on, it stays at 0.33.
-                            if (mLowHealthBeepCount > 8)
+                            if (mLowHealthBeepCount > THHeroFlags.NUM_LOW_HEALTH_FADEOUT_BEEPS)
                             {
-                                volume = 1.0f - (float)(mLowHealthBeepCount - 8) / 8.0f;
+                                volume = 1.0f - (float)(mLowHealthBeepCount - THHeroFlags.NUM_LOW_HEALTH_FADEOUT_BEEPS) / 8.0f;
                             }
 
                             volume = MathHelper.Clamp(volume, 0, 1f);
 
-                            volume = MathHelper.Lerp(0.33f, 1.0f, (float)volume);
+                            volume = MathHelper.Lerp(THHeroFlags.LOW_HEALTH_BEEP_MIN_VOLUME, 1.0f, volume);
 
                             THGame.mGame.mAudio.mLowHealthBeepSound.SetVolume(volume);
                             THGame.mGame.mAudio.mLowHealthBeepSound.Play();
@@ -1152,16 +1152,16 @@ namespace WelveRex
                         mDrowningFrames -= elapsedFrames;
                         if (mDrowningFrames <= 0)
                         {
-                            mDrowningFrames += 60.0f;
+                            mDrowningFrames += THHeroFlags.DROWNING_PERIOD;
                             if (mBreathPoints > 0)
                             {
-                                mBreathPoints -= 15;
+                                mBreathPoints -= THHeroFlags.DROWNING_OXYGEN_RATE;
                                 THGame.mGame.mAudio.mBreathMeterSound.Play();
                             }
                             else
                             {
                                 mBreathPoints = 0;
-                                THDamageResult result = LeechDamage(200);
+                                THDamageResult result = LeechDamage(THHeroFlags.DROWNING_DAMAGE);
                                 // The wound sound is played here because LeechDamage itself plays
                                 // none.
                                 if ((result == THDamageResult.WOUNDED || result == THDamageResult.DIED) && mWoundSound != null)
@@ -1176,8 +1176,8 @@ namespace WelveRex
                 {
                     // Breath refills completely on the first frame the nose is out of a drowning
                     // tile.
-                    mBreathPoints = 600;
-                    mDrowningFrames = 60.0f;
+                    mBreathPoints = THHeroFlags.MAX_BREATH_POINTS;
+                    mDrowningFrames = THHeroFlags.DROWNING_PERIOD;
                 }
 
                 mCurrentSurfaceEffect.Update(this, elapsedFrames);
