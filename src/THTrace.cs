@@ -774,7 +774,7 @@ namespace WelveRex
 		{
 			float max = 0f;
 			// Percent of the 35-tick cooldown left, clamped to the range 0 to 1.
-			float result = (mAirTeleportCooldownTicks - max) / 35.0f;
+			float result = (mAirTeleportCooldownTicks - max) / THTraceFlags.AIR_TELEPORT_VISUAL_COOLDOWN_FRAMES;
 			result = MathHelper.Clamp(result, 0, 1.0f);
 			// Squared, so the effect fades faster than linearly. Example: 17.5 of 35 ticks gives
 			// 0.5, shown as 0.25.
@@ -785,7 +785,7 @@ namespace WelveRex
 		public float GetOverclockPercent()
 		{
 			float max = 0;
-			float result = (mAirTeleportCooldownTicks - max) / 35.0f;
+			float result = (mAirTeleportCooldownTicks - max) / THTraceFlags.AIR_TELEPORT_COOLDOWN_FRAMES;
 			result = MathHelper.Clamp(result, 0, 1.0f);
 			return result;
 		}
@@ -1049,7 +1049,7 @@ namespace WelveRex
 				mTeleportVisualDir = -GetAimingAngle();
 				// The cooldown is 35 ticks, the same span the visual and overclock percentages are
 				// divided by.
-				mAirTeleportCooldownTicks = 35.0f;
+				mAirTeleportCooldownTicks = THTraceFlags.AIR_TELEPORT_COOLDOWN_FRAMES;
 				mTeleportState = THGlitchTeleportState.AIR_TELEPORT_COOLDOWN;
 				THGame.GetGameplay().GetHUD().GetWallTeleportUI().Show();
 
@@ -1636,10 +1636,10 @@ namespace WelveRex
 					UpdateWallTeleport(elapsedFrames);
 					break;
 				case THGlitchTeleportLevel.AirTeleport:
-					UpdateAirTeleportAndOverclock(elapsedFrames, 52);
+					UpdateAirTeleportAndOverclock(elapsedFrames, THTraceFlags.AIR_TELEPORT_DISTANCE);
 					break;
 				case THGlitchTeleportLevel.Overclock:
-					UpdateAirTeleportAndOverclock(elapsedFrames, 68);
+					UpdateAirTeleportAndOverclock(elapsedFrames, THTraceFlags.OVERCLOCK_DISTANCE);
 					break;
 			}
 
