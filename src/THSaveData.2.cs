@@ -590,7 +590,7 @@ namespace WelveRex
             // These replace the constructor's jump values each time the inventory is rebuilt. A
             // negative velocity moves up, since screen y grows downward.
             mTraceGravity = 0.25f;
-            mTraceJumpReleaseGravity = 0.625f;
+            mTraceJumpReleaseGravity = THTraceFlags.JUMP_RELEASE_GRAVITY;
 
             // Modifications based on abilities
             //   Higher jump if the high jump upgrade
@@ -602,14 +602,14 @@ namespace WelveRex
                 // -6 and 0.25. Because gravity is derived from the velocity, the peak stays at 104
                 // if the velocity changes; only a change to 208 moves it, to half that number.
                 mTraceGravity = (mTraceJumpVelocity * mTraceJumpVelocity) / 208f;
-                mTraceJumpReleaseGravity = 0.75f;
+                mTraceJumpReleaseGravity = THTraceFlags.HIGH_JUMP_RELEASE_GRAVITY;
             }
 
             // Same jump values for drone
             mDroneJumpVelocity = -6f;
             // The drone keeps these defaults; HighJump changes only Trace's values.
             mDroneGravity = 0.25f;
-            mDroneJumpReleaseGravity = 0.625f;
+            mDroneJumpReleaseGravity = THDroneFlags.JUMP_RELEASE_GRAVITY;
         }
 
         internal void PreSave()
