@@ -99,10 +99,10 @@ namespace WelveRex
 				break;
 			case THItemType.TOOL:
 			{
-				string mName = itemData.mItemRecord.mName;
+				string itemName = itemData.mItemRecord.mName;
 				mNameKey = itemData.mItemRecord.mName.ToUpperInvariant() + "_NAME";
 				mDescriptionKey = itemData.mItemRecord.mName.ToUpperInvariant() + "_DESCRIPTION";
-				if (mName == "Drill")
+				if (itemName == "Drill")
 				{
 					if (THInput.GamePadConnected())
 					{
@@ -114,7 +114,7 @@ namespace WelveRex
 						(mUseButtonQuad1 as THTextBlock).SetColor(THGame.mGame.GetGameConstants().mKeyColor);
 					}
 				}
-				else if (mName == "AddressDisruptor1" || mName == "AddressDisruptor2")
+				else if (itemName == "AddressDisruptor1" || itemName == "AddressDisruptor2")
 				{
 					if (THInput.GamePadConnected())
 					{
@@ -126,7 +126,7 @@ namespace WelveRex
 						(mUseButtonQuad1 as THTextBlock).SetColor(THGame.mGame.GetGameConstants().mKeyColor);
 					}
 				}
-				else if (mName == "Grapple")
+				else if (itemName == "Grapple")
 				{
 					if (THInput.GamePadConnected())
 					{
@@ -138,7 +138,7 @@ namespace WelveRex
 						(mUseButtonQuad1 as THTextBlock).SetColor(THGame.mGame.GetGameConstants().mKeyColor);
 					}
 				}
-				else if (mName == "DroneGun")
+				else if (itemName == "DroneGun")
 				{
 					if (THInput.GamePadConnected())
 					{
@@ -154,7 +154,7 @@ namespace WelveRex
 						(mUseButtonQuad2 as THTextBlock).SetColor(THGame.mGame.GetGameConstants().mKeyColor);
 					}
 				}
-				else if (mName == "GlitchBomb")
+				else if (itemName == "GlitchBomb")
 				{
 					if (THInput.GamePadConnected())
 					{
@@ -314,37 +314,37 @@ namespace WelveRex
 			}
 			// Wrap width for the name and description: the box width inside the left and right
 			// margins.
-			int num = finalBounds.Width - (THMessageBox.MARGIN_LEFT + THMessageBox.MARGIN_RIGHT);
+			int wrapWidth = finalBounds.Width - (THMessageBox.MARGIN_LEFT + THMessageBox.MARGIN_RIGHT);
 			// Running y cursor. Each block below adds its height, and the final value becomes the
 			// box height.
-			int num2 = 0;
-			num2 += THItemAquiredMessage.ITEM_MARGIN_TOP;
-			string text = thtext.GetText(mNameKey) + mItemCount;
-			string text2 = thtext.GetText(mDescriptionKey);
-			mNameBlock = new THTextBlock(thfont, text.ToUpper(), Vector2.Zero, num);
+			int yOffset = 0;
+			yOffset += THItemAquiredMessage.ITEM_MARGIN_TOP;
+			string name = thtext.GetText(mNameKey) + mItemCount;
+			string description = thtext.GetText(mDescriptionKey);
+			mNameBlock = new THTextBlock(thfont, name.ToUpper(), Vector2.Zero, wrapWidth);
 			mNameBlock.SetColor(Color.Cyan);
-			int num3 = (int)mNameBlock.GetBounds().Width;
+			int nameWidth = (int)mNameBlock.GetBounds().Width;
 			// Centres the name. A 320-wide box and a 100-wide name give x = 110.
-			int num4 = (finalBounds.Width - num3) / 2;
-			Vector2 vector = new Vector2((float)num4, (float)num2);
-			mNameBlock.SetPosition(vector);
+			int nameX = (finalBounds.Width - nameWidth) / 2;
+			Vector2 namePosition = new Vector2((float)nameX, (float)yOffset);
+			mNameBlock.SetPosition(namePosition);
 			AddComponent(mNameBlock);
-			num2 += (int)mNameBlock.GetBounds().Height;
+			yOffset += (int)mNameBlock.GetBounds().Height;
 			// Extra height when the name wraps past one line. It is taken off the description's
 			// maximum so the box does not grow. With line height 8 and a 16-high name, the maximum
 			// becomes 128 - 8 = 120.
-			float num5 = mNameBlock.GetBounds().Height - (float)thfont.GetLineHeight();
-			num2 += THMessageBox.SPACING_Y;
+			float extraNameHeight = mNameBlock.GetBounds().Height - (float)thfont.GetLineHeight();
+			yOffset += THMessageBox.SPACING_Y;
 			// The sprite height is added before its position is taken, so it gets the bottom of
 			// its band, centred on the box.
-			num2 += (int)mItemSprite.GetVisualBounds().Height;
-			Vector2 vector2 = new Vector2((float)(finalBounds.Width / 2), (float)num2);
-			THUISprite thuisprite = new THUISprite(mItemSprite, vector2);
+			yOffset += (int)mItemSprite.GetVisualBounds().Height;
+			Vector2 spritePosition = new Vector2((float)(finalBounds.Width / 2), (float)yOffset);
+			THUISprite thuisprite = new THUISprite(mItemSprite, spritePosition);
 			AddComponent(thuisprite);
-			num2 += THMessageBox.SPACING_Y;
+			yOffset += THMessageBox.SPACING_Y;
 			// mTextBlock belongs to THMessageBox. The last argument differs from the other text
 			// blocks built here.
-			mTextBlock = new THTextBlock(thfont, text2, Vector2.Zero, num, true);
+			mTextBlock = new THTextBlock(thfont, description, Vector2.Zero, wrapWidth, true);
 			if (mItemData.mItemRecord.mType == THItemType.LORE)
 			{
 				// Lore uses the prompt cursor because its text can run over several pages, counted
@@ -352,61 +352,61 @@ namespace WelveRex
 				mTextBlock.SetUsePromptCursor(true);
 			}
 			mTextBlock.SetSpacing(1.5f);
-			if (num5 > 0f)
+			if (extraNameHeight > 0f)
 			{
-				mTextBlock.SetMaxHeight(WelveRex.THItemAquiredMessage.MAX_DESCRIPTION_HEIGHT - (int)num5);
+				mTextBlock.SetMaxHeight(WelveRex.THItemAquiredMessage.MAX_DESCRIPTION_HEIGHT - (int)extraNameHeight);
 			}
 			else
 			{
 				mTextBlock.SetMaxHeight(WelveRex.THItemAquiredMessage.MAX_DESCRIPTION_HEIGHT);
 			}
-			Vector2 vector3 = new Vector2((float)THMessageBox.MARGIN_LEFT, (float)num2);
+			Vector2 descriptionPosition = new Vector2((float)THMessageBox.MARGIN_LEFT, (float)yOffset);
 			// Snapped with step 8 like the other x positions in this layout.
-			vector3.X = (float)THUtil.SnapValue((int)vector3.X, 8);
-			mTextBlock.SetPosition(vector3);
+			descriptionPosition.X = (float)THUtil.SnapValue((int)descriptionPosition.X, 8);
+			mTextBlock.SetPosition(descriptionPosition);
 			AddComponent(mTextBlock);
-			num2 += (int)mTextBlock.GetBounds().Height;
-			num2 += THMessageBox.SPACING_Y;
+			yOffset += (int)mTextBlock.GetBounds().Height;
+			yOffset += THMessageBox.SPACING_Y;
 			if (mItemData.mItemRecord.mType == THItemType.LORE)
 			{
 				// Pages are shown counting from one, so page 0 of 3 reads "1/3". It sits at the
 				// name's y, 8 pixels in from the right edge. Advance keeps it current.
-				string text3 = (mTextBlock.GetPage() + 1) + "/" + mTextBlock.GetPageCount();
-				mPageCount = new THTextBlock(THGame.mGame.GetMediumFont(), text3, Vector2.Zero, num);
+				string pageText = (mTextBlock.GetPage() + 1) + "/" + mTextBlock.GetPageCount();
+				mPageCount = new THTextBlock(THGame.mGame.GetMediumFont(), pageText, Vector2.Zero, wrapWidth);
 				mPageCount.SetColor(Color.LightGray);
-				int num6 = (int)mPageCount.GetBounds().Width;
-				Vector2 vector4 = new Vector2((float)(finalBounds.Width - num6 - 8), vector.Y);
-				mPageCount.SetPosition(vector4);
+				int pageCountWidth = (int)mPageCount.GetBounds().Width;
+				Vector2 pageCountPosition = new Vector2((float)(finalBounds.Width - pageCountWidth - 8), namePosition.Y);
+				mPageCount.SetPosition(pageCountPosition);
 				AddComponent(mPageCount);
 			}
 			// The select row goes above the use rows because each layout call returns the y below
 			// its row.
 			if (mSelectButtonQuad1 != null)
 			{
-				num2 = LayoutSelectInstruction(num2, finalBounds);
+				yOffset = LayoutSelectInstruction(yOffset, finalBounds);
 			}
 			if (mUseButtonQuad1 != null)
 			{
 				// Must list the same names as the PERMANENT_UPGRADE branch of the constructor.
 				if (mItemData.mItemRecord.mName == "GlitchTeleport" || mItemData.mItemRecord.mName == "RedCoat" || mItemData.mItemRecord.mName == "BlackCoat")
 				{
-					num2 = LayoutDoubleTapInstruction(WelveRex.THGame.mGame.GetText().GetText("USE_LABEL"), mUseButtonQuad1, mUseButtonQuad2, num2, finalBounds);
+					yOffset = LayoutDoubleTapInstruction(WelveRex.THGame.mGame.GetText().GetText("USE_LABEL"), mUseButtonQuad1, mUseButtonQuad2, yOffset, finalBounds);
 				}
 				else
 				{
-					num2 = LayoutUseInstruction(WelveRex.THGame.mGame.GetText().GetText("USE_LABEL"), mUseButtonQuad1, num2, finalBounds);
+					yOffset = LayoutUseInstruction(WelveRex.THGame.mGame.GetText().GetText("USE_LABEL"), mUseButtonQuad1, yOffset, finalBounds);
 					if (mItemData.mItemRecord.mName == "DroneGun")
 					{
-						num2 = LayoutUseInstruction(WelveRex.THGame.mGame.GetText().GetText("RETURN_TO_TRACE_LABEL"), mUseButtonQuad2, num2, finalBounds);
+						yOffset = LayoutUseInstruction(WelveRex.THGame.mGame.GetText().GetText("RETURN_TO_TRACE_LABEL"), mUseButtonQuad2, yOffset, finalBounds);
 					}
 					else if (mItemData.mItemRecord.mName == "DataDisruptor")
 					{
-						num2 = LayoutUseInstruction(WelveRex.THGame.mGame.GetText().GetText("LOCK_POSITION_LABEL"), mUseButtonQuad2, num2, finalBounds);
+						yOffset = LayoutUseInstruction(WelveRex.THGame.mGame.GetText().GetText("LOCK_POSITION_LABEL"), mUseButtonQuad2, yOffset, finalBounds);
 					}
 				}
 			}
-			num2 += THMessageBox.MARGIN_BOTTOM;
-			finalBounds.Height = num2;
+			yOffset += THMessageBox.MARGIN_BOTTOM;
+			finalBounds.Height = yOffset;
 			// The frame and mBounds both get the final rectangle so the drawn frame and the box
 			// bounds agree.
 			mWindowFrame.SetFinalBounds((RectangleF)finalBounds);
@@ -420,8 +420,8 @@ namespace WelveRex
 			// runs after base.Advance so a page turn made there is shown this frame.
 			if (mItemData.mItemRecord.mType == THItemType.LORE)
 			{
-				string text = (mTextBlock.GetPage() + 1) + "/" + mTextBlock.GetPageCount();
-				mPageCount.SetText(text);
+				string pageText = (mTextBlock.GetPage() + 1) + "/" + mTextBlock.GetPageCount();
+				mPageCount.SetText(pageText);
 			}
 		}
 
@@ -429,61 +429,61 @@ namespace WelveRex
 		{
 			// Double spacing separates the select row from the description above it.
 			yOffset += THMessageBox.SPACING_Y * 2;
-			string text = WelveRex.THGame.mGame.GetText().GetText("SELECT_LABEL");
+			string label = WelveRex.THGame.mGame.GetText().GetText("SELECT_LABEL");
 			// int.MaxValue width keeps the label on one line.
-			mSelectLabel = new THTextBlock(THGame.mGame.GetMediumFont(), text, Vector2.Zero, int.MaxValue);
+			mSelectLabel = new THTextBlock(THGame.mGame.GetMediumFont(), label, Vector2.Zero, int.MaxValue);
 			Vector2 position = new Vector2((float)(finalBounds.Width / 2), (float)yOffset);
 			yOffset += (int)mSelectButtonQuad1.GetBounds().Height;
 			// Lines the label's bottom up with the bottom of the button row. A 16-high quad with
 			// line height 8 puts the label 8 below the row top.
 			int y = yOffset - THGame.mGame.GetMediumFont().GetLineHeight();
 			// The total row width is used to centre the label and buttons as one group.
-			int num = (int)mSelectLabel.GetBounds().Width + THMessageBox.SPACING_X + (int)mSelectButtonQuad1.GetBounds().Width;
+			int rowWidth = (int)mSelectLabel.GetBounds().Width + THMessageBox.SPACING_X + (int)mSelectButtonQuad1.GetBounds().Width;
 			if (mSelectButtonQuad2 != null)
 			{
-				num += (int)mSelectButtonQuad2.GetBounds().Width;
+				rowWidth += (int)mSelectButtonQuad2.GetBounds().Width;
 			}
 			if (mSelectButtonQuad3 != null)
 			{
-				num += (int)mSelectButtonQuad3.GetBounds().Width;
+				rowWidth += (int)mSelectButtonQuad3.GetBounds().Width;
 			}
 			if (mSelectButtonQuad4 != null)
 			{
-				num += (int)mSelectButtonQuad4.GetBounds().Width;
+				rowWidth += (int)mSelectButtonQuad4.GetBounds().Width;
 			}
-			int num2 = (finalBounds.Width - num) / 2;
-			num2 = THUtil.SnapValue(num2, 8);
-			mSelectLabel.SetPosition(new Vector2((float)num2, (float)y));
+			int x = (finalBounds.Width - rowWidth) / 2;
+			x = THUtil.SnapValue(x, 8);
+			mSelectLabel.SetPosition(new Vector2((float)x, (float)y));
 			AddComponent(mSelectLabel);
 			if (mSelectButtonQuad1 != null)
 			{
-				num2 += (int)mSelectLabel.GetBounds().Width;
-				num2 += THMessageBox.SPACING_X;
-				position.X = (float)num2;
+				x += (int)mSelectLabel.GetBounds().Width;
+				x += THMessageBox.SPACING_X;
+				position.X = (float)x;
 				mSelectButtonQuad1.SetPosition(position);
 				AddComponent(mSelectButtonQuad1);
 			}
 			if (mSelectButtonQuad2 != null)
 			{
-				num2 += (int)mSelectButtonQuad1.GetBounds().Width;
-				num2 += THMessageBox.SPACING_X;
-				position.X = (float)num2;
+				x += (int)mSelectButtonQuad1.GetBounds().Width;
+				x += THMessageBox.SPACING_X;
+				position.X = (float)x;
 				mSelectButtonQuad2.SetPosition(position);
 				AddComponent(mSelectButtonQuad2);
 			}
 			if (mSelectButtonQuad3 != null)
 			{
-				num2 += (int)mSelectButtonQuad2.GetBounds().Width;
-				num2 += THMessageBox.SPACING_X;
-				position.X = (float)num2;
+				x += (int)mSelectButtonQuad2.GetBounds().Width;
+				x += THMessageBox.SPACING_X;
+				position.X = (float)x;
 				mSelectButtonQuad3.SetPosition(position);
 				AddComponent(mSelectButtonQuad3);
 			}
 			if (mSelectButtonQuad4 != null)
 			{
-				num2 += (int)mSelectButtonQuad3.GetBounds().Width;
-				num2 += THMessageBox.SPACING_X;
-				position.X = (float)num2;
+				x += (int)mSelectButtonQuad3.GetBounds().Width;
+				x += THMessageBox.SPACING_X;
+				position.X = (float)x;
 				mSelectButtonQuad4.SetPosition(position);
 				AddComponent(mSelectButtonQuad4);
 			}
@@ -499,14 +499,14 @@ namespace WelveRex
 			yOffset += (int)buttonQuad.GetBounds().Height;
 			// Same bottom alignment of label and button as in the select row.
 			int y = yOffset - THGame.mGame.GetMediumFont().GetLineHeight();
-			int num = (int)thtextBlock.GetBounds().Width + THMessageBox.SPACING_X + (int)buttonQuad.GetBounds().Width;
-			int num2 = (finalBounds.Width - num) / 2;
-			num2 = THUtil.SnapValue(num2, 8);
-			thtextBlock.SetPosition(new Vector2((float)num2, (float)y));
+			int rowWidth = (int)thtextBlock.GetBounds().Width + THMessageBox.SPACING_X + (int)buttonQuad.GetBounds().Width;
+			int x = (finalBounds.Width - rowWidth) / 2;
+			x = THUtil.SnapValue(x, 8);
+			thtextBlock.SetPosition(new Vector2((float)x, (float)y));
 			AddComponent(thtextBlock);
-			num2 += (int)thtextBlock.GetBounds().Width;
-			num2 += THMessageBox.SPACING_X;
-			position.X = (float)num2;
+			x += (int)thtextBlock.GetBounds().Width;
+			x += THMessageBox.SPACING_X;
+			position.X = (float)x;
 			buttonQuad.SetPosition(position);
 			AddComponent(buttonQuad);
 			return yOffset;
@@ -519,14 +519,14 @@ namespace WelveRex
 			Vector2 position = new Vector2((float)(finalBounds.Width / 2), (float)yOffset);
 			yOffset += (int)buttonQuad1.GetBounds().Height;
 			int y = yOffset - THGame.mGame.GetMediumFont().GetLineHeight();
-			int num = (int)thtextBlock.GetBounds().Width + THMessageBox.SPACING_X + (int)buttonQuad1.GetBounds().Width;
-			int num2 = (finalBounds.Width - num) / 2;
-			num2 = THUtil.SnapValue(num2, 8);
-			thtextBlock.SetPosition(new Vector2((float)num2, (float)y));
+			int rowWidth = (int)thtextBlock.GetBounds().Width + THMessageBox.SPACING_X + (int)buttonQuad1.GetBounds().Width;
+			int x = (finalBounds.Width - rowWidth) / 2;
+			x = THUtil.SnapValue(x, 8);
+			thtextBlock.SetPosition(new Vector2((float)x, (float)y));
 			AddComponent(thtextBlock);
-			num2 += (int)thtextBlock.GetBounds().Width;
-			num2 += THMessageBox.SPACING_X;
-			position.X = (float)num2;
+			x += (int)thtextBlock.GetBounds().Width;
+			x += THMessageBox.SPACING_X;
+			position.X = (float)x;
 			buttonQuad1.SetPosition(position);
 			// The second quad sits flush after the first, with no spacing, so the two read as one
 			// double press.
