@@ -86,10 +86,10 @@ namespace WelveRex
 			THGame.mGame.GetBackgroundEffect().CurrentTechnique = THGame.mGame.GetBackgroundEffect().Techniques["DefaultTechnique"];
 			// Only the first background set in the file is used. If the file has none,
 			// mBackgroundSet stays null, and Draw and Shutdown call it without a check.
-			THBackgroundXML tHBackgroundXML = (THBackgroundXML)THXMLDataLoader.Deserialize("Content/Art/Backgrounds/XML/FinalScoreScreenBackgrounds.xml", typeof(THBackgroundXML));
-			if (tHBackgroundXML.mBackgroundSets.Count > 0)
+			THBackgroundXML backgroundXML = (THBackgroundXML)THXMLDataLoader.Deserialize("Content/Art/Backgrounds/XML/FinalScoreScreenBackgrounds.xml", typeof(THBackgroundXML));
+			if (backgroundXML.mBackgroundSets.Count > 0)
 			{
-				THBackgroundSetData bgData = tHBackgroundXML.mBackgroundSets[0];
+				THBackgroundSetData bgData = backgroundXML.mBackgroundSets[0];
 				this.mBackgroundSet = THBackgroundSet.Create(this.mContent, bgData);
 			}
 			this.mCamera = new THCamera();
@@ -133,35 +133,35 @@ namespace WelveRex
 		}
 		public THWindow CreateScoreWindow(THSaveData saveData, RectangleF windowBounds)
 		{
-			THWindow tHWindow = new THWindow(this.mContent, "FramePink", windowBounds, true);
-			tHWindow.SetWindowFrameVisible(false);
+			THWindow window = new THWindow(this.mContent, "FramePink", windowBounds, true);
+			window.SetWindowFrameVisible(false);
 			THDebug.Print(THLogPriority.DEBUG, "Creating time played display.");
-			string text = null;
+			string difficulty = null;
 			// Any difficulty other than NORMAL is shown with the hard text.
 			if (saveData.mDifficulty == THDifficultySetting.NORMAL)
 			{
-				text = THGame.mGame.GetText().GetText("DIFFICULTY_NORMAL");
+				difficulty = THGame.mGame.GetText().GetText("DIFFICULTY_NORMAL");
 			}
 			else
 			{
-				text = THGame.mGame.GetText().GetText("DIFFICULTY_HARD");
+				difficulty = THGame.mGame.GetText().GetText("DIFFICULTY_HARD");
 			}
-			Vector2 position = new Vector2(8f, 8f);
-			this.mDifficultyLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_DIFFICULTY"), position, 2147483647, true);
-			this.mDifficultyLabel.SetFramesPerCharacter(4f);
-			this.mDifficultyLabel.SetCharsPerSoundBlip(1);
+			Vector2 position = new Vector2(TEXT_X, TEXT_Y);
+			this.mDifficultyLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_DIFFICULTY"), position, int.MaxValue, true);
+			this.mDifficultyLabel.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mDifficultyLabel.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mDifficultyLabel.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mDifficultyLabel.SetEffectOffset(1f);
 			position.X += this.mDifficultyLabel.GetBounds().Width;
-			tHWindow.AddComponent(this.mDifficultyLabel);
-			this.mDifficultyText = new THTextBlock(THGame.mGame.GetHeadingFont(), text, position, 2147483647, true);
-			this.mDifficultyText.SetFramesPerCharacter(4f);
-			this.mDifficultyText.SetCharsPerSoundBlip(1);
+			window.AddComponent(this.mDifficultyLabel);
+			this.mDifficultyText = new THTextBlock(THGame.mGame.GetHeadingFont(), difficulty, position, int.MaxValue, true);
+			this.mDifficultyText.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mDifficultyText.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mDifficultyText.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mDifficultyText.SetEffectOffset(1f);
 			this.mDifficultyText.SetColor(Color.LightGray);
-			position.Y += this.mDifficultyText.GetBounds().Height + 8f;
-			tHWindow.AddComponent(this.mDifficultyText);
+			position.Y += this.mDifficultyText.GetBounds().Height + TEXT_Y;
+			window.AddComponent(this.mDifficultyText);
 			// mLabels gives the order the rows are typed in. mLabelToText pairs each label with
 			// its value so Update can type the value once the label finishes.
 			this.mLabels.Add(this.mDifficultyLabel);
@@ -170,53 +170,52 @@ namespace WelveRex
 			// Y the rows above reached.
 			if (saveData.mCheatsUsed)
 			{
-				position.X = 8f;
-				this.mCheatsLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_CHEATS"), position, 2147483647, true);
-				this.mCheatsLabel.SetFramesPerCharacter(4f);
-				this.mCheatsLabel.SetCharsPerSoundBlip(1);
+				position.X = TEXT_X;
+				this.mCheatsLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_CHEATS"), position, int.MaxValue, true);
+				this.mCheatsLabel.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+				this.mCheatsLabel.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 				this.mCheatsLabel.SetTextEffects(THTextEffectsEnum.OUTLINE);
 				this.mCheatsLabel.SetEffectOffset(1f);
 				position.X += this.mCheatsLabel.GetBounds().Width;
-				tHWindow.AddComponent(this.mCheatsLabel);
-				this.mCheatsText = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("ON"), position, 2147483647, true);
-				this.mCheatsText.SetFramesPerCharacter(4f);
-				this.mCheatsText.SetCharsPerSoundBlip(1);
+				window.AddComponent(this.mCheatsLabel);
+				this.mCheatsText = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("ON"), position, int.MaxValue, true);
+				this.mCheatsText.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+				this.mCheatsText.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 				this.mCheatsText.SetTextEffects(THTextEffectsEnum.OUTLINE);
 				this.mCheatsText.SetEffectOffset(1f);
-				position.Y += this.mCheatsText.GetBounds().Height + 8f;
+				position.Y += this.mCheatsText.GetBounds().Height + TEXT_Y;
 				this.mCheatsText.SetColor(Color.LightGray);
-				tHWindow.AddComponent(this.mCheatsText);
+				window.AddComponent(this.mCheatsText);
 				this.mLabels.Add(this.mCheatsLabel);
 				this.mLabelToText[this.mCheatsLabel] = this.mCheatsText;
 			}
-			long num = 0L;
-			num = (long)Math.Round(THGame.mGame.GetSettingsData().mLastEffectiveTimeFrames);
-			// Frames to seconds to minutes, assuming 60 frames per second. num5 is whole minutes,
+			long totalTicks = (long)Math.Round(THGame.mGame.GetSettingsData().mLastEffectiveTimeFrames);
+			// Frames to seconds to minutes, assuming 60 frames per second. totalMinutes is whole minutes,
 			// truncated.
-			long num2 = num / 60L;
-			long num5 = num2 / 60L;
+			long totalSeconds = totalTicks / 60L;
+			long totalMinutes = totalSeconds / 60L;
 			// Dividing minutes by 60 gives hours, but the minutes are truncated first. So 14,399
 			// seconds (239 minutes) gives 3.98 hours, and 14,400 seconds gives exactly 4.0. Both
 			// pass the fast-time test.
-			this.mTotalFractionalHours = (float)num5 / 60f;
-			string text2 = THUtil.FramesToString(num, true);
-			position.X = 8f;
-			this.mElapsedTimeLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_TIME"), position, 2147483647, true);
-			this.mElapsedTimeLabel.SetFramesPerCharacter(4f);
-			this.mElapsedTimeLabel.SetCharsPerSoundBlip(1);
+			this.mTotalFractionalHours = (float)totalMinutes / 60f;
+			string timeText = THUtil.FramesToString(totalTicks, true);
+			position.X = TEXT_X;
+			this.mElapsedTimeLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_TIME"), position, int.MaxValue, true);
+			this.mElapsedTimeLabel.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mElapsedTimeLabel.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mElapsedTimeLabel.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mElapsedTimeLabel.SetEffectOffset(1f);
 			position.X += this.mElapsedTimeLabel.GetBounds().Width;
-			tHWindow.AddComponent(this.mElapsedTimeLabel);
-			this.mElapsedTimeText = new THTextBlock(THGame.mGame.GetHeadingFont(), text2, position, 2147483647, true);
-			this.mElapsedTimeText.SetFramesPerCharacter(4f);
-			this.mElapsedTimeText.SetCharsPerSoundBlip(1);
+			window.AddComponent(this.mElapsedTimeLabel);
+			this.mElapsedTimeText = new THTextBlock(THGame.mGame.GetHeadingFont(), timeText, position, int.MaxValue, true);
+			this.mElapsedTimeText.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mElapsedTimeText.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mElapsedTimeText.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mElapsedTimeText.SetEffectOffset(1f);
-			position.Y += this.mElapsedTimeText.GetBounds().Height + 8f;
+			position.Y += this.mElapsedTimeText.GetBounds().Height + TEXT_Y;
 			// At or under four hours, the time is highlighted and the Overclocked trophy unlocks.
 			// The same four-hour test later picks the second alternate ending.
-			if (this.mTotalFractionalHours <= 4f)
+			if (this.mTotalFractionalHours <= FAST_TIME_HOURS)
 			{
 				this.mElapsedTimeText.SetColor(Color.LightGreen);
 				if (!THGame.mGame.GetTrophyManager().IsUnlocked(THTrophies.Overclocked))
@@ -228,37 +227,37 @@ namespace WelveRex
 			{
 				this.mElapsedTimeText.SetColor(Color.LightGray);
 			}
-			tHWindow.AddComponent(this.mElapsedTimeText);
+			window.AddComponent(this.mElapsedTimeText);
 			this.mLabels.Add(this.mElapsedTimeLabel);
 			this.mLabelToText[this.mElapsedTimeLabel] = this.mElapsedTimeText;
-			float num7 = (float)THGame.mGame.GetItemFactory().GetNonItemCount();
-			float num8 = (float)saveData.GetItemCount();
+			float totalItemCount = (float)THGame.mGame.GetItemFactory().GetNonItemCount();
+			float itemCount = (float)saveData.GetItemCount();
 			// This is a float division, so a zero denominator gives Infinity or NaN rather than
 			// throwing.
-			this.mItemPercent = 100f * num8 / num7;
+			this.mItemPercent = 100f * itemCount / totalItemCount;
 			// With 45 of 60 counted, this gives 75.0 and displays " 75%". "D2" pads single digits,
 			// so 5 shows as " 05%".
-			int num9 = (int)Math.Round((double)this.mItemPercent);
-			string text3 = " " + num9.ToString("D2") + "%";
-			position.X = 8f;
-			this.mItemPercentLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_ITEM_PERCENT"), position, 2147483647, true);
-			this.mItemPercentLabel.SetFramesPerCharacter(4f);
-			this.mItemPercentLabel.SetCharsPerSoundBlip(1);
+			int itemPercent = (int)Math.Round((double)this.mItemPercent);
+			string itemPercentText = " " + itemPercent.ToString("D2") + "%";
+			position.X = TEXT_X;
+			this.mItemPercentLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_ITEM_PERCENT"), position, int.MaxValue, true);
+			this.mItemPercentLabel.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mItemPercentLabel.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mItemPercentLabel.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mItemPercentLabel.SetEffectOffset(1f);
 			position.X += this.mItemPercentLabel.GetBounds().Width;
-			tHWindow.AddComponent(this.mItemPercentLabel);
-			this.mItemPercentText = new THTextBlock(THGame.mGame.GetHeadingFont(), text3, position, 2147483647, true);
-			this.mItemPercentText.SetFramesPerCharacter(4f);
-			this.mItemPercentText.SetCharsPerSoundBlip(1);
+			window.AddComponent(this.mItemPercentLabel);
+			this.mItemPercentText = new THTextBlock(THGame.mGame.GetHeadingFont(), itemPercentText, position, int.MaxValue, true);
+			this.mItemPercentText.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mItemPercentText.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mItemPercentText.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mItemPercentText.SetEffectOffset(1f);
 			// Advances by the elapsed-time text height, not the item text height. Both use the
 			// heading font.
-			position.Y += this.mElapsedTimeText.GetBounds().Height + 8f;
+			position.Y += this.mElapsedTimeText.GetBounds().Height + TEXT_Y;
 			// At 80% or above the value is green. At 40% or below, LowPercent unlocks. Values
 			// between the two get neither.
-			if (this.mItemPercent >= 80f)
+			if (this.mItemPercent >= HIGH_PERCENT)
 			{
 				this.mItemPercentText.SetColor(Color.LightGreen);
 			}
@@ -267,59 +266,59 @@ namespace WelveRex
 				this.mItemPercentText.SetColor(Color.LightGray);
 				// The 80% cutoff tests the unrounded mItemPercent, so 79.6 shows as " 80%" but
 				// does not count as high.
-				if (this.mItemPercent <= 40f && !THGame.mGame.GetTrophyManager().IsUnlocked(THTrophies.LowPercent))
+				if (this.mItemPercent <= LOW_PERCENT && !THGame.mGame.GetTrophyManager().IsUnlocked(THTrophies.LowPercent))
 				{
 					THGame.mGame.GetTrophyManager().Unlock(THTrophies.LowPercent);
 				}
 			}
-			tHWindow.AddComponent(this.mItemPercentText);
+			window.AddComponent(this.mItemPercentText);
 			this.mLabels.Add(this.mItemPercentLabel);
 			this.mLabelToText[this.mItemPercentLabel] = this.mItemPercentText;
-			float num10 = saveData.ComputeTotalScreenCount();
-			float num11 = (float)saveData.GetScreenCount();
-			float num12 = 100f * num11 / num10;
+			float totalScreenCount = saveData.ComputeTotalScreenCount();
+			float screenCount = (float)saveData.GetScreenCount();
+			float mapPercent = 100f * screenCount / totalScreenCount;
 			// Map percent uses Floor, while item percent uses Round. 99.9 shows as " 99%", so 100%
 			// appears only when every screen is counted.
-			int num13 = (int)Math.Floor((double)num12);
-			string text4 = " " + num13.ToString("D2") + "%";
-			position.X = 8f;
-			this.mMapPercentLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_SCREEN_COUNT"), position, 2147483647, true);
-			this.mMapPercentLabel.SetFramesPerCharacter(4f);
-			this.mMapPercentLabel.SetCharsPerSoundBlip(1);
+			int mapPercentFloor = (int)Math.Floor((double)mapPercent);
+			string mapPercentText = " " + mapPercentFloor.ToString("D2") + "%";
+			position.X = TEXT_X;
+			this.mMapPercentLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_SCREEN_COUNT"), position, int.MaxValue, true);
+			this.mMapPercentLabel.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mMapPercentLabel.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mMapPercentLabel.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mMapPercentLabel.SetEffectOffset(1f);
 			position.X += this.mMapPercentLabel.GetBounds().Width;
-			tHWindow.AddComponent(this.mMapPercentLabel);
-			this.mMapPercentText = new THTextBlock(THGame.mGame.GetHeadingFont(), text4, position, 2147483647, true);
-			this.mMapPercentText.SetFramesPerCharacter(4f);
-			this.mMapPercentText.SetCharsPerSoundBlip(1);
+			window.AddComponent(this.mMapPercentLabel);
+			this.mMapPercentText = new THTextBlock(THGame.mGame.GetHeadingFont(), mapPercentText, position, int.MaxValue, true);
+			this.mMapPercentText.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mMapPercentText.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mMapPercentText.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mMapPercentText.SetEffectOffset(1f);
 			// Map percent is always green and has no cutoff.
 			this.mMapPercentText.SetColor(Color.LightGreen);
-			position.Y += this.mMapPercentText.GetBounds().Height + 8f;
-			tHWindow.AddComponent(this.mMapPercentText);
+			position.Y += this.mMapPercentText.GetBounds().Height + TEXT_Y;
+			window.AddComponent(this.mMapPercentText);
 			this.mLabels.Add(this.mMapPercentLabel);
 			this.mLabelToText[this.mMapPercentLabel] = this.mMapPercentText;
-			float mNumDeaths = (float)saveData.mNumDeaths;
-			string text5 = " " + mNumDeaths.ToString();
-			position.X = 8f;
-			this.mDeathCountLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_DEATH_COUNT"), position, 2147483647, true);
-			this.mDeathCountLabel.SetFramesPerCharacter(4f);
-			this.mDeathCountLabel.SetCharsPerSoundBlip(1);
+			float deaths = (float)saveData.mNumDeaths;
+			string deathCountText = " " + deaths.ToString();
+			position.X = TEXT_X;
+			this.mDeathCountLabel = new THTextBlock(THGame.mGame.GetHeadingFont(), THGame.mGame.GetText().GetText("FINAL_DEATH_COUNT"), position, int.MaxValue, true);
+			this.mDeathCountLabel.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mDeathCountLabel.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mDeathCountLabel.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mDeathCountLabel.SetEffectOffset(1f);
 			position.X += this.mDeathCountLabel.GetBounds().Width;
-			tHWindow.AddComponent(this.mDeathCountLabel);
-			this.mDeathCountText = new THTextBlock(THGame.mGame.GetHeadingFont(), text5, position, 2147483647, true);
-			this.mDeathCountText.SetFramesPerCharacter(4f);
-			this.mDeathCountText.SetCharsPerSoundBlip(1);
+			window.AddComponent(this.mDeathCountLabel);
+			this.mDeathCountText = new THTextBlock(THGame.mGame.GetHeadingFont(), deathCountText, position, int.MaxValue, true);
+			this.mDeathCountText.SetFramesPerCharacter(FRAMES_PER_CHARACTER);
+			this.mDeathCountText.SetCharsPerSoundBlip(CHARS_PER_SOUND_BLIP);
 			this.mDeathCountText.SetTextEffects(THTextEffectsEnum.OUTLINE);
 			this.mDeathCountText.SetEffectOffset(1f);
-			position.Y += this.mDeathCountText.GetBounds().Height + 8f;
+			position.Y += this.mDeathCountText.GetBounds().Height + TEXT_Y;
 			// Zero or one death counts as low, which highlights the value and unlocks
 			// MostlyInvincible.
-			if (saveData.mNumDeaths <= 1)
+			if (saveData.mNumDeaths <= LOW_DEATHS)
 			{
 				this.mDeathCountText.SetColor(Color.LightGreen);
 				if (!THGame.mGame.GetTrophyManager().IsUnlocked(THTrophies.MostlyInvincible))
@@ -331,13 +330,13 @@ namespace WelveRex
 			{
 				this.mDeathCountText.SetColor(Color.LightGray);
 			}
-			tHWindow.AddComponent(this.mDeathCountText);
+			window.AddComponent(this.mDeathCountText);
 			this.mLabels.Add(this.mDeathCountLabel);
 			this.mLabelToText[this.mDeathCountLabel] = this.mDeathCountText;
 			// Adjust window height to fit content
 			windowBounds.Height = position.Y;
-			tHWindow.SetBounds(windowBounds);
-			return tHWindow;
+			window.SetBounds(windowBounds);
+			return window;
 		}
 		public override bool Update(float elapsedFrames, float elapsedMusicFrames)
 		{
@@ -354,19 +353,19 @@ namespace WelveRex
 			case THFinalScoreState.THFinalScoreSubState.FADE_IN:
 			{
 				this.mFadeCount += elapsedFrames;
-				float num2 = this.mFadeCount / 90f;
-				num2 = MathHelper.Clamp(num2, 0f, 1f);
-				THGame.mGraphics.SetScreenBrightness(num2);
+				float fade = this.mFadeCount / FADE_IN_DURATION;
+				fade = MathHelper.Clamp(fade, 0f, 1f);
+				THGame.mGraphics.SetScreenBrightness(fade);
 				// Fade-in is done through the global screen brightness, so the local overlay stays
 				// fully clear. FADE_OUT then counts mBrightness down from 1.
 				this.mBrightness = 1f;
-				if (this.mFadeCount >= 90f)
+				if (this.mFadeCount >= FADE_IN_DURATION)
 				{
 					this.mSubState = THFinalScoreState.THFinalScoreSubState.DISPLAY_SCORE;
 					// The first label waits 60 frames before typing, and the whole screen gives up
 					// after 3600 frames (one minute at 60 fps).
-					this.mPauseTicks = 60f;
-					this.mDisplayScoreTicks = 3600f;
+					this.mPauseTicks = INITIAL_PAUSE_TICKS;
+					this.mDisplayScoreTicks = DISPLAY_SCORE_DURATION;
 				}
 				break;
 			}
@@ -377,39 +376,39 @@ namespace WelveRex
 				// still typing. Pressing OK or Cancel fades out straight away.
 				if (this.mCurrentLabel < this.mLabels.Count)
 				{
-					THTextBlock tHTextBlock = this.mLabels[this.mCurrentLabel];
-					if (!tHTextBlock.TeletypeStarted())
+					THTextBlock label = this.mLabels[this.mCurrentLabel];
+					if (!label.TeletypeStarted())
 					{
 						// The same pause counter is shared by both steps. It counts 60 frames
 						// before each label and 30 before each value.
 						this.mPauseTicks -= elapsedFrames;
 						if (this.mPauseTicks <= 0f)
 						{
-							tHTextBlock.StartTeletype();
-							this.mPauseTicks = 30f;
+							label.StartTeletype();
+							this.mPauseTicks = TEXT_PAUSE_TICKS;
 						}
 					}
 					else
 					{
-						if (tHTextBlock.TeletypeFinished())
+						if (label.TeletypeFinished())
 						{
-							THTextBlock tHTextBlock2 = this.mLabelToText[tHTextBlock];
-							if (!tHTextBlock2.TeletypeStarted())
+							THTextBlock text = this.mLabelToText[label];
+							if (!text.TeletypeStarted())
 							{
 								this.mPauseTicks -= elapsedFrames;
 								if (this.mPauseTicks <= 0f)
 								{
-									tHTextBlock2.StartTeletype();
-									this.mPauseTicks = 30f;
+									text.StartTeletype();
+									this.mPauseTicks = TEXT_PAUSE_TICKS;
 								}
 							}
 							else
 							{
-								if (tHTextBlock2.TeletypeFinished())
+								if (text.TeletypeFinished())
 								{
 									// The next label waits longer than the gap between a label and
 									// its value.
-									this.mPauseTicks = 60f;
+									this.mPauseTicks = LINE_PAUSE_TICKS;
 									this.mCurrentLabel++;
 								}
 							}
@@ -424,16 +423,16 @@ namespace WelveRex
 			}
 			case THFinalScoreState.THFinalScoreSubState.FADE_OUT:
 			{
-				float num = this.mBrightness;
-				num -= elapsedFrames / 90f;
-				num = MathHelper.Clamp(num, 0f, 1f);
-				this.mBrightness = num;
+				float brightness = this.mBrightness;
+				brightness -= elapsedFrames / FADE_OUT_DURATION;
+				brightness = MathHelper.Clamp(brightness, 0f, 1f);
+				this.mBrightness = brightness;
 				// Clamping makes brightness land exactly on 0, so this equality test is reliable.
-				if (num == 0f)
+				if (brightness == 0f)
 				{
 					// The item ending takes priority. A run that is both fast and thorough gets
 					// only EndingAlt1.
-					if (this.mItemPercent >= 80f)
+					if (this.mItemPercent >= HIGH_PERCENT)
 					{
 						// The cutscene is pushed as a separate UI state, and this state polls it
 						// until it finishes.
@@ -443,7 +442,7 @@ namespace WelveRex
 					}
 					else
 					{
-						if (this.mTotalFractionalHours <= 4f)
+						if (this.mTotalFractionalHours <= FAST_TIME_HOURS)
 						{
 							this.mCutscene = THGame.mGame.GetCutsceneFactory().CreateCutscene("DIALOGUE_EndingAlt2", this.mContent, null);
 							THGame.mGame.AddUIState(this.mCutscene);
