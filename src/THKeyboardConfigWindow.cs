@@ -96,10 +96,10 @@ namespace WelveRex {
       this.mCursorGroup = new THCursorGroup(this);
       this.mCursorGroup.SetEnableDisableSelections(false);
       this.mFont = THGame.mGame.GetSmallFont();
-      Vector2 pos = new Vector2(16f, 16f);
+      Vector2 pos = new Vector2(TITLE_X, TITLE_Y);
       this.mTitleText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("INPUT_TITLE"), pos, 256, false);
       this.AddComponent(this.mTitleText);
-      this.mNavigationFrame = new THWindowFrame(THGame.mGame.mContent, "FrameInner", new Rectangle(16, 40, 64, 96), true);
+      this.mNavigationFrame = new THWindowFrame(THGame.mGame.mContent, "FrameInner", new Rectangle(NAVIGATION_FRAME_X, NAVIGATION_FRAME_Y, 64, NAVIGATION_FRAME_HEIGHT), true);
       this.AddComponent(this.mNavigationFrame);
       this.mHelpText = new THTextBlock(THGame.mGame.GetSmallFont(), THGame.mGame.GetText().GetText("INPUT_HELP_SAVE"), new Vector2(0.0f, (float) ((int) bounds.Height - 20)), (int) bounds.Width - 16, false);
       this.mHelpText.SetAlignment(THTextAlignment.Center);
@@ -118,10 +118,10 @@ namespace WelveRex {
       keyBlock.SetColor(THGame.mGame.GetGameConstants().mKeyColor);
       this.mActionToIcon[action] = keyBlock;
       this.AddComponent(keyBlock);
-      Vector2 position1 = position;
+      Vector2 labelPosition = position;
       // The label sits 38 pixels to the right of the key text, and the cursor offset of -38 puts
       // the cursor back on the key text.
-      position1.X += 38f;
+      labelPosition.X += 38f;
       // Actions whose ability hasn't been acquired show a placeholder label. Others use the enum
       // name, so InventoryLeft becomes ACTION_INVENTORYLEFT.
       string key = null;
@@ -135,7 +135,7 @@ namespace WelveRex {
         key = "ACTION_UNKNOWN_4";
       else
         key = "ACTION_" + action.ToString().ToUpperInvariant();
-      THTextBlock thtextBlock = new THTextBlock(THGame.mGame.GetSmallFont(), THGame.mGame.GetText().GetText(key).ToUpper(), position1, 480, false);
+      THTextBlock thtextBlock = new THTextBlock(THGame.mGame.GetSmallFont(), THGame.mGame.GetText().GetText(key).ToUpper(), labelPosition, 480, false);
       thtextBlock.SetCursorOffset(new Vector2(-38f, 0.0f));
       this.mCursorGroup.AddStop(thtextBlock);
       // The label width is returned so Initialize can size the columns.
@@ -171,36 +171,35 @@ namespace WelveRex {
       this.mCursorGroup.AddStop(this.mLeftAnalogDPadOff);
       // Frame width comes from the three commands and the stick picture; ON and OFF sit below the
       // picture, indented by 12.
-      float val2 = Math.Max(Math.Max(Math.Max(this.mApplyText.GetBounds().Width, this.mDefaultsText.GetBounds().Width), this.mCancelText.GetBounds().Width), thuiTexturedQuad.GetBounds().Width);
-      RectangleF bounds1 = this.mNavigationFrame.GetBounds();
+      float navigationWidth = Math.Max(Math.Max(Math.Max(this.mApplyText.GetBounds().Width, this.mDefaultsText.GetBounds().Width), this.mCancelText.GetBounds().Width), thuiTexturedQuad.GetBounds().Width);
+      RectangleF frameBounds = this.mNavigationFrame.GetBounds();
       // The frame grows to enclose the last row but never shrinks below its starting bottom of
       // 136.
-      float num1 = Math.Max(pos.Y, bounds1.Bottom);
-      bounds1.Height = num1 - bounds1.Top;
-      bounds1.Width = 8f + val2 + 8f;
-      this.mNavigationFrame.SetBounds(bounds1);
+      float frameBottom = Math.Max(pos.Y, frameBounds.Bottom);
+      frameBounds.Height = frameBottom - frameBounds.Top;
+      frameBounds.Width = FRAME_BORDER + navigationWidth + FRAME_BORDER;
+      this.mNavigationFrame.SetBounds(frameBounds);
       // Key columns start 24 pixels past the navigation frame, rounded up to a multiple of 8: a
       // widest entry of 50 gives 90, then 96.
-      Vector2 vector2 = new Vector2(16f + val2 + 24f, 24f);
-      vector2.X = THUtil.Ceil(vector2.X, 8f);
-      float val1_1 = 0.0f;
-      pos = new Vector2(vector2.X, vector2.Y);
+      Vector2 keysOrigin = new Vector2(NAVIGATION_FRAME_X + navigationWidth + 24f, KEYS_Y);
+      keysOrigin.X = THUtil.Ceil(keysOrigin.X, 8f);
+      float firstColumnWidth = 0.0f;
+      pos = new Vector2(keysOrigin.X, keysOrigin.Y);
       for (int index = 0; index < this.mActionOrder.Length / 2; ++index) {
         THInputActions action = this.mActionOrder[index];
-        val1_1 = Math.Max(this.AddKey(action, pos), val1_1);
-        pos.Y += 16f;
+        firstColumnWidth = Math.Max(this.AddKey(action, pos), firstColumnWidth);
+        pos.Y += KEY_SPACING_Y;
       }
       // The second column begins after the widest first-column row (key text plus label), rounded
       // up to 8, plus 16 of spacing. A widest label of 100 gives 138, rounded to 144, so the
       // column starts 160 to the right.
-      float val1_2 = 38f + val1_1;
-      float num2 = THUtil.Ceil(val1_2, 8f);
-      float x1 = 0.0f;
-      pos = new Vector2(vector2.X + num2 + 16f, vector2.Y);
+      float firstColumnRowWidth = 38f + firstColumnWidth;
+      float secondColumnOffset = THUtil.Ceil(firstColumnRowWidth, 8f);
+      pos = new Vector2(keysOrigin.X + secondColumnOffset + COLUMN_SPACING, keysOrigin.Y);
       for (int index = this.mActionOrder.Length / 2; index < this.mActionOrder.Length; ++index) {
         THInputActions action = this.mActionOrder[index];
-        x1 = Math.Max(this.AddKey(action, pos), x1);
-        pos.Y += 16f;
+        this.AddKey(action, pos);
+        pos.Y += KEY_SPACING_Y;
       }
     }
 
@@ -217,8 +216,8 @@ namespace WelveRex {
         // The five navigation stops are added to the cursor group before any key stop in
         // Initialize, so key stops start at index 5 and run column by column: X=1, Y=2 gives 5 +
         // 13 + 2 = 20.
-        index = 5;
-        index += cursorPos.X * 13 + cursorPos.Y;
+        index = NAVIGATION_ROWS;
+        index += cursorPos.X * KEY_ROWS + cursorPos.Y;
       }
       return index;
     }
@@ -254,8 +253,8 @@ namespace WelveRex {
         case THKeyboardConfigWindow.THKeyboardConfigWindowState.MAKE_SELECTION:
           // This is a snapshot, so the help text is refreshed only when the cursor actually moved
           // or switched group.
-          Point mCursorPos = this.mCursorPos;
-          THKeyboardConfigWindow.THKeyboardConfigIconGroups mIconGroup = this.mIconGroup;
+          Point previousCursorPos = this.mCursorPos;
+          THKeyboardConfigWindow.THKeyboardConfigIconGroups previousIconGroup = this.mIconGroup;
           if (THGame.mGame.mInput.ActionDepressed(THInputActions.Right)) {
             ++this.mCursorPos.X;
             // Moving past the edge of a group jumps to the other group, always at its top row.
@@ -267,7 +266,7 @@ namespace WelveRex {
                 this.SetIconGroup(THKeyboardConfigWindow.THKeyboardConfigIconGroups.KEYS);
               }
             } else if (this.mIconGroup == THKeyboardConfigWindow.THKeyboardConfigIconGroups.KEYS) {
-              if (this.mCursorPos.X >= 2) {
+              if (this.mCursorPos.X >= KEY_COLS) {
                 this.mCursorPos.X = 0;
                 this.mCursorPos.Y = 0;
                 this.SetIconGroup(THKeyboardConfigWindow.THKeyboardConfigIconGroups.NAVIGATION);
@@ -292,9 +291,9 @@ namespace WelveRex {
             ++this.mCursorPos.Y;
             // Vertical movement wraps within the group: 5 rows for navigation, 13 for keys.
             if (this.mIconGroup == THKeyboardConfigWindow.THKeyboardConfigIconGroups.NAVIGATION) {
-              if (this.mCursorPos.Y >= 5)
+              if (this.mCursorPos.Y >= NAVIGATION_ROWS)
                 this.mCursorPos.Y = 0;
-            } else if (this.mIconGroup == THKeyboardConfigWindow.THKeyboardConfigIconGroups.KEYS && this.mCursorPos.Y >= 13)
+            } else if (this.mIconGroup == THKeyboardConfigWindow.THKeyboardConfigIconGroups.KEYS && this.mCursorPos.Y >= KEY_ROWS)
               this.mCursorPos.Y = 0;
           } else if (THGame.mGame.mInput.ActionDepressed(THInputActions.Up)) {
             --this.mCursorPos.Y;
@@ -309,7 +308,7 @@ namespace WelveRex {
           if (index != this.mCursorGroup.GetCurrentIndex())
             this.mCursorGroup.SetCursorAtStop(index, true);
           this.mCursorGroup.Update(elapsedFrames);
-          if (mCursorPos != this.mCursorPos || mIconGroup != this.mIconGroup) {
+          if (previousCursorPos != this.mCursorPos || previousIconGroup != this.mIconGroup) {
             if (this.mIconGroup == THKeyboardConfigWindow.THKeyboardConfigIconGroups.NAVIGATION) {
               if (this.mCursorGroup.GetCurrentStop() == this.mApplyText)
                 this.mHelpText.SetText(THGame.mGame.GetText().GetText("INPUT_HELP_SAVE"));
@@ -364,12 +363,12 @@ namespace WelveRex {
                 }
                 THGame.mGame.mAudio.mGenericInvalidSound.Play();
               } else if (this.mCursorGroup.GetCurrentStop() == this.mDefaultsText) {
-                THSettingsData thSettingsData = new THSettingsData();
-                thSettingsData.InitializeKeyMappings();
-                this.mTempInput.LoadKeySettings(thSettingsData);
+                THSettingsData defaults = new THSettingsData();
+                defaults.InitializeKeyMappings();
+                this.mTempInput.LoadKeySettings(defaults);
                 // Defaults go into live input at once, not only into the temporary copy, so Cancel
                 // has to restore the snapshot.
-                THGame.mGame.mInput.LoadKeySettings(thSettingsData);
+                THGame.mGame.mInput.LoadKeySettings(defaults);
                 this.UpdateHighlighting();
                 this.UpdateTextBlocks();
                 THGame.mGame.mAudio.mGenericConfirmSound.Play();
@@ -403,7 +402,7 @@ namespace WelveRex {
               THGame.mGame.mAudio.mEnterTextSound.Play();
               // Unlike CursorPosToIndex there is no offset of 5, because this indexes mActionOrder
               // rather than the cursor stops; X=1, Y=2 selects entry 15, InventoryRight.
-              int actionIndex = this.mCursorPos.X * 13 + this.mCursorPos.Y;
+              int actionIndex = this.mCursorPos.X * KEY_ROWS + this.mCursorPos.Y;
               this.mCurrentAction = this.mActionOrder[actionIndex];
               this.mHelpText.SetText(THGame.mGame.GetText().GetText("INPUT_HELP_MAP"));
               this.mHelpText.SetVisible(true);
