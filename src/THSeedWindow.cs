@@ -135,17 +135,17 @@ namespace WelveRex
 			mSeedOptionsCursorGroup.Initialize("CursorSprite");
 			xOffset = THMessageBox.MARGIN_LEFT + 8;
 			yOffset = THMessageBox.MARGIN_TOP + 8;
-			int num = (int)INPUT_BOUNDS.Width - (xOffset + THMessageBox.MARGIN_RIGHT);
-			mOptionsActivateText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("PASSWORD_ACTIVATE"), new Vector2(xOffset, yOffset), num);
+			int optionWidth = (int)INPUT_BOUNDS.Width - (xOffset + THMessageBox.MARGIN_RIGHT);
+			mOptionsActivateText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("PASSWORD_ACTIVATE"), new Vector2(xOffset, yOffset), optionWidth);
 			mSeedOptionsCursorGroup.AddStop(mOptionsActivateText);
 			yOffset += (int)mOptionsActivateText.GetBounds().Height + 8;
-			mOptionsEditText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("PASSWORD_EDIT"), new Vector2(xOffset, yOffset), num);
+			mOptionsEditText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("PASSWORD_EDIT"), new Vector2(xOffset, yOffset), optionWidth);
 			mSeedOptionsCursorGroup.AddStop(mOptionsEditText);
 			yOffset += (int)mOptionsEditText.GetBounds().Height + 8;
-			mOptionsCopyText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("SEED_COPY"), new Vector2(xOffset, yOffset), num);
+			mOptionsCopyText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("SEED_COPY"), new Vector2(xOffset, yOffset), optionWidth);
 			mSeedOptionsCursorGroup.AddStop(mOptionsCopyText);
 			yOffset += (int)mOptionsCopyText.GetBounds().Height + 8;
-			mOptionsClearText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("PASSWORD_CLEAR"), new Vector2(xOffset, yOffset), num);
+			mOptionsClearText = new THTextBlock(THGame.mGame.GetMediumMonoFont(), THGame.mGame.GetText().GetText("PASSWORD_CLEAR"), new Vector2(xOffset, yOffset), optionWidth);
 			mSeedOptionsCursorGroup.AddStop(mOptionsClearText);
 			// The last item adds the bottom margin instead of the 8-pixel gap, so the window
 			// height wraps all four options exactly.
@@ -169,49 +169,49 @@ namespace WelveRex
 			mExitEndCursorGroup.Initialize("CursorSprite");
 			mCharacterCursorGroup.GetCursor().SetSpriteOffset(new Vector2(THGame.mGame.GetUIFont().GetCharWidth() / 2, THGame.mGame.GetMediumMonoFont().GetLineHeight() + 2));
 			mFieldCursorGroup.GetCursor().SetSpriteOffset(new Vector2(THGame.mGame.GetUIFont().GetCharWidth() / 2, THGame.mGame.GetMediumMonoFont().GetLineHeight() + 2));
-			THTextBlock tHTextBlock = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("SEEDS_TITLE"), new Vector2(31f, 11f), mCodeListWidth);
-			tHTextBlock.SetAlignment(THTextAlignment.Center);
-			AddComponent(tHTextBlock);
-			THTextBlock tHTextBlock2 = null;
+			THTextBlock titleText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("SEEDS_TITLE"), new Vector2(SEED_LIST_X, SEED_LIST_Y), mCodeListWidth);
+			titleText.SetAlignment(THTextAlignment.Center);
+			AddComponent(titleText);
+			THTextBlock textBlock = null;
 			// Each list stop is created at its seed's slot index, so the cursor group's
 			// GetCurrentIndex can index mSeedData directly.
 			for (int i = 0; i < data.mRandomizerSeeds.Length; i++)
 			{
 				// Rows are mCharWidth + 6 apart. Example: with a width of 8 they sit at y = 24,
 				// 38, 52, ...
-				Vector2 position = new Vector2(31f, 22 + i * (mCharWidth + 6) + 2);
+				Vector2 position = new Vector2(SEED_LIST_X, 22 + i * (mCharWidth + 6) + 2);
 				string userPassword = mSeedData[i];
 				string displaySeed = GetDisplaySeed(userPassword);
-				tHTextBlock2 = new THTextBlock(THGame.mGame.GetUIFont(), displaySeed, position, mCodeListWidth);
-				tHTextBlock2.SetAlignment(THTextAlignment.Center);
-				tHTextBlock2.SetColor(SEEDS_COLOR);
-				mCodeListCursorGroup.AddStop(tHTextBlock2);
+				textBlock = new THTextBlock(THGame.mGame.GetUIFont(), displaySeed, position, mCodeListWidth);
+				textBlock.SetAlignment(THTextAlignment.Center);
+				textBlock.SetColor(SEEDS_COLOR);
+				mCodeListCursorGroup.AddStop(textBlock);
 			}
 			xOffset = (int)INPUT_BOUNDS.X;
-			THTextBlock tHTextBlock3 = new THTextBlock(THGame.mGame.GetSmallFont(), THGame.mGame.GetText().GetText("ENTER_SEED_TITLE"), new Vector2(165f, 82f), 157);
-			tHTextBlock3.SetAlignment(THTextAlignment.Center);
-			AddComponent(tHTextBlock3);
-			for (int j = 0; j < 10; j++)
+			THTextBlock enterSeedTitle = new THTextBlock(THGame.mGame.GetSmallFont(), THGame.mGame.GetText().GetText("ENTER_SEED_TITLE"), new Vector2(165f, 82f), 157);
+			enterSeedTitle.SetAlignment(THTextAlignment.Center);
+			AddComponent(enterSeedTitle);
+			for (int j = 0; j < maxCharLength; j++)
 			{
-				tHTextBlock2 = new THTextBlock(THGame.mGame.GetUIFont(), "0", new Vector2(203f + (float)j * mCharWidth, 98f), (int)INPUT_BOUNDS.Width);
-				tHTextBlock2.SetColor(SPACE_COLOR);
-				mFieldCursorGroup.AddStop(tHTextBlock2);
-				mSeedField.Add(tHTextBlock2);
+				textBlock = new THTextBlock(THGame.mGame.GetUIFont(), "0", new Vector2(203f + (float)j * mCharWidth, 98f), (int)INPUT_BOUNDS.Width);
+				textBlock.SetColor(SPACE_COLOR);
+				mFieldCursorGroup.AddStop(textBlock);
+				mSeedField.Add(textBlock);
 			}
 			for (int k = 0; k < mCharacters.Length; k++)
 			{
 				// k / 3 is the row and k % 3 the column on a 16-pixel grid. Example: k = 10 gives
 				// row 3, column 1, at (237, 162).
-				int num = k / 3;
-				int num2 = k % 3;
+				int row = k / PASSWORD_COLS;
+				int column = k % PASSWORD_COLS;
 				Vector2 position2 = default(Vector2);
-				position2.X = 221f + (float)num2 * 16f;
-				position2.Y = 114f + (float)num * 16f;
-				string mText = mCharacters[k].ToString();
-				tHTextBlock2 = new THTextBlock(THGame.mGame.GetUIFont(), mText, position2, 16);
-				tHTextBlock2.SetColor(NUMBER_COLOR);
-				mCharacterBlocks.Add(tHTextBlock2);
-				mCharacterCursorGroup.AddStop(tHTextBlock2);
+				position2.X = 221f + (float)column * 16f;
+				position2.Y = 114f + (float)row * 16f;
+				string character = mCharacters[k].ToString();
+				textBlock = new THTextBlock(THGame.mGame.GetUIFont(), character, position2, 16);
+				textBlock.SetColor(NUMBER_COLOR);
+				mCharacterBlocks.Add(textBlock);
+				mCharacterCursorGroup.AddStop(textBlock);
 			}
 			THFont font = THGame.mGame.GetMediumMonoFont();
 			if (THGame.mGame.GetSettingsData().mLanguage == THLanguageOption.Japanese)
@@ -221,8 +221,8 @@ namespace WelveRex
 			mExitText = new THTextBlock(font, THGame.mGame.GetText().GetText("SEED_EXIT"), new Vector2(312f, 188f), 168);
 			mEndText = new THTextBlock(font, THGame.mGame.GetText().GetText("SEED_SAVE"), new Vector2(312f, 188f), 168);
 			mApplyText = new THTextBlock(font, THGame.mGame.GetText().GetText("SEED_APPLY"), new Vector2(312f, 188f), 168);
-			float num3 = mExitText.GetBounds().Width + mApplyText.GetBounds().Width + mEndText.GetBounds().Width + 16f;
-			xOffset = 177 + (160 - (int)num3) / 3 - 16;
+			float buttonsWidth = mExitText.GetBounds().Width + mApplyText.GetBounds().Width + mEndText.GetBounds().Width + 16f;
+			xOffset = 177 + (160 - (int)buttonsWidth) / 3 - 16;
 			// The order of these calls sets the stop indices (0 Exit, 1 Save, 2 Apply) that
 			// GetInput relies on. Each call advances xOffset by the button width plus 16, so the
 			// buttons sit left to right.
@@ -232,19 +232,19 @@ namespace WelveRex
 			EnterSelectEntryState();
 		}
 
-		private void AddButton(THTextBlock mTextBlock, float x, float y, bool enabled = true)
+		private void AddButton(THTextBlock button, float x, float y, bool enabled = true)
 		{
-			mTextBlock.SetPosition(new Vector2(x, y));
-			mTextBlock.SetColor(EXIT_END_COLOR);
-			mTextBlock.SetEnabled(enabled);
-			xOffset += (int)mTextBlock.GetBounds().Width + 16;
-			mExitEndCursorGroup.AddStop(mTextBlock);
+			button.SetPosition(new Vector2(x, y));
+			button.SetColor(EXIT_END_COLOR);
+			button.SetEnabled(enabled);
+			xOffset += (int)button.GetBounds().Width + 16;
+			mExitEndCursorGroup.AddStop(button);
 		}
 
 		private string GetDisplaySeed(string seed)
 		{
 			// Left-pads with zeros to ten characters; longer strings are returned unchanged.
-			return seed.PadLeft(10, '0');
+			return seed.PadLeft(maxCharLength, '0');
 		}
 
 		private int CursorPosToCharacterIndex()
@@ -252,13 +252,13 @@ namespace WelveRex
 			// Converts (column, row) to an index into mCharacters. Anything past the last key is
 			// clamped to it and X is corrected. Example: (2,3) gives 11, which becomes index 10
 			// with X = 1.
-			int num = mCharCursorPos.Y * 3 + mCharCursorPos.X;
-			if (num > mCharacters.Length - 1)
+			int index = mCharCursorPos.Y * PASSWORD_COLS + mCharCursorPos.X;
+			if (index > mCharacters.Length - 1)
 			{
-				mCharCursorPos.X = (mCharacters.Length - 1) % 3;
-				num = mCharacters.Length - 1;
+				mCharCursorPos.X = (mCharacters.Length - 1) % PASSWORD_COLS;
+				index = mCharacters.Length - 1;
 			}
-			return num;
+			return index;
 		}
 
 		private void EnterEditTextState()
@@ -350,19 +350,19 @@ namespace WelveRex
 						// A shorter entry is right-aligned in the ten-digit field. Example: a
 						// 7-character entry fills field slots 3-9. The entry is expected to be at
 						// most ten characters long.
-						int num = mCurrentEntryTextBlock.GetText().Length;
-						int num2 = 0;
-						if (num < 10)
+						int entryLength = mCurrentEntryTextBlock.GetText().Length;
+						int fieldIndex = 0;
+						if (entryLength < maxCharLength)
 						{
-							num2 = 10 - num;
+							fieldIndex = maxCharLength - entryLength;
 						}
-						string text = mCurrentEntryTextBlock.GetText();
-						for (int i = 0; i < text.Length; i++)
+						string entry = mCurrentEntryTextBlock.GetText();
+						for (int i = 0; i < entry.Length; i++)
 						{
-							char c = text[i];
-							mSeedField[num2].SetText(c.ToString());
-							mSeedField[num2].SetColor(mCharacterBlocks[num2].GetColor());
-							num2++;
+							char c = entry[i];
+							mSeedField[fieldIndex].SetText(c.ToString());
+							mSeedField[fieldIndex].SetColor(mCharacterBlocks[fieldIndex].GetColor());
+							fieldIndex++;
 						}
 						EnterEditTextState();
 						mSeedOptionsWindow.Close(true);
@@ -371,9 +371,9 @@ namespace WelveRex
 					{
 						// Copies the currently applied seed, padded to ten digits, into the
 						// selected slot. It is written to Settings.xml at once.
-						string text2 = THGame.mGame.GetSettingsData().mRandomizerSeed.PadLeft(10, '0');
-						mCurrentEntryTextBlock.SetText(text2);
-						data.mRandomizerSeeds[mCurrentEntryIndex] = text2;
+						string appliedSeed = THGame.mGame.GetSettingsData().mRandomizerSeed.PadLeft(maxCharLength, '0');
+						mCurrentEntryTextBlock.SetText(appliedSeed);
+						data.mRandomizerSeeds[mCurrentEntryIndex] = appliedSeed;
 						THGame.mGame.GetSaveManager().SaveObject(data, "Settings.xml");
 						EnterSelectEntryState();
 						mSeedOptionsWindow.Close(true);
@@ -462,7 +462,7 @@ namespace WelveRex
 					// A full ten-character entry puts the cursor on Save (stop 1); otherwise it
 					// goes to Exit (stop 0). These indices follow the AddButton order in
 					// Initialize.
-					if (mCurrentEntry.ToString().Length == 10)
+					if (mCurrentEntry.ToString().Length == maxCharLength)
 					{
 						mExitEndCursorGroup.SetCursorAtStop(1);
 					}
@@ -474,15 +474,15 @@ namespace WelveRex
 				}
 				else
 				{
-					int num3 = CursorPosToCharacterIndex();
-					if (num3 != mCharacterCursorGroup.GetCurrentIndex())
+					int characterIndex = CursorPosToCharacterIndex();
+					if (characterIndex != mCharacterCursorGroup.GetCurrentIndex())
 					{
-						mCharacterCursorGroup.SetCursorAtStop(num3, true);
+						mCharacterCursorGroup.SetCursorAtStop(characterIndex, true);
 					}
 					if (THGame.mGame.mInput.ActionDepressed(THInputActions.Jump))
 					{
-						mSeedField[mFieldIndex].SetText(mCharacterBlocks[num3].GetText());
-						mSeedField[mFieldIndex].SetColor(mCharacterBlocks[num3].GetColor());
+						mSeedField[mFieldIndex].SetText(mCharacterBlocks[characterIndex].GetText());
+						mSeedField[mFieldIndex].SetColor(mCharacterBlocks[characterIndex].GetColor());
 						// Entering a digit advances the field cursor and wraps from the last slot
 						// back to the first. Fire steps back the same way.
 						mFieldIndex = (mFieldIndex + 1) % mSeedField.Count;
@@ -555,7 +555,7 @@ namespace WelveRex
 						if (currentStop2 == mEndText)
 						{
 							string fieldString = GetFieldString();
-							if (fieldString.Length == 10)
+							if (fieldString.Length == maxCharLength)
 							{
 								mCurrentEntryTextBlock.SetText(GetDisplaySeed(fieldString));
 								THGame.mGame.mAudio.mGenericConfirmSound.Play();
