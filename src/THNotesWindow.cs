@@ -32,7 +32,7 @@ namespace WelveRex
 
 		private const int ICON_ORIGIN_Y = 15;
 
-		private Vector2 ICON_ORIGIN = new Vector2(8f, 15f);
+		private Vector2 ICON_ORIGIN = new Vector2(ICON_ORIGIN_X, ICON_ORIGIN_Y);
 
 		private THCursorGroup mCursorGroup;
 
@@ -55,10 +55,10 @@ namespace WelveRex
 		{
 			mWindowFrame.SetRolloutRate(mWindowFrame.GetRolloutRate() * 2f);
 			mCursorGroup = new THCursorGroup(this);
-			mNotesFrame = new THWindowFrame(THGame.mGame.mContent, "FrameInner", new Rectangle(92, 96, 200, 104));
+			mNotesFrame = new THWindowFrame(THGame.mGame.mContent, "FrameInner", new Rectangle(NOTES_FRAME_X, NOTES_FRAME_Y, NOTES_FRAME_WIDTH, NOTES_FRAME_HEIGHT));
 			AddComponent(mNotesFrame);
 			// The 8 px x offset and the width minus 16 leave equal side margins.
-			mDescriptiveText = new THTextBlock(THGame.mGame.GetMediumFont(), "", new Vector2(8f, 32f), (int)bounds.Width - 16);
+			mDescriptiveText = new THTextBlock(THGame.mGame.GetMediumFont(), "", new Vector2(FRAME_BORDER, DESCRIPTION_Y), (int)bounds.Width - 16);
 			mDescriptiveText.SetAlignment(THTextAlignment.Center);
 			mDescriptiveText.SetSpacing(1f);
 			AddComponent(mDescriptiveText);
@@ -75,39 +75,39 @@ namespace WelveRex
 			mCursor = mCursorGroup.GetCursor();
 			// The title sits just above the notes frame: its top edge minus one line height and 4
 			// px.
-			THTextBlock tHTextBlock = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("NOTES_TITLE"), new Vector2(92f, 96 - THGame.mGame.GetMediumFont().GetLineHeight() - 4), 200);
-			tHTextBlock.SetAlignment(THTextAlignment.Center);
-			AddComponent(tHTextBlock);
+			THTextBlock titleText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("NOTES_TITLE"), new Vector2(NOTES_FRAME_X, NOTES_FRAME_Y - THGame.mGame.GetMediumFont().GetLineHeight() - 4), NOTES_FRAME_WIDTH);
+			titleText.SetAlignment(THTextAlignment.Center);
+			AddComponent(titleText);
 			if (mLore != null && mLore.Count > 0)
 			{
 				mHighlightedItem = mLore[0].mItemRecord.mName;
 			}
-			THSprite tHSprite = null;
+			THSprite iconSprite = null;
 			// All 32 grid slots get a stop, with empty ones hidden, so a stop's index always
 			// equals the grid index from CursorPosToIndex.
 			for (int i = 0; i < 32; i++)
 			{
-				int num = i / 8;
-				int num2 = i % 8;
+				int row = i / NOTES_COLS;
+				int column = i % NOTES_COLS;
 				// Slot pitch is 24 px (16 icon plus 8 spacing), starting at the frame corner (92,
 				// 96) plus its 8 px border. For i = 10 (row 1, column 2) that gives (148, 128),
 				// then (156, 143) once ICON_ORIGIN is added.
-				Vector2 vector = new Vector2(100 + num2 * 24, 104 + num * 24);
-				vector += ICON_ORIGIN;
-				tHSprite = new THSprite(THGame.mGame.GetItemFactory().GetDefaultSpriteData(), THGame.mGame.GetItemFactory().GetDefaultTexture());
+				Vector2 position = new Vector2(100 + column * 24, 104 + row * 24);
+				position += ICON_ORIGIN;
+				iconSprite = new THSprite(THGame.mGame.GetItemFactory().GetDefaultSpriteData(), THGame.mGame.GetItemFactory().GetDefaultTexture());
 				THUISprite stop;
 				// This needs mLore, which the constructor sets only when a save existed.
 				if (i < mLore.Count)
 				{
-					tHSprite.PlayAnimation(mLore[i].mIconAnimation);
-					stop = new THUISprite(tHSprite, vector);
+					iconSprite.PlayAnimation(mLore[i].mIconAnimation);
+					stop = new THUISprite(iconSprite, position);
 					mCursorGroup.AddStop(stop);
 				}
 				else
 				{
-					tHSprite.PlayAnimation("DataDisruptorIcon");
-					tHSprite.SetVisible(false);
-					stop = new THUISprite(tHSprite, vector);
+					iconSprite.PlayAnimation("DataDisruptorIcon");
+					iconSprite.SetVisible(false);
+					stop = new THUISprite(iconSprite, position);
 					mCursorGroup.AddStop(stop);
 				}
 			}
@@ -120,61 +120,61 @@ namespace WelveRex
 
 		internal void SetDescriptiveText(THItemData itemData)
 		{
-			THText tHText = THGame.mGame.GetText();
-			THFont tHFont = THGame.mGame.GetMediumFont();
-			string text = "";
+			THText textSource = THGame.mGame.GetText();
+			THFont font = THGame.mGame.GetMediumFont();
+			string description = "";
 			if (itemData != null)
 			{
 				switch (itemData.mItemLanguage)
 				{
 				case THItemLanguage.PrimordialCode:
-					tHFont = THGame.mGame.GetPrimordialCodeFont8x8();
+					font = THGame.mGame.GetPrimordialCodeFont8x8();
 					break;
 				case THItemLanguage.PrimordialScript:
 					if (THGame.mGame.GetCurrentSave().mTranslatePrimordial)
 					{
-						tHFont = THGame.mGame.GetMediumFont();
+						font = THGame.mGame.GetMediumFont();
 					}
 					else
 					{
-						tHFont = THGame.mGame.GetPrimordialScriptFont8x8();
+						font = THGame.mGame.GetPrimordialScriptFont8x8();
 						// With a Unicode UI language, the name comes from the English notes text,
 						// since it is drawn in the script font.
 						if (THGame.mGame.LanguageIsUnicode())
 						{
-							tHText = THGame.mGame.GetEnglishNotesText();
+							textSource = THGame.mGame.GetEnglishNotesText();
 						}
 					}
 					break;
 				case THItemLanguage.Vykhya:
 					if (THGame.mGame.GetCurrentSave().mTranslateVykhya)
 					{
-						tHFont = THGame.mGame.GetMediumFont();
+						font = THGame.mGame.GetMediumFont();
 					}
 					else
 					{
-						tHFont = THGame.mGame.GetVykhyaFont8x8();
+						font = THGame.mGame.GetVykhyaFont8x8();
 						if (THGame.mGame.LanguageIsUnicode())
 						{
-							tHText = THGame.mGame.GetEnglishNotesText();
+							textSource = THGame.mGame.GetEnglishNotesText();
 						}
 					}
 					break;
 				default:
-					tHFont = THGame.mGame.GetMediumFont();
+					font = THGame.mGame.GetMediumFont();
 					break;
 				}
 				// For example, a record named "Foo" looks up "FOO_NAME".
 				string tag = itemData.mItemRecord.mName.ToUpperInvariant() + "_NAME";
-				text = tHText.GetText(tag);
+				description = textSource.GetText(tag);
 			}
-			mDescriptiveText.SetFont(tHFont);
-			mDescriptiveText.SetText(text);
+			mDescriptiveText.SetFont(font);
+			mDescriptiveText.SetText(description);
 		}
 
 		private int CursorPosToIndex(Point cursorPos)
 		{
-			return cursorPos.Y * 8 + cursorPos.X;
+			return cursorPos.Y * NOTES_COLS + cursorPos.X;
 		}
 
 		public bool GetInput(float elapsedFrames)
@@ -196,7 +196,7 @@ namespace WelveRex
 			if (THGame.mGame.mInput.ActionDepressed(THInputActions.Right))
 			{
 				mCursorPos.X++;
-				mCursorPos.X %= 8;
+				mCursorPos.X %= NOTES_COLS;
 			}
 			else if (THGame.mGame.mInput.ActionDepressed(THInputActions.Left))
 			{
@@ -209,7 +209,7 @@ namespace WelveRex
 			else if (THGame.mGame.mInput.ActionDepressed(THInputActions.Down))
 			{
 				mCursorPos.Y++;
-				if (mCursorPos.Y >= 4)
+				if (mCursorPos.Y >= NOTES_ROWS)
 				{
 					mCursorPos.Y = 0;
 				}
@@ -222,15 +222,15 @@ namespace WelveRex
 					mCursorPos.Y = 3;
 				}
 			}
-			int num = CursorPosToIndex(mCursorPos);
+			int index = CursorPosToIndex(mCursorPos);
 			// The text and font are refreshed only when the cursor reaches a different slot.
-			if (num != mCursorGroup.GetCurrentIndex())
+			if (index != mCursorGroup.GetCurrentIndex())
 			{
-				mCursorGroup.SetCursorAtStop(num);
-				if (num < mLore.Count)
+				mCursorGroup.SetCursorAtStop(index);
+				if (index < mLore.Count)
 				{
-					mHighlightedItem = mLore[num].mItemRecord.mName;
-					SetDescriptiveText(mLore[num]);
+					mHighlightedItem = mLore[index].mItemRecord.mName;
+					SetDescriptiveText(mLore[index]);
 				}
 				else
 				{
