@@ -42,9 +42,9 @@ namespace WelveRex
 			mSmallFont = THGame.mGame.GetUISmallFont();
 			if (mInGame && THGame.mGame.GetSettingsData().mShowSpeedRunCheckpoints)
 			{
-				List<THSpeedrunCheckpoint> mSpeedrunCheckpoints = THGame.mGame.GetCurrentSave().mSpeedrunCheckpoints;
-				mCheckpointCount = mSpeedrunCheckpoints.Count;
-				foreach (THSpeedrunCheckpoint item in mSpeedrunCheckpoints)
+				List<THSpeedrunCheckpoint> checkpoints = THGame.mGame.GetCurrentSave().mSpeedrunCheckpoints;
+				mCheckpointCount = checkpoints.Count;
+				foreach (THSpeedrunCheckpoint item in checkpoints)
 				{
 					mNameLength = Math.Max(mNameLength, item.mName.Length);
 				}
@@ -74,13 +74,13 @@ namespace WelveRex
 		{
 			if (mInGame && THGame.mGame.GetSettingsData().mShowSpeedRunCheckpoints)
 			{
-				List<THSpeedrunCheckpoint> mSpeedrunCheckpoints = THGame.mGame.GetCurrentSave().mSpeedrunCheckpoints;
+				List<THSpeedrunCheckpoint> checkpoints = THGame.mGame.GetCurrentSave().mSpeedrunCheckpoints;
 				// Widths are recomputed only when the checkpoint count changes, and mNameLength
 				// only ever grows.
-				if (mCheckpointCount != mSpeedrunCheckpoints.Count)
+				if (mCheckpointCount != checkpoints.Count)
 				{
-					mCheckpointCount = mSpeedrunCheckpoints.Count;
-					foreach (THSpeedrunCheckpoint item in mSpeedrunCheckpoints)
+					mCheckpointCount = checkpoints.Count;
+					foreach (THSpeedrunCheckpoint item in checkpoints)
 					{
 						mNameLength = Math.Max(mNameLength, item.mName.Length);
 					}
@@ -92,12 +92,12 @@ namespace WelveRex
 		{
 			// Frames at 60 per second become seconds, then minutes, then whole hours. From 24
 			// hours on, a message replaces the timer.
-			float num = (float)((double)mSaveData.mEffectiveFrames / 60.0);
-			float num2 = num / 60f;
-			int num3 = (int)(num2 / 60f);
+			float seconds = (float)((double)mSaveData.mEffectiveFrames / 60.0);
+			float minutes = seconds / 60f;
+			int hours = (int)(minutes / 60f);
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
 			Vector2 position = mLeftPosition;
-			if (num3 >= 24 && mHUD != null)
+			if (hours >= 24 && mHUD != null)
 			{
 				mHUD.DrawShadowedString(spriteBatch, mMainFont, "Stop playing and get some sleep!", position, Color.White);
 			}
@@ -107,25 +107,25 @@ namespace WelveRex
 				position.Y += 16f;
 				if (mInGame && THGame.mGame.GetSettingsData().mShowSpeedRunCheckpoints)
 				{
-					List<THSpeedrunCheckpoint> mSpeedrunCheckpoints = THGame.mGame.GetCurrentSave().mSpeedrunCheckpoints;
+					List<THSpeedrunCheckpoint> checkpoints = THGame.mGame.GetCurrentSave().mSpeedrunCheckpoints;
 					// At most the first four splits go on the left. The rest go on the right, and
 					// only while the glitch ray UI is not shown.
-					for (int i = 0; i < mSpeedrunCheckpoints.Count && i < 4; i++)
+					for (int i = 0; i < checkpoints.Count && i < 4; i++)
 					{
-						THSpeedrunCheckpoint tHSpeedrunCheckpoint = mSpeedrunCheckpoints[i];
-						mSmallNameFont.DrawLine(spriteBatch, tHSpeedrunCheckpoint.mName, position, tHSpeedrunCheckpoint.mName.Length, Color.White);
-						mSmallFont.DrawTime(spriteBatch, tHSpeedrunCheckpoint.mFrames, new Vector2(position.X + (float)mNameLength * mSmallNameFont.GetCharWidth() + mSmallNameFont.GetCharWidth(), position.Y), Color.White);
+						THSpeedrunCheckpoint checkpoint = checkpoints[i];
+						mSmallNameFont.DrawLine(spriteBatch, checkpoint.mName, position, checkpoint.mName.Length, Color.White);
+						mSmallFont.DrawTime(spriteBatch, checkpoint.mFrames, new Vector2(position.X + (float)mNameLength * mSmallNameFont.GetCharWidth() + mSmallNameFont.GetCharWidth(), position.Y), Color.White);
 						position.Y += mSmallFont.GetLineHeight();
 					}
 					if (THGame.GetGameplay().GetHUD().GetGlitchRayUI()
 						.GetState() != THGlitchRayUIState.SHOWN)
 					{
 						position = mRightPosition;
-						for (int j = 4; j < mSpeedrunCheckpoints.Count; j++)
+						for (int j = 4; j < checkpoints.Count; j++)
 						{
-							THSpeedrunCheckpoint tHSpeedrunCheckpoint2 = mSpeedrunCheckpoints[j];
-							mSmallNameFont.DrawLine(spriteBatch, tHSpeedrunCheckpoint2.mName, position, tHSpeedrunCheckpoint2.mName.Length, Color.White);
-							mSmallFont.DrawTime(spriteBatch, tHSpeedrunCheckpoint2.mFrames, new Vector2(position.X + (float)mNameLength * mSmallFont.GetCharWidth() + mSmallFont.GetCharWidth(), position.Y), Color.White);
+							THSpeedrunCheckpoint checkpoint = checkpoints[j];
+							mSmallNameFont.DrawLine(spriteBatch, checkpoint.mName, position, checkpoint.mName.Length, Color.White);
+							mSmallFont.DrawTime(spriteBatch, checkpoint.mFrames, new Vector2(position.X + (float)mNameLength * mSmallFont.GetCharWidth() + mSmallFont.GetCharWidth(), position.Y), Color.White);
 							position.Y += mSmallFont.GetLineHeight();
 						}
 					}
