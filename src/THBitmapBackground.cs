@@ -19,8 +19,7 @@ namespace WelveRex
 		{
 			Effect backgroundEffect = THGame.mGame.GetBackgroundEffect();
 			// Switches technique only when it differs from the current one.
-			bool flag = backgroundEffect.CurrentTechnique.Name != this.mBackgroundData.mTechnique;
-			if (flag)
+			if (backgroundEffect.CurrentTechnique.Name != this.mBackgroundData.mTechnique)
 			{
 				backgroundEffect.CurrentTechnique = backgroundEffect.Techniques[this.mBackgroundData.mTechnique];
 			}
@@ -33,154 +32,141 @@ namespace WelveRex
 			{
 				samplerState = SamplerState.PointClamp;
 			}
-			Vector2 zero = Vector2.Zero;
-			RectangleF r = new RectangleF(0f, 0f, camera.GetSize().X, camera.GetSize().Y);
+			Vector2 drawPosition = Vector2.Zero;
+			RectangleF sourceRect = new RectangleF(0f, 0f, camera.GetSize().X, camera.GetSize().Y);
 			// View offset in texture space: camera relative to room, minus scroll, times parallax,
 			// e.g. (600-480-0)*0.5 = 60.
-			Vector2 vector = camera.GetTopLeft();
-			vector -= roomPos;
+			Vector2 viewOffset = camera.GetTopLeft();
+			viewOffset -= roomPos;
 			// Without wrap the texture is drawn once, in full, at mPosition.
 			if (!this.mBackgroundData.mWrap)
 			{
-				vector *= this.mBackgroundData.mParallax;
-				zero = this.mPosition;
-				r.Width = (float)this.mTexture.Width;
-				r.Height = (float)this.mTexture.Height;
+				viewOffset *= this.mBackgroundData.mParallax;
+				drawPosition = this.mPosition;
+				sourceRect.Width = (float)this.mTexture.Width;
+				sourceRect.Height = (float)this.mTexture.Height;
 			}
 			else
 			{
-				vector -= this.mPosition;
-				vector *= this.mBackgroundData.mParallax;
-				bool mWrapX = this.mBackgroundData.mWrapX;
+				viewOffset -= this.mPosition;
+				viewOffset *= this.mBackgroundData.mParallax;
 				// Limits the view rows to the texture's height, so only X repeats. E.g. height
 				// 200, view top 150, camera 272: 50 rows drawn at screen y 0. View top -100: 172
 				// rows drawn at screen y 100.
-				if (mWrapX)
+				if (this.mBackgroundData.mWrapX)
 				{
-					RectangleF rectangleF = new RectangleF(vector.X, vector.Y, camera.GetSize().X, camera.GetSize().Y);
-					float num = 0f;
-					float num2 = (float)this.mTexture.Height;
-					if (num >= rectangleF.Bottom)
+					RectangleF viewRect = new RectangleF(viewOffset.X, viewOffset.Y, camera.GetSize().X, camera.GetSize().Y);
+					float textureTop = 0f;
+					float textureBottom = (float)this.mTexture.Height;
+					if (textureTop >= viewRect.Bottom)
 					{
-						rectangleF.Height = 0f;
+						viewRect.Height = 0f;
 					}
 					else
 					{
-						if (num < rectangleF.Top)
+						if (textureTop < viewRect.Top)
 						{
-							if (num2 < rectangleF.Top)
+							if (textureBottom < viewRect.Top)
 							{
-								rectangleF.Height = 0f;
+								viewRect.Height = 0f;
 							}
 							else
 							{
-								bool flag2 = num2 < rectangleF.Bottom;
-								if (flag2)
+								if (textureBottom < viewRect.Bottom)
 								{
-									rectangleF.Height = num2 - rectangleF.Top;
+									viewRect.Height = textureBottom - viewRect.Top;
 								}
 							}
 						}
 						else
 						{
-							bool flag3 = num2 >= rectangleF.Bottom;
-							if (flag3)
+							if (textureBottom >= viewRect.Bottom)
 							{
-								rectangleF.Height = rectangleF.Bottom - num;
+								viewRect.Height = viewRect.Bottom - textureTop;
 							}
 							else
 							{
-								rectangleF.Height = num2 - num;
+								viewRect.Height = textureBottom - textureTop;
 							}
-							rectangleF.Y = num;
+							viewRect.Y = textureTop;
 						}
 					}
-					rectangleF.Location -= vector;
-					r = (RectangleF)Rectangle.Intersect((Rectangle)r, (Rectangle)rectangleF);
-					zero = new Vector2(r.X, r.Y);
+					viewRect.Location -= viewOffset;
+					sourceRect = (RectangleF)Rectangle.Intersect((Rectangle)sourceRect, (Rectangle)viewRect);
+					drawPosition = new Vector2(sourceRect.X, sourceRect.Y);
 				}
 			}
 			// Snaps the source and view to whole pixels, truncating toward zero.
-			r.X = (float)((int)r.X);
-			r.Y = (float)((int)r.Y);
-			vector.X = (float)((int)vector.X);
-			vector.Y = (float)((int)vector.Y);
-			zero += this.mScreenPosition;
+			sourceRect.X = (float)((int)sourceRect.X);
+			sourceRect.Y = (float)((int)sourceRect.Y);
+			viewOffset.X = (float)((int)viewOffset.X);
+			viewOffset.Y = (float)((int)viewOffset.Y);
+			drawPosition += this.mScreenPosition;
 			// Nothing is drawn when clipping leaves an empty area.
-			bool flag4 = r.Width > 0f && r.Height > 0f;
-			if (flag4)
+			if (sourceRect.Width > 0f && sourceRect.Height > 0f)
 			{
-				Vector4 vector2 = this.mBackgroundData.mColorMultiply * brightness;
-				bool flag5 = this.mBackgroundData.mBeatsPerPulse > 0f;
-				if (flag5)
+				Vector4 colorMultiply = this.mBackgroundData.mColorMultiply * brightness;
+				if (this.mBackgroundData.mBeatsPerPulse > 0f)
 				{
 					float pulseValue = THGame.mGame.mAudio.GetPulseValue(this.mBackgroundData.mBeatsPerPulse, 1f, -0.5f);
-					vector2 *= pulseValue;
+					colorMultiply *= pulseValue;
 				}
 				// Brightness and pulse tint colour only; alpha comes from the data, faded by
 				// mAlpha.
-				vector2.W = this.mBackgroundData.mColorMultiply.W;
-				vector2.W *= this.mAlpha;
+				colorMultiply.W = this.mBackgroundData.mColorMultiply.W;
+				colorMultiply.W *= this.mAlpha;
 				THGraphics.SetEffectParameter(backgroundEffect, "RenderTargetSize", THGame.mGraphics.GetDrawDimensions());
 				THGraphics.SetEffectParameter(backgroundEffect, "ViewportSize", camera.GetSize());
-				THGraphics.SetEffectParameter(backgroundEffect, "ViewportPos", vector);
+				THGraphics.SetEffectParameter(backgroundEffect, "ViewportPos", viewOffset);
 				THGraphics.SetEffectParameter(backgroundEffect, "TextureSize", new Vector2((float)this.mTexture.Width, (float)this.mTexture.Height));
-				THGraphics.SetEffectParameter(backgroundEffect, "ColorMultiply", vector2);
+				THGraphics.SetEffectParameter(backgroundEffect, "ColorMultiply", colorMultiply);
 				THGraphics.SetEffectParameter(backgroundEffect, "ColorOffset", this.mBackgroundData.mColorOffset * brightness);
-				bool flag6 = this.mBackgroundData.mGradientData != null;
-				if (flag6)
+				if (this.mBackgroundData.mGradientData != null)
 				{
 					THGraphics.SetEffectParameter(backgroundEffect, "StartColor", this.mBackgroundData.mGradientData.mStartColor);
 					THGraphics.SetEffectParameter(backgroundEffect, "EndColor", this.mBackgroundData.mGradientData.mEndColor);
 					THGraphics.SetEffectParameter(backgroundEffect, "StartY", this.mBackgroundData.mGradientData.mStartY);
 					THGraphics.SetEffectParameter(backgroundEffect, "EndY", this.mBackgroundData.mGradientData.mEndY);
 				}
-				bool mColorCycle = this.mBackgroundData.mColorCycle;
-				if (mColorCycle)
+				if (this.mBackgroundData.mColorCycle)
 				{
 					// Phase is the whole beat count mod 3, e.g. 4.5 -> 1.5 - 0.5 = 1. Exactly one
 					// BeatNAmount is 1.
 					float nonSyncedBeatCount = THGame.mGame.mAudio.GetNonSyncedBeatCount();
-					float num3 = nonSyncedBeatCount % 3f;
-					num3 -= nonSyncedBeatCount % 1f;
-					float num4 = 0f;
-					float num5 = num4;
-					float value = num4;
-					float num6 = num4;
-					bool flag7 = num3 == 0f;
-					if (flag7)
+					float beatPhase = nonSyncedBeatCount % 3f;
+					beatPhase -= nonSyncedBeatCount % 1f;
+					float beat2Amount = 0f, beat1Amount = 0f, beat0Amount = 0f;
+					if (beatPhase == 0f)
 					{
-						num6 = 1f;
+						beat0Amount = 1f;
 					}
 					else
 					{
-						bool flag8 = num3 == 1f;
-						if (flag8)
+						if (beatPhase == 1f)
 						{
-							value = 1f;
+							beat1Amount = 1f;
 						}
 						else
 						{
-							bool flag9 = num3 == 2f;
-							if (flag9)
+							if (beatPhase == 2f)
 							{
-								num5 = 1f;
+								beat2Amount = 1f;
 							}
 						}
 					}
-					THGraphics.SetEffectParameter(backgroundEffect, "Beat0Amount", num6);
-					THGraphics.SetEffectParameter(backgroundEffect, "Beat1Amount", value);
-					THGraphics.SetEffectParameter(backgroundEffect, "Beat2Amount", num5);
+					THGraphics.SetEffectParameter(backgroundEffect, "Beat0Amount", beat0Amount);
+					THGraphics.SetEffectParameter(backgroundEffect, "Beat1Amount", beat1Amount);
+					THGraphics.SetEffectParameter(backgroundEffect, "Beat2Amount", beat2Amount);
 					THGraphics.SetEffectParameter(backgroundEffect, "CycleColor0", this.mBackgroundData.mCycleColor0.ToVector4());
 					THGraphics.SetEffectParameter(backgroundEffect, "CycleColor1", this.mBackgroundData.mCycleColor1.ToVector4());
 					THGraphics.SetEffectParameter(backgroundEffect, "CycleColor2", this.mBackgroundData.mCycleColor2.ToVector4());
 				}
 				// Immediate mode draws at once with the effect parameters set above.
 				spriteBatch.Begin(SpriteSortMode.Immediate, this.mBlendState, samplerState, DepthStencilState.None, RasterizerState.CullNone, backgroundEffect);
-				foreach (EffectPass current in backgroundEffect.CurrentTechnique.Passes)
+				foreach (EffectPass pass in backgroundEffect.CurrentTechnique.Passes)
 				{
-					spriteBatch.Draw(this.mTexture, zero, new Rectangle?((Rectangle)r), Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
-					current.Apply();
+					spriteBatch.Draw(this.mTexture, drawPosition, (Rectangle)sourceRect, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
+					pass.Apply();
 				}
 				spriteBatch.End();
 			}
