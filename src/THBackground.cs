@@ -58,31 +58,26 @@ namespace WelveRex
 		{
 			this.mPosition += this.mBackgroundData.mVelocity * elapsedFrames;
 			this.mScreenPosition += this.mBackgroundData.mScreenVelocity * elapsedFrames;
-			bool mEnableBounds = this.mBackgroundData.mEnableBounds;
-			if (mEnableBounds)
+			if (this.mBackgroundData.mEnableBounds)
 			{
-				bool flag = this.mPosition.X < this.mBackgroundData.mMinX;
-				if (flag)
+				if (this.mPosition.X < this.mBackgroundData.mMinX)
 				{
 					this.mPosition.X = this.mBackgroundData.mMinX;
 				}
 				else
 				{
-					bool flag2 = this.mPosition.X > this.mBackgroundData.mMaxX;
-					if (flag2)
+					if (this.mPosition.X > this.mBackgroundData.mMaxX)
 					{
 						this.mPosition.X = this.mBackgroundData.mMaxX;
 					}
 				}
-				bool flag3 = this.mPosition.Y < this.mBackgroundData.mMinY;
-				if (flag3)
+				if (this.mPosition.Y < this.mBackgroundData.mMinY)
 				{
 					this.mPosition.Y = this.mBackgroundData.mMinY;
 				}
 				else
 				{
-					bool flag4 = this.mPosition.Y > this.mBackgroundData.mMaxY;
-					if (flag4)
+					if (this.mPosition.Y > this.mBackgroundData.mMaxY)
 					{
 						this.mPosition.Y = this.mBackgroundData.mMaxY;
 					}
