@@ -23,62 +23,62 @@ namespace WelveRex
 		/// </summary>
 		public static THBackgroundSet Create(ContentManager content, THBackgroundSetData backgroundSetData)
 		{
-			THBackgroundSet tHBackgroundSet = new THBackgroundSet(backgroundSetData);
+			THBackgroundSet backgroundSet = new THBackgroundSet(backgroundSetData);
 			foreach (THBackgroundData backgroundData in backgroundSetData.mBackgrounds)
 			{
 				switch (backgroundData.mType)
 				{
 				case THBackgroundType.BITMAP:
-					tHBackgroundSet.mBackgrounds.Add(new THBitmapBackground(content, backgroundData));
+					backgroundSet.mBackgrounds.Add(new THBitmapBackground(content, backgroundData));
 					break;
 				case THBackgroundType.SPRITE:
-					tHBackgroundSet.mBackgrounds.Add(new THSpriteBackground(content, backgroundData));
+					backgroundSet.mBackgrounds.Add(new THSpriteBackground(content, backgroundData));
 					break;
 				case THBackgroundType.GRADIENT:
-					tHBackgroundSet.mBackgrounds.Add(new THGradientBackground(content, backgroundData));
+					backgroundSet.mBackgrounds.Add(new THGradientBackground(content, backgroundData));
 					break;
 				case THBackgroundType.BREACH:
-					tHBackgroundSet.mBackgrounds.Add(new THBreachBackground(content, backgroundData));
+					backgroundSet.mBackgrounds.Add(new THBreachBackground(content, backgroundData));
 					break;
 				case THBackgroundType.PARTICLE:
-					tHBackgroundSet.mBackgrounds.Add(new THParticleBackground(content, backgroundData));
+					backgroundSet.mBackgrounds.Add(new THParticleBackground(content, backgroundData));
 					break;
 				}
 			}
 			// Reversed, so the last XML entry is updated and drawn first within its layer.
-			tHBackgroundSet.mBackgrounds.Reverse();
-			return tHBackgroundSet;
+			backgroundSet.mBackgrounds.Reverse();
+			return backgroundSet;
 		}
 
 		internal void SetAlpha(float alpha)
 		{
-			foreach (THBackground current in this.mBackgrounds)
+			foreach (THBackground background in this.mBackgrounds)
 			{
-				current.SetAlpha(alpha);
+				background.SetAlpha(alpha);
 			}
 		}
 
 		internal void Shutdown()
 		{
-			foreach (THBackground current in this.mBackgrounds)
+			foreach (THBackground background in this.mBackgrounds)
 			{
-				current.Shutdown();
+				background.Shutdown();
 			}
 		}
 
 		internal void Update(float elapsedFrames, THCamera camera)
 		{
-			foreach (THBackground current in this.mBackgrounds)
+			foreach (THBackground background in this.mBackgrounds)
 			{
-				current.Update(elapsedFrames, camera);
+				background.Update(elapsedFrames, camera);
 			}
 		}
 
 		public virtual void DrawCellularAutomata(SpriteBatch spriteBatch)
 		{
-			foreach (THBackground current in this.mBackgrounds)
+			foreach (THBackground background in this.mBackgrounds)
 			{
-				current.DrawCellularAutomata(spriteBatch);
+				background.DrawCellularAutomata(spriteBatch);
 			}
 		}
 
@@ -87,12 +87,11 @@ namespace WelveRex
 		/// </summary>
 		internal void Draw(SpriteBatch spriteBatch, THCamera camera, Vector2 roomPos, float brightness, THRenderLayer layer)
 		{
-			foreach (THBackground current in this.mBackgrounds)
+			foreach (THBackground background in this.mBackgrounds)
 			{
-				bool flag = current.GetLayer() == layer;
-				if (flag)
+				if (background.GetLayer() == layer)
 				{
-					current.Draw(spriteBatch, camera, roomPos, brightness);
+					background.Draw(spriteBatch, camera, roomPos, brightness);
 				}
 			}
 		}
