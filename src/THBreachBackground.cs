@@ -14,8 +14,7 @@ namespace WelveRex
 		{
 			// Missing breach data gets full-strength defaults, written into the shared data
 			// object.
-			bool flag = backgroundData.mBreachData == null;
-			if (flag)
+			if (backgroundData.mBreachData == null)
 			{
 				backgroundData.mBreachData = new THBreachBackgroundData();
 			}
