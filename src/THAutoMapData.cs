@@ -81,9 +81,9 @@ namespace WelveRex
 				});
 				for (int i = 0; i < this.mData.Length; i++)
 				{
-					uint num = Convert.ToUInt32(array[i], 10);
-					this.mData[i] = num;
-					if (num != 0u)
+					uint cellValue = Convert.ToUInt32(array[i], 10);
+					this.mData[i] = cellValue;
+					if (cellValue != 0u)
 					{
 						this.mScreenCount++;
 					}
@@ -93,7 +93,7 @@ namespace WelveRex
 			}
 			// Pads to two slots; (-1,-1) marks an unused reminder, so SetReminder(0 or 1) is
 			// always in range.
-			while (this.mReminders.Count < 2)
+			while (this.mReminders.Count < MAX_REMINDERS)
 			{
 				this.mReminders.Add(new Point(-1, -1));
 			}
@@ -160,8 +160,7 @@ namespace WelveRex
 			}
 			// Otherwise only the cell under the position is marked, and only while it lies inside
 			// the room.
-			bool flag = currentRoom.GetPixelBoundsF().Contains(position);
-			if (flag != false)
+			if (currentRoom.GetPixelBoundsF().Contains(position))
 			{
 				Point point = this.GetMapPosition(position);
 				this.AutoMapCell(point.X, point.Y, roomType);
@@ -174,13 +173,13 @@ namespace WelveRex
 		/// </summary>
 		private void AutoMapCell(int x, int y, THRoomType roomType)
 		{
-			int num = y * this.mWidthScreens + x;
-			if (num >= this.mData.Length)
+			int index = y * this.mWidthScreens + x;
+			if (index >= this.mData.Length)
 			{
 				return;
 			}
 			// Unchanged cells return early, so the door scan runs only when a cell's type changes.
-			if (this.mData[num] == (uint)roomType)
+			if (this.mData[index] == (uint)roomType)
 			{
 				return;
 			}
@@ -190,32 +189,23 @@ namespace WelveRex
 			// First visit outside a secret area raises the save-wide and area screen counts.
 			// Reaching the save's total records the AllMap split (tracker opt-in) and unlocks
 			// Map100 once.
-			if (this.mData[num] == 0u)
+			if (this.mData[index] == 0u)
 			{
-				bool flag = areaMap.GetIsSecretArea();
-				if (!flag && currentRoom.GetName() != "DebugRoom")
+				if (!areaMap.GetIsSecretArea() && currentRoom.GetName() != "DebugRoom")
 				{
 					THSaveData currentSave = THGame.mGame.GetCurrentSave();
-					THSaveData currentSave2 = THGame.mGame.GetCurrentSave();
-					int num2 = currentSave2.mScreenCount + 1;
-					currentSave.mScreenCount = num2;
+					currentSave.mScreenCount++;
 					this.mScreenCount++;
-					THSaveData currentSave3 = THGame.mGame.GetCurrentSave();
-					int mScreenCount = currentSave3.mScreenCount;
-					bool flag2 = mScreenCount >= THGame.mGame.GetCurrentSave().mTotalScreenCount;
-					if (flag2)
+					if (currentSave.mScreenCount >= THGame.mGame.GetCurrentSave().mTotalScreenCount)
 					{
-						bool flag3 = THGame.mGame.GetSettingsData().mOptInTracker;
-						if (flag3)
+						if (THGame.mGame.GetSettingsData().mOptInTracker)
 						{
 							THGame.mGame.mTracker.AddSplit(THGame.mGame.GetCurrentSave(), "AllMap", false, false);
 						}
 						THTrophyManager trophyManager = THGame.mGame.GetTrophyManager();
-						bool flag4 = trophyManager.IsUnlocked(THTrophies.Map100);
-						if (!flag4)
+						if (!trophyManager.IsUnlocked(THTrophies.Map100))
 						{
-							THTrophyManager trophyManager2 = THGame.mGame.GetTrophyManager();
-							trophyManager2.Unlock(THTrophies.Map100);
+							trophyManager.Unlock(THTrophies.Map100);
 						}
 					}
 				}
@@ -224,19 +214,18 @@ namespace WelveRex
 			List<THDoor> doorList = currentRoom.GetDoorList();
 			// A door's top-left screen gets a Right (horizontal) or Bottom opening; its
 			// bottom-right screen gets Left or Top.
-			foreach (THDoor current in doorList)
+			foreach (THDoor door in doorList)
 			{
-				if (current.GetVisible())
+				if (door.GetVisible())
 				{
-					Point mapPosition = this.GetMapPosition(current.GetLeftTopCoord());
+					Point mapPosition = this.GetMapPosition(door.GetLeftTopCoord());
 					if (point == mapPosition)
 					{
-						THDoorOrientation orientation = current.GetOrientation();
+						THDoorOrientation orientation = door.GetOrientation();
 						if (orientation == THDoorOrientation.HORIZONTAL)
 						{
 							this.AutoMapDoor(point, THCollisionDirs.Right);
-							bool isAreaEntrance = current.GetIsAreaEntrance();
-							if (isAreaEntrance)
+							if (door.GetIsAreaEntrance())
 							{
 								this.AutoMapEntrance(point, THCollisionDirs.Right);
 							}
@@ -244,22 +233,20 @@ namespace WelveRex
 						else
 						{
 							this.AutoMapDoor(point, THCollisionDirs.Bottom);
-							bool isAreaEntrance2 = current.GetIsAreaEntrance();
-							if (isAreaEntrance2)
+							if (door.GetIsAreaEntrance())
 							{
 								this.AutoMapEntrance(point, THCollisionDirs.Bottom);
 							}
 						}
 					}
-					Point mapPosition2 = this.GetMapPosition(current.GetRightBottomCoord());
+					Point mapPosition2 = this.GetMapPosition(door.GetRightBottomCoord());
 					if (point == mapPosition2)
 					{
-						THDoorOrientation orientation = current.GetOrientation();
+						THDoorOrientation orientation = door.GetOrientation();
 						if (orientation == THDoorOrientation.HORIZONTAL)
 						{
 							this.AutoMapDoor(point, THCollisionDirs.Left);
-							bool isAreaEntrance3 = current.GetIsAreaEntrance();
-							if (isAreaEntrance3)
+							if (door.GetIsAreaEntrance())
 							{
 								this.AutoMapEntrance(point, THCollisionDirs.Left);
 							}
@@ -267,8 +254,7 @@ namespace WelveRex
 						else
 						{
 							this.AutoMapDoor(point, THCollisionDirs.Top);
-							bool isAreaEntrance4 = current.GetIsAreaEntrance();
-							if (isAreaEntrance4)
+							if (door.GetIsAreaEntrance())
 							{
 								this.AutoMapEntrance(point, THCollisionDirs.Top);
 							}
@@ -277,22 +263,21 @@ namespace WelveRex
 				}
 			}
 			// Secret areas add entrances for secret-world doors whose centre falls in this cell.
-			bool isSecretArea = areaMap.GetIsSecretArea();
-			if (isSecretArea != false)
+			if (areaMap.GetIsSecretArea())
 			{
 				List<THSecretWorldEntrance> secretWorldEntranceList = currentRoom.GetSecretWorldEntranceList();
-				foreach (THSecretWorldEntrance current2 in secretWorldEntranceList)
+				foreach (THSecretWorldEntrance entrance in secretWorldEntranceList)
 				{
-					THCollidable doorBounds = current2.GetDoorBounds();
+					THCollidable doorBounds = entrance.GetDoorBounds();
 					Point mapPosition3 = this.GetMapPosition(doorBounds.GetCenter());
 					if (point == mapPosition3)
 					{
-						this.AutoMapEntrance(point, current2.GetWall());
+						this.AutoMapEntrance(point, entrance.GetWall());
 					}
 				}
 			}
 			// Written last so the zero check above still sees the old value.
-			this.mData[num] = (uint)roomType;
+			this.mData[index] = (uint)roomType;
 		}
 
 		/// <summary>
@@ -301,8 +286,7 @@ namespace WelveRex
 		internal void AutoMapEntrance(Point position, THCollisionDirs wall)
 		{
 			THAutoMapDoor item = new THAutoMapDoor(position.X, position.Y, wall);
-			bool flag = !this.mEntrances.Contains(item);
-			if (flag)
+			if (!this.mEntrances.Contains(item))
 			{
 				this.mEntrances.Add(item);
 			}
@@ -316,8 +300,7 @@ namespace WelveRex
 		internal void AutoMapDoor(Point position, THCollisionDirs wall)
 		{
 			THAutoMapDoor item = new THAutoMapDoor(position.X, position.Y, wall);
-			bool flag = !this.mDoors.Contains(item);
-			if (flag)
+			if (!this.mDoors.Contains(item))
 			{
 				this.mDoors.Add(item);
 			}
@@ -349,17 +332,16 @@ namespace WelveRex
 		internal void AutoMapRoom(Rectangle bounds)
 		{
 			THAutoMapRoom item = new THAutoMapRoom(bounds.X, bounds.Y, bounds.Width, bounds.Height);
-			bool flag = !this.mRooms.Contains(item);
-			if (flag)
+			if (!this.mRooms.Contains(item))
 			{
 				this.mRooms.Add(item);
 			}
 			else
 			{
 				int index = this.mRooms.IndexOf(item);
-				THAutoMapRoom tHAutoMapRoom = this.mRooms[index];
-				tHAutoMapRoom.mWidth = Math.Max(tHAutoMapRoom.mWidth, item.mWidth);
-				tHAutoMapRoom.mHeight = Math.Max(tHAutoMapRoom.mHeight, item.mHeight);
+				THAutoMapRoom existingRoom = this.mRooms[index];
+				existingRoom.mWidth = Math.Max(existingRoom.mWidth, item.mWidth);
+				existingRoom.mHeight = Math.Max(existingRoom.mHeight, item.mHeight);
 			}
 		}
 
@@ -373,12 +355,11 @@ namespace WelveRex
 		/// </summary>
 		public THRoomType GetDataAtCell(int x, int y)
 		{
-			bool flag = y >= 0 && y < this.mHeightScreens && x >= 0 && x < this.mWidthScreens;
 			THRoomType result;
-			if (flag)
+			if (y >= 0 && y < this.mHeightScreens && x >= 0 && x < this.mWidthScreens)
 			{
-				int num = y * this.mWidthScreens + x;
-				result = (THRoomType)this.mData[num];
+				int index = y * this.mWidthScreens + x;
+				result = (THRoomType)this.mData[index];
 			}
 			else
 			{
