@@ -153,24 +153,24 @@ namespace WelveRex
 			// 200) / 2 = 140 before rounding.
 			int textx = (int)(480 - minWidth) / 2;
 			textx = (int)THUtil.Round(textx, 8f);
-			// xOffset holds the row's y coordinate: 72, 96, then 120 for the ping header.
-			int xOffset = 72;
-			mSFXText.SetPosition(new Vector2(textx, xOffset));
-			mSFXVolume.SetPosition(new Vector2(textx + textWidth + 16, xOffset));
-			xOffset += 24;
-			mMusicText.SetPosition(new Vector2(textx, xOffset));
-			mMusicVolume.SetPosition(new Vector2(textx + textWidth + 16, xOffset));
-			xOffset += 24;
+			// yOffset holds the row's y coordinate: 72, 96, then 120 for the ping header.
+			int yOffset = MENU_Y;
+			mSFXText.SetPosition(new Vector2(textx, yOffset));
+			mSFXVolume.SetPosition(new Vector2(textx + textWidth + 16, yOffset));
+			yOffset += 24;
+			mMusicText.SetPosition(new Vector2(textx, yOffset));
+			mMusicVolume.SetPosition(new Vector2(textx + textWidth + 16, yOffset));
+			yOffset += 24;
 			text_position[0] = mMusicText.GetBounds().X;
-			text_position[1] = xOffset;
+			text_position[1] = yOffset;
 			// AddHeader moves text_position to the next line, 16 pixels in from the music label,
 			// so ON lands below the header.
-			AddHeader(mMetalPingText, THGame.mGame.GetText().GetText("METAL_PING"), text_position, 256);
+			AddHeader(mMetalPingText, THGame.mGame.GetText().GetText("METAL_PING"), text_position, MENU_WIDTH);
 
-			AddOption(mOnText, THGame.mGame.GetText().GetText("ON"), text_position, 256);
+			AddOption(mOnText, THGame.mGame.GetText().GetText("ON"), text_position, MENU_WIDTH);
 			// OFF goes 16 pixels right of ON, on the same line.
 			text_position[0] = mOnText.GetBounds().X + mOnText.GetBounds().Width + 16f;
-			AddOption(mOffText, THGame.mGame.GetText().GetText("OFF"), text_position, 256);
+			AddOption(mOffText, THGame.mGame.GetText().GetText("OFF"), text_position, MENU_WIDTH);
 
 			// The cursor is set again so it follows the stops that were just moved.
 			mCursorGroup.SetCursorAtStop(mCursorGroup.GetCurrentIndex());
@@ -218,10 +218,10 @@ namespace WelveRex
 				{
 					mFadeCount += elapsedFrames;
 					// Brightness rises from 0 to 1 over 30 frames; at 15 frames it is 0.5.
-					float darkness = mFadeCount / 30f;
-					darkness = MathHelper.Clamp(darkness, 0f, 1f);
-					THGame.mGraphics.SetScreenBrightness(darkness);
-					if (mFadeCount >= 30f)
+					float brightness = mFadeCount / FADE_IN_DURATION;
+					brightness = MathHelper.Clamp(brightness, 0f, 1f);
+					THGame.mGraphics.SetScreenBrightness(brightness);
+					if (mFadeCount >= FADE_IN_DURATION)
 					{
 						mSubState = THAudioOptionsState.THAudioOptionsSubState.MAKE_SELECTION;
 					}
@@ -387,7 +387,7 @@ namespace WelveRex
 					// The fade out steps down from the current brightness rather than a counter,
 					// so from full it takes 30 frames. The clamp makes sure exactly 0 is reached
 					// for the equality test.
-					brightness -= elapsedFrames / 30f;
+					brightness -= elapsedFrames / FADE_OUT_DURATION;
 					brightness = MathHelper.Clamp(brightness, 0f, 1f);
 					THGame.mGraphics.SetScreenBrightness(brightness);
 					if (brightness == 0f)
