@@ -239,52 +239,52 @@ namespace WelveRex
             THTextBlock difficultyText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("SPEEDRUN_DIFFICULTY"), new Vector2(xOffset, yOffset), MENU_WIDTH, false);
             mWindow.AddComponent(difficultyText);
             // Label rows and option rows use a fixed 16-pixel step, not the measured text height.
-            yOffset += (int)16;
+            yOffset += 16;
 
             // The width is reduced by the same 16 pixels as MENU_INDENT.
-            mDifficultyNormalText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("DIFFICULTY_NORMAL"), new Vector2(xOffset + MENU_INDENT, yOffset), MENU_WIDTH - 16, false);
+            mDifficultyNormalText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("DIFFICULTY_NORMAL"), new Vector2(xOffset + MENU_INDENT, yOffset), MENU_WIDTH - MENU_INDENT, false);
             mDifficultyNormalText.SetColor(new Color(255, 141, 160));
             mCursorGroup.AddStop(mDifficultyNormalText);
-            yOffset += (int)16;
+            yOffset += 16;
 
-            mDifficultyHardText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("DIFFICULTY_HARD"), new Vector2(xOffset + MENU_INDENT, yOffset), MENU_WIDTH - 16, false);
+            mDifficultyHardText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("DIFFICULTY_HARD"), new Vector2(xOffset + MENU_INDENT, yOffset), MENU_WIDTH - MENU_INDENT, false);
             mDifficultyHardText.SetColor(new Color(255, 141, 160));
             mCursorGroup.AddStop(mDifficultyHardText);
-            yOffset += (int)16;
+            yOffset += 16;
 
             // Progression 
             THTextBlock progressionText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("RANDOMIZER_PROGRESSION"), new Vector2(xOffset, yOffset), MENU_WIDTH, false);
             mWindow.AddComponent(progressionText);
-            yOffset += (int)16;
+            yOffset += 16;
 
             mProgressionEasyText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("PROGRESSION_EASY"), new Vector2(xOffset + MENU_INDENT, yOffset), MENU_WIDTH - MENU_INDENT, false);
             mProgressionEasyText.SetColor(new Color(255, 141, 160));
             mCursorGroup.AddStop(mProgressionEasyText);
-            yOffset += (int)16;
+            yOffset += 16;
 
             mProgressionNormalText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("PROGRESSION_NORMAL"), new Vector2(xOffset + MENU_INDENT, yOffset), MENU_WIDTH - MENU_INDENT, false);
             mProgressionNormalText.SetColor(new Color(255, 141, 160));
             mCursorGroup.AddStop(mProgressionNormalText);
-            yOffset += (int)16;
+            yOffset += 16;
 
             mProgressionHardText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("PROGRESSION_HARD"), new Vector2(xOffset + MENU_INDENT, yOffset), MENU_WIDTH - MENU_INDENT, false);
             mProgressionHardText.SetColor(new Color(255, 141, 160));
             mCursorGroup.AddStop(mProgressionHardText);
-            yOffset += (int)16;
+            yOffset += 16;
 
             // Options
             mOptionsText = new THTextBlock(THGame.mGame.GetMediumFont(), THGame.mGame.GetText().GetText("OPTIONS_TEXT"), new Vector2(xOffset, yOffset), MENU_WIDTH, false);
             mCursorGroup.AddStop(mOptionsText);
-            yOffset += (int)16;
+            yOffset += 16;
 
             // Best speedrun time
             string bestTime = THGame.mGame.GetText().GetText("RANDOMIZER_BEST_TIME") + THUtil.FramesToString((int)Math.Round(THGame.mGame.GetSettingsData().mBestRandoEffectiveTimeFrames), true);
             // mBestSeed comes from the settings at construction. It is not refreshed while this
             // menu stays open.
             temp_text = bestTime + "  " + THGame.mGame.GetText().GetText("FINAL_SEED") + mBestSeed;
-            THTextBlock neww = new THTextBlock(THGame.mGame.GetMediumFont(), temp_text, new Vector2(0, BEST_TIME_Y), 480, false);
-            neww.SetAlignment(THTextAlignment.Center);
-            mWindow.AddComponent(neww);
+            THTextBlock bestTimeText = new THTextBlock(THGame.mGame.GetMediumFont(), temp_text, new Vector2(0, BEST_TIME_Y), 480, false);
+            bestTimeText.SetAlignment(THTextAlignment.Center);
+            mWindow.AddComponent(bestTimeText);
 
             // Last speedrun time
             string lastTime = THGame.mGame.GetText().GetText("RANDOMIZER_LAST_TIME") + THUtil.FramesToString((int)Math.Round(THGame.mGame.GetSettingsData().mLastRandoEffectiveTimeFrames), true);
@@ -292,12 +292,12 @@ namespace WelveRex
 
             // In Japanese, the last-time line starts 8 pixels right of the best-time line's left
             // edge. Other languages use 0 and rely on centering across the 480-pixel width.
-            float last_adjust = THGame.mGame.GetSettingsData().mLanguage == THLanguageOption.Japanese ? neww.GetBounds().X + 8 : 0;
+            float last_adjust = THGame.mGame.GetSettingsData().mLanguage == THLanguageOption.Japanese ? bestTimeText.GetBounds().X + 8 : 0;
 
             // 246 is 16 pixels below BEST_TIME_Y (230), one row under the best time.
-            THTextBlock lastt = new THTextBlock(THGame.mGame.GetMediumFont(), temp_text, new Vector2(last_adjust, 246), 480, false);
-            lastt.SetAlignment(THTextAlignment.Center);
-            mWindow.AddComponent(lastt);
+            THTextBlock lastTimeText = new THTextBlock(THGame.mGame.GetMediumFont(), temp_text, new Vector2(last_adjust, 246), 480, false);
+            lastTimeText.SetAlignment(THTextAlignment.Center);
+            mWindow.AddComponent(lastTimeText);
 
             // Highlighting must follow creation of every option block, since it enables or
             // disables them. The cursor then starts on stop 0, which is continue when a save
