@@ -121,11 +121,11 @@ namespace WelveRex
 			mTrackerOffText = new THTextBlock(THGame.mGame.GetMediumFont(), "", Vector2.Zero, 0, false);
 			mDescriptionText = new THTextBlock(THGame.mGame.GetSmallFont(), "", Vector2.Zero, 0, false);
 
-			float num = (float)8;
+			float rowSpacing = 8f;
 			text_position[0] = 55;
 			// The first header sits 8 units below the heading's bottom edge. For example, a
 			// heading at y 16 with height 20 puts it at y 44.
-			text_position[1] = mHeadingText.GetBounds().Height + mHeadingText.GetBounds().Y + num;
+			text_position[1] = mHeadingText.GetBounds().Height + mHeadingText.GetBounds().Y + rowSpacing;
 
 			AddHeader(mCheckpointsText, THGame.mGame.GetText().GetText("SPEEDRUN_CHECKPOINTS"), text_position, MENU_WIDTH);
 			AddOption(mCheckpointsOnText, THGame.mGame.GetText().GetText("ON"), text_position, MENU_WIDTH);
@@ -136,28 +136,28 @@ namespace WelveRex
 			text_position[0] = 55;
 			// Returns x to the header column and starts the next header 8 units below this option
 			// row.
-			text_position[1] = mCheckpointsOffText.GetBounds().Height + mCheckpointsOffText.GetBounds().Y + num;
+			text_position[1] = mCheckpointsOffText.GetBounds().Height + mCheckpointsOffText.GetBounds().Y + rowSpacing;
 
 			AddHeader(mSeedText, THGame.mGame.GetText().GetText("SHOW_SEED"), text_position, MENU_WIDTH);
 			AddOption(mSeedOnText, THGame.mGame.GetText().GetText("ON"), text_position, MENU_WIDTH);
 			text_position[0] = 71 + mSeedOnText.GetBounds().Width + 16;
 			AddOption(mSeedOffText, THGame.mGame.GetText().GetText("OFF"), text_position, MENU_WIDTH);
 			text_position[0] = 55;
-			text_position[1] = mSeedOffText.GetBounds().Height + mSeedOffText.GetBounds().Y + num;
+			text_position[1] = mSeedOffText.GetBounds().Height + mSeedOffText.GetBounds().Y + rowSpacing;
 
 			AddHeader(mAlignmentText, THGame.mGame.GetText().GetText("SEED_ALIGNMENT"), text_position, MENU_WIDTH);
 			AddOption(mAlignmentLeftText, THGame.mGame.GetText().GetText("LEFT"), text_position, MENU_WIDTH);
 			text_position[0] = 71 + mAlignmentLeftText.GetBounds().Width + 16;
 			AddOption(mAlignmentRightText, THGame.mGame.GetText().GetText("RIGHT"), text_position, MENU_WIDTH);
 			text_position[0] = 55;
-			text_position[1] = mAlignmentLeftText.GetBounds().Height + mAlignmentLeftText.GetBounds().Y + num;
+			text_position[1] = mAlignmentLeftText.GetBounds().Height + mAlignmentLeftText.GetBounds().Y + rowSpacing;
 
 			AddHeader(mPercentLabel, THGame.mGame.GetText().GetText("SHOW_PERCENT"), text_position, MENU_WIDTH);
 			AddOption(mPercentOnText, THGame.mGame.GetText().GetText("ON"), text_position, MENU_WIDTH);
 			text_position[0] = 71 + mPercentOnText.GetBounds().Width + 16;
 			AddOption(mPercentOffText, THGame.mGame.GetText().GetText("OFF"), text_position, MENU_WIDTH);
 			text_position[0] = 55;
-			text_position[1] = mPercentOffText.GetBounds().Height + mPercentOffText.GetBounds().Y + num;
+			text_position[1] = mPercentOffText.GetBounds().Height + mPercentOffText.GetBounds().Y + rowSpacing;
 
 			AddHeader(mTrackerLabelText, "WEB TRACKER", text_position, MENU_WIDTH);
 			AddOption(mTrackerOnText, THGame.mGame.GetText().GetText("ON"), text_position, MENU_WIDTH);
@@ -166,7 +166,7 @@ namespace WelveRex
 			// The description column starts 16 units right of the alignment header's width and
 			// goes back up to the first header row, so it sits beside the menu.
 			text_position[0] = 55 + mAlignmentText.GetBounds().Width + 16;
-			text_position[1] = mHeadingText.GetBounds().Height + mHeadingText.GetBounds().Y + num;
+			text_position[1] = mHeadingText.GetBounds().Height + mHeadingText.GetBounds().Y + rowSpacing;
 
 			AddDescription(mDescriptionText, "", text_position, MENU_WIDTH);
 
@@ -394,9 +394,9 @@ namespace WelveRex
 						mFadeCount += elapsedFrames;
 						// Brightness is the fraction of the fade elapsed, clamped to 0..1. After
 						// 15 of 30 frames it is 0.5.
-						float num = mFadeCount / FADE_IN_DURATION;
-						num = MathHelper.Clamp(num, 0f, 1f);
-						THGame.mGraphics.SetScreenBrightness(num);
+						float brightness = mFadeCount / FADE_IN_DURATION;
+						brightness = MathHelper.Clamp(brightness, 0f, 1f);
+						THGame.mGraphics.SetScreenBrightness(brightness);
 						if (mFadeCount >= FADE_IN_DURATION)
 						{
 							mSubState = RandomizerOptionsState.THOptionsSubState.MAKE_SELECTION;
@@ -410,7 +410,7 @@ namespace WelveRex
 							// This is the only place the settings are saved. Toggles only change
 							// the in-memory settings data.
 							THGame.mGame.GetSaveManager().SaveObject(THGame.mGame.GetSettingsData(), "Settings.xml");
-							bool flag = true;
+							bool canLeave = true;
 							// Leaving is held back only when the save result is dirty and reports
 							// out of disk space. The player then sees the dialog and stays on this
 							// screen. Any other failure still leaves.
@@ -424,11 +424,11 @@ namespace WelveRex
 									if (THSaveManager.GetSaveResult() == THSaveResult.OutOfDiskSpace)
 									{
 										THSaveManager.DisplayOutOfSpaceDialog();
-										flag = false;
+										canLeave = false;
 									}
 								}
 							}
-							if (flag)
+							if (canLeave)
 							{
 								THGame.mGame.mAudio.mDialogCloseSound.Play();
 								// The next state is set now but only entered after the fade-out,
