@@ -45,7 +45,7 @@ namespace WelveRex
         public const float DOWN_EXIT_MARGIN = 8.0f;
         public static float BOSS_DOOR_EXIT_MARGIN = 16.0f;
         public static float TRAP_DOOR_EXIT_MARGIN = 16.0f; // Needs to be same size as boss door exit margin.
-        public float mExitMargin = 4.0f;
+        public float mExitMargin = UP_LEFT_RIGHT_EXIT_MARGIN;
         public float mFadeDuration = NORMAL_FADE_DURATION;
 
         private const float ZOOM_DURATION = 60.0f;
@@ -133,11 +133,11 @@ namespace WelveRex
             {
                 if (mSlideDir == THRoomSlideDir.DOWN)
                 {
-                    mExitMargin = 8.0f;
+                    mExitMargin = DOWN_EXIT_MARGIN;
                 }
                 else
                 {
-                    mExitMargin = 4.0f;
+                    mExitMargin = UP_LEFT_RIGHT_EXIT_MARGIN;
                 }
 
                 if (mDestRoom.GetMusicTrack() != mSourceRoom.GetMusicTrack())
