@@ -149,14 +149,14 @@ namespace WelveRex {
 			for (int i = 0; i < mNumScores; ++i) {
 				// Rows start at 32 and the rank column is 48 wide. That puts each name at 80,
 				// under the name header placed at SCORE_X.
-				menuPosition.X = 32;
+				menuPosition.X = MENU_X;
 
 				THLeaderboardUIEntry newEntry = new THLeaderboardUIEntry();
 				newEntry.mRankText = new THTextBlock(THGame.mGame.GetSmallFont(), "---", menuPosition, MENU_WIDTH, false);
 				newEntry.mRankText.SetTextEffects(THTextEffectsEnum.SHADOWED);
 				mWindow.AddComponent(newEntry.mRankText);
 
-				menuPosition.X += 48;
+				menuPosition.X += RANK_COLUMN_WIDTH;
 				newEntry.mNameText = new THTextBlock(THGame.mGame.GetSmallFont(), "------------", menuPosition, NAME_COLUMN_WIDTH, false);
 				newEntry.mNameText.SetTextEffects(THTextEffectsEnum.SHADOWED);
 				mWindow.AddComponent(newEntry.mNameText);
