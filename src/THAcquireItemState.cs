@@ -23,7 +23,7 @@ namespace WelveRex
         /// </summary>
         public static float mFadeInDuration = 120;
 
-        private static RectangleF PRIMORDIAL_CODE_BOUNDS = new RectangleF(112, 16, 256, 240);
+        private static RectangleF PRIMORDIAL_CODE_BOUNDS = new RectangleF(PRIMORDIAL_CODE_X, PRIMORDIAL_CODE_Y, PRIMORDIAL_CODE_WIDTH, PRIMORDIAL_CODE_HEIGHT);
 
         /// <summary>
         /// Only tool and weapon pickups build this text, seeded from the item name, so a given item
