@@ -52,9 +52,9 @@ namespace WelveRex
 
 		public int mWindowScale = 2;
 
-		public int mSFXVolume = 10;
+		public int mSFXVolume = MAX_VOLUME;
 
-		public int mMusicVolume = 10;
+		public int mMusicVolume = MAX_VOLUME;
 
 		/// <summary>
 		/// Run times are counted in frames, not seconds.
