@@ -37,7 +37,7 @@ namespace WelveRex
 
             // Width covers max HP in segments: 200 points at 100 per segment is two segment
             // widths. pointsPerSegment must be nonzero because it divides every width.
-            mBounds = new RectangleF(position.X, position.Y, (float)mMaxHP / pointsPerSegment * mSegmentWidth, mSegmentHeight);
+            mBounds = new RectangleF(position.X, position.Y, mMaxHP / pointsPerSegment * mSegmentWidth, mSegmentHeight);
         }
 
         internal void SetHP(int current, int max)
@@ -45,7 +45,7 @@ namespace WelveRex
             mCurrentHP = current;
             mMaxHP = max;
 
-            mBounds.Width = (float)mMaxHP / mPointsPerSegment * mSegmentWidth;
+            mBounds.Width = mMaxHP / mPointsPerSegment * mSegmentWidth;
         }
 
         #region Base class overrides
@@ -97,12 +97,12 @@ namespace WelveRex
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointWrap, DepthStencilState.None, rasterizerState, effect);
             // The shadow is two pixels wider and one pixel lower than the bar.
-            Rectangle sourceRect = new Rectangle((int)vec2.X, (int)vec2.Y + 1, (int)max_width + 2, (int)mSegmentHeight);
+            Rectangle sourceRect = new Rectangle((int)vec2.X, (int)vec2.Y + 1, (int)max_width + 2, mSegmentHeight);
             if (mDropShadow == true)
                 spriteBatch.Draw(THGame.mGraphics.GetBlankTexture(), sourceRect, Color.Black);
             // Source coordinates follow the screen position, and PointWrap repeats the segment
             // texture across the whole bar.
-            sourceRect = new Rectangle((int)vec2.X, (int)vec2.Y, (int)max_width, (int)mSegmentHeight);
+            sourceRect = new Rectangle((int)vec2.X, (int)vec2.Y, (int)max_width, mSegmentHeight);
             spriteBatch.Draw(mHealthBGTexture, vec2, sourceRect, Color.White);
             if (mEndCaps == true)
             {
@@ -144,7 +144,7 @@ namespace WelveRex
                     //full health pulses bigger!
                     if (health_width != max_width)
                     {
-                        val = (float)health_width / (float)max_width;
+                        val = health_width / max_width;
                     }
 
                     THGraphics.SetEffectParameter(effect, "PulseVal", val);
