@@ -117,7 +117,7 @@ namespace WelveRex
 		{
 			// The bounds use the full radius, so they already cover the ring while it is still
 			// opening.
-			return new RectangleF((float)mX-(float)mMaximumRadius,(float)mY-(float)mMaximumRadius, mMaximumRadius*2f, mMaximumRadius*2f);
+			return new RectangleF((float)mX-mMaximumRadius,(float)mY-mMaximumRadius, mMaximumRadius*2f, mMaximumRadius*2f);
 		}
 
 		private enum THRingSelectState
