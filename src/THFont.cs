@@ -235,7 +235,7 @@ namespace WelveRex
 			}
             int drawPadding = Math.Max(padding, digits);
 
-            position.X += ((int)drawPadding - 1) * mCharWidth;
+            position.X += (drawPadding - 1) * mCharWidth;
 			for (int i = 0; i < digits; i++)
 			{
 				int n = number % 10;
