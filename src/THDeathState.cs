@@ -479,7 +479,7 @@ namespace WelveRex {
                             // 0.3.
                             float pct = mFrameCount / NANOGATES_LEAVE_DURATION;
                             pct = Math.Min(pct, 1f - distanceLerp);                            
-                            mBrightness = (float)pct;
+                            mBrightness = pct;
                         }
                         
                         // Ends on timeout or arrival, whichever comes first.
