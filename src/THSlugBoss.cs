@@ -288,20 +288,20 @@ namespace WelveRex
 			// Damage alone gives a factor from 1 up to 3. Lost guns add more on top, and the total
 			// is capped at 3. For example, at 50% damage with both belly guns dead, the factor is
 			// 2 + 1 = 3.
-			float maxValue = MathHelper.Lerp(1.0f, MAX_ADRENALINE_FACTOR, damageAmount);
+			float adrenaline = MathHelper.Lerp(1.0f, MAX_ADRENALINE_FACTOR, damageAmount);
 
-			if (!mBellyGuns[0].IsAlive()) { maxValue += 0.5f; }
-			if (!mBellyGuns[1].IsAlive()) { maxValue += 0.5f; }
-			if (!mShoulderCannon.IsAlive()) { maxValue += 0.5f; }
-			if (!mCenterGun.IsAlive()) { maxValue += 0.25f; }
+			if (!mBellyGuns[0].IsAlive()) { adrenaline += 0.5f; }
+			if (!mBellyGuns[1].IsAlive()) { adrenaline += 0.5f; }
+			if (!mShoulderCannon.IsAlive()) { adrenaline += 0.5f; }
+			if (!mCenterGun.IsAlive()) { adrenaline += 0.25f; }
 			foreach (THGameObject topGun in mTopGuns)
 			{
-				if (!topGun.IsAlive()) { maxValue += RECOIL_RETURN_PER_FRAME; }
+				if (!topGun.IsAlive()) { adrenaline += RECOIL_RETURN_PER_FRAME; }
 			}
 
-			maxValue = Math.Min(MAX_ADRENALINE_FACTOR, maxValue);
+			adrenaline = Math.Min(MAX_ADRENALINE_FACTOR, adrenaline);
 
-			return maxValue;
+			return adrenaline;
 		}
 
 		private float mTopGunROFCounter = MAX_TOPGUN_ROF;
@@ -382,10 +382,10 @@ namespace WelveRex
 				}
 
 				float damageAmount = GetDamageAmount();
-				float maxValue = MathHelper.Lerp(1.0f, 1.5f, damageAmount);
+				float animationSpeed = MathHelper.Lerp(1.0f, 1.5f, damageAmount);
 				// At full damage the animation plays 1.5 times faster, and the top gun sequence
 				// timer below advances at the same rate so shots stay in sync with it.
-				mSprite.SetTimeStretch(1.0f / maxValue);
+				mSprite.SetTimeStretch(1.0f / animationSpeed);
 
 				float adrenalineFactor = ComputeAdrenaline();
 				// Passive attack timers run on frames scaled by adrenaline, so a factor of 3 fires
@@ -396,7 +396,7 @@ namespace WelveRex
 				{
 					if (mState == THSlugBossState.FIRING)
 					{
-						mSequenceTimer += elapsedFrames * maxValue;
+						mSequenceTimer += elapsedFrames * animationSpeed;
 						// This fires at most one entry per frame. If the sprite animation finishes
 						// first, the remaining entries are skipped.
 						if (mSequenceIndex < mFireSequence.Count && mSequenceTimer >= mFireSequence[mSequenceIndex].mFrame)
