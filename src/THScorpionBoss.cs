@@ -74,7 +74,7 @@ namespace WelveRex
 		{
 			this.mState = THScorpionBoss.THScorpionBossState.IDLE;
 			this.mMultiSprite.SetReverse(false);
-			this.mMultiSprite.PlayAnimation("ScorpionIdle", true, 15f);
+			this.mMultiSprite.PlayAnimation("ScorpionIdle", true, THScorpionBoss.ANIMATION_BLEND_FRAMES);
 			this.mMultiSprite.SetLooping(true);
 			// The idle wait is random, from 0 to 119 frames, before the next walk.
 			this.mIdleFrames = (float)this.mRandom.Next(0, 120);
@@ -84,12 +84,12 @@ namespace WelveRex
 		{
 			this.mState = THScorpionBoss.THScorpionBossState.STUN;
 			this.mMultiSprite.SetReverse(false);
-			this.mMultiSprite.PlayAnimation("ScorpionIdle", true, 15f);
+			this.mMultiSprite.PlayAnimation("ScorpionIdle", true, THScorpionBoss.ANIMATION_BLEND_FRAMES);
 			this.mMultiSprite.SetLooping(true);
 			this.ExposeHead();
 			// The stun lasts 90 frames with the head exposed; firing is reset so no burst
 			// continues during the stun.
-			this.mStunFrames = 90f;
+			this.mStunFrames = THScorpionBoss.STUN_FRAMES;
 			this.mFiringFrames = 0f;
 			this.mFireCounter = 0;
 		}
@@ -98,7 +98,7 @@ namespace WelveRex
 		{
 			this.mState = THScorpionBoss.THScorpionBossState.CROUCH;
 			this.mMultiSprite.SetReverse(false);
-			this.mMultiSprite.PlayAnimation("ScorpionCrouch", true, 15f);
+			this.mMultiSprite.PlayAnimation("ScorpionCrouch", true, THScorpionBoss.ANIMATION_BLEND_FRAMES);
 			this.mMultiSprite.SetLooping(true);
 			this.RetractHead();
 			this.mCrouchFrames = 0f;
@@ -114,22 +114,22 @@ namespace WelveRex
 			this.mMultiSprite.PlayAnimation("ScorpionJump", true, 12f);
 			this.mMultiSprite.SetLooping(false);
 			this.GetAdditionalSound("Jump").Play();
-			Vector2 vector = this.mRoomBounds.GetBottomCenter();
-			Vector2 a = vector - this.mPosition;
-			float num = Math.Abs(a.X);
+			Vector2 roomBottomCenter = this.mRoomBounds.GetBottomCenter();
+			Vector2 toCenter = roomBottomCenter - this.mPosition;
+			float distanceX = Math.Abs(toCenter.X);
 			this.mJumpFrames = 0f;
 			// Jump duration in frames equals the horizontal distance to the room's bottom centre
 			// divided by the 4 px/frame jump speed, so the boss lands at the centre. For example,
 			// 320 px gives 80 frames.
-			this.mJumpTime = num / 4f;
+			this.mJumpTime = distanceX / THScorpionBoss.JUMP_X_SPEED;
 			this.mMultiSprite.SetTimeStretch(this.mJumpTime / this.mMultiSprite.GetDuration());
 			// The ascent takes half the jump. With v = -256/h and g = 256/h², the apex is v²/2g =
 			// 128 px whatever the distance. For h = 40: v = -6.4, g = 0.16.
-			float num2 = this.mJumpTime * 0.5f;
-			this.mVelocity.Y = -256f / num2;
-			this.mGravity = 256f / (num2 * num2);
+			float halfJumpTime = this.mJumpTime * 0.5f;
+			this.mVelocity.Y = -256f / halfJumpTime;
+			this.mGravity = 256f / (halfJumpTime * halfJumpTime);
 			this.mRising = true;
-			if (vector.X < this.mPosition.X)
+			if (roomBottomCenter.X < this.mPosition.X)
 			{
 				this.mFacing = THFacingDirs.Left;
 				this.mMovementDir = THFacingDirs.Left;
@@ -161,7 +161,7 @@ namespace WelveRex
 			this.mState = THScorpionBoss.THScorpionBossState.FLAMETHROWER;
 			this.GetAdditionalSound("Roar2").Play();
 			this.mMultiSprite.SetReverse(false);
-			this.mMultiSprite.PlayAnimation("ScorpionFlameThrower", true, 15f);
+			this.mMultiSprite.PlayAnimation("ScorpionFlameThrower", true, THScorpionBoss.ANIMATION_BLEND_FRAMES);
 			this.mMultiSprite.SetLooping(true);
 			this.RetractHead();
 			this.mFlameDamage = 0;
@@ -189,7 +189,7 @@ namespace WelveRex
 			this.mMovementDir = movementDir;
 			if (blend)
 			{
-				this.mMultiSprite.PlayAnimation("ScorpionWalk", true, 15f);
+				this.mMultiSprite.PlayAnimation("ScorpionWalk", true, THScorpionBoss.ANIMATION_BLEND_FRAMES);
 			}
 			else
 			{
@@ -226,7 +226,7 @@ namespace WelveRex
 						}
 						this.mRecoilingFromStun = true;
 						this.RetractHead();
-						this.SwitchToWalkState(movementDir, this.mRandom.Next(3, 5), false);
+						this.SwitchToWalkState(movementDir, this.mRandom.Next(THScorpionBoss.MIN_RECOIL_STEPS, THScorpionBoss.MAX_RECOIL_STEPS), false);
 					}
 				}
 				else
@@ -234,16 +234,16 @@ namespace WelveRex
 					this.mStunDamage += weapon.GetDamage();
 					this.mFlameDamage += weapon.GetDamage();
 				}
-				float num = THGame.GetGameplay().GetHero().GetPosition().X - this.mPosition.X;
+				float toHeroX = THGame.GetGameplay().GetHero().GetPosition().X - this.mPosition.X;
 				// The flame threshold of 500 takes priority over stun and clears stun damage. If
 				// the hero is within 64 px, the boss walks off first; the meter stays at 500+, so
 				// the walk's end triggers the flamethrower.
-				if (this.mFlameDamage >= 500)
+				if (this.mFlameDamage >= THScorpionBoss.DAMAGE_BEFORE_FLAME)
 				{
 					this.mStunDamage = 0;
-					if (Math.Abs(num) < 64f)
+					if (Math.Abs(toHeroX) < 64f)
 					{
-						this.SwitchToWalkState(this.mMovementDir, this.mRandom.Next(3, 5), false);
+						this.SwitchToWalkState(this.mMovementDir, this.mRandom.Next(THScorpionBoss.MIN_RECOIL_STEPS, THScorpionBoss.MAX_RECOIL_STEPS), false);
 					}
 					else
 					{
@@ -251,15 +251,15 @@ namespace WelveRex
 						this.SwitchToFlameState();
 					}
 				}
-				else if (this.mStunDamage >= 100)
+				else if (this.mStunDamage >= THScorpionBoss.DAMAGE_BEFORE_STUN)
 				{
 					this.mStunDamage = 0;
 					// A stun with the hero closer than 64 px becomes a recoil walk. Its end then
 					// resets mStepsFromCenter to 0 instead of exposing the head.
-					if (Math.Abs(num) < 64f)
+					if (Math.Abs(toHeroX) < 64f)
 					{
 						this.mRecoilingFromStun = true;
-						this.SwitchToWalkState(this.mMovementDir, this.mRandom.Next(3, 5), false);
+						this.SwitchToWalkState(this.mMovementDir, this.mRandom.Next(THScorpionBoss.MIN_RECOIL_STEPS, THScorpionBoss.MAX_RECOIL_STEPS), false);
 					}
 					else
 					{
@@ -334,29 +334,29 @@ namespace WelveRex
 				THHero hero = THGame.GetGameplay().GetHero();
 				float damageAmount = this.GetDamageAmount();
 				float scale = MathHelper.Lerp(THScorpionBoss.MIN_ANIMATION_SPEED, THScorpionBoss.MAX_ANIMATION_SPEED, damageAmount);
-				float scale2 = MathHelper.Lerp(1f, THScorpionBoss.MAX_ADRENALINE_FACTOR, damageAmount);
-				float num = MathHelper.Lerp(90f, 45f, damageAmount);
+				float adrenalineFactor = MathHelper.Lerp(1f, THScorpionBoss.MAX_ADRENALINE_FACTOR, damageAmount);
+				float firingRof = MathHelper.Lerp(THScorpionBoss.MAX_FIRING_ROF, THScorpionBoss.MIN_FIRING_ROF, damageAmount);
 				if (THGame.GetGameplay().GetCurrentRoom().GetFullyInRoom())
 				{
 					// The distance is measured from a point 64 px toward the hero. After
 					// subtracting 192 it is scaled by 608 (800 - 192) into 0..1, then
 					// smoothstepped into zoom 1..2. For example, a distance of 496 gives 0.5,
 					// which gives zoom 1.5.
-					Vector2 vector = this.mPosition;
+					Vector2 zoomOrigin = this.mPosition;
 					if (hero.GetPosition().X < this.mPosition.X)
 					{
-						vector.X += 64f;
+						zoomOrigin.X += 64f;
 					}
 					else
 					{
-						vector.X -= 64f;
+						zoomOrigin.X -= 64f;
 					}
-					float num2 = Math.Abs(hero.GetPosition().X - vector.X);
-					float num3 = num2 - 192f;
-					num3 /= 608f;
-					num3 = MathHelper.Clamp(num3, 0f, 1f);
-					float num4 = MathHelper.SmoothStep(1f, 2f, num3);
-					THGame.GetGameplay().mCamera.SetScreenScale(num4, 30f);
+					float heroDistanceX = Math.Abs(hero.GetPosition().X - zoomOrigin.X);
+					float zoomLerp = heroDistanceX - THScorpionBoss.MIN_ZOOM_RANGE;
+					zoomLerp /= THScorpionBoss.ZOOM_DELTA;
+					zoomLerp = MathHelper.Clamp(zoomLerp, 0f, 1f);
+					float zoom = MathHelper.SmoothStep(1f, 2f, zoomLerp);
+					THGame.GetGameplay().mCamera.SetScreenScale(zoom, 30f);
 				}
 				switch (this.mState)
 				{
@@ -364,17 +364,17 @@ namespace WelveRex
 				{
 					this.mSprite.SetTimeStretch(1f / scale);
 					this.UpdateFacing();
-					this.mIdleFrames -= elapsedFrames * scale2;
+					this.mIdleFrames -= elapsedFrames * adrenalineFactor;
 					if (this.mIdleFrames <= 0f)
 					{
 						THFacingDirs movementDir;
 						// At ±3 steps from centre the boss is forced back toward the middle;
 						// otherwise the direction is a coin flip.
-						if (this.mStepsFromCenter >= 3)
+						if (this.mStepsFromCenter >= THScorpionBoss.MAX_STEPS_FROM_CENTER)
 						{
 							movementDir = THFacingDirs.Left;
 						}
-						else if (this.mStepsFromCenter <= -3)
+						else if (this.mStepsFromCenter <= -THScorpionBoss.MAX_STEPS_FROM_CENTER)
 						{
 							movementDir = THFacingDirs.Right;
 						}
@@ -386,20 +386,20 @@ namespace WelveRex
 						{
 							movementDir = THFacingDirs.Right;
 						}
-						int num5 = 0;
+						int stepsToLimit = 0;
 						if (movementDir == THFacingDirs.Left)
 						{
-							num5 = Math.Abs(-3 - this.mStepsFromCenter);
+							stepsToLimit = Math.Abs(-THScorpionBoss.MAX_STEPS_FROM_CENTER - this.mStepsFromCenter);
 						}
 						else
 						{
-							num5 = 3 - this.mStepsFromCenter;
+							stepsToLimit = THScorpionBoss.MAX_STEPS_FROM_CENTER - this.mStepsFromCenter;
 						}
 						// Random.Next excludes the upper bound, so the walk never reaches the ±3
-						// limit in a single leg. From 0 going left, num5 is 3, which gives 1 or 2
-						// steps. At -3 forced right, num5 is 6, which gives 1 to 5 steps. If num5
+						// limit in a single leg. From 0 going left, stepsToLimit is 3, which gives 1 or 2
+						// steps. At -3 forced right, stepsToLimit is 6, which gives 1 to 5 steps. If stepsToLimit
 						// is 1, Next returns 1.
-						int numSteps = this.mRandom.Next(1, num5);
+						int numSteps = this.mRandom.Next(1, stepsToLimit);
 						this.SwitchToWalkState(movementDir, numSteps, false);
 					}
 					break;
@@ -418,7 +418,7 @@ namespace WelveRex
 					// The crouch lasts at least 240 frames. After that, the boss stands only when
 					// the Trace hero is not crawling, crouching or wounded, or when the drone hero
 					// is jumping. Otherwise it keeps crouching.
-					if (this.mCrouchFrames >= 240f)
+					if (this.mCrouchFrames >= THScorpionBoss.CROUCH_FRAMES)
 					{
 						if (hero == THGame.GetGameplay().GetTrace())
 						{
@@ -461,7 +461,7 @@ namespace WelveRex
 								this.mStepsFromCenter = 0;
 								this.mRecoilingFromStun = false;
 							}
-							if (this.mFlameDamage >= 500)
+							if (this.mFlameDamage >= THScorpionBoss.DAMAGE_BEFORE_FLAME)
 							{
 								this.SwitchToFlameState();
 							}
@@ -469,8 +469,8 @@ namespace WelveRex
 							{
 								// The crouch chance after a walk rises from 10% to 20% with
 								// damage.
-								float num6 = MathHelper.Lerp(0.1f, 0.2f, damageAmount);
-								if (this.mRandom.NextDouble() < (double)num6)
+								float crouchChance = MathHelper.Lerp(THScorpionBoss.MIN_CROUCH_CHANCE, THScorpionBoss.MAX_CROUCH_CHANCE, damageAmount);
+								if (this.mRandom.NextDouble() < (double)crouchChance)
 								{
 									this.SwitchToCrouchState();
 								}
@@ -509,11 +509,11 @@ namespace WelveRex
 					this.mJumpFrames += elapsedFrames;
 					if (this.mMovementDir == THFacingDirs.Left)
 					{
-						this.mVelocity.X = -4f;
+						this.mVelocity.X = -THScorpionBoss.JUMP_X_SPEED;
 					}
 					else
 					{
-						this.mVelocity.X = 4f;
+						this.mVelocity.X = THScorpionBoss.JUMP_X_SPEED;
 					}
 					// When velocity first turns downward it is reset to zero, so the descent
 					// starts from rest and mirrors the ascent.
@@ -549,7 +549,7 @@ namespace WelveRex
 					}
 					else
 					{
-						if (this.mFlameFrames >= 60f && !this.mFlameFiring)
+						if (this.mFlameFrames >= THScorpionBoss.PRIME_FLAMETHROWER_FRAMES && !this.mFlameFiring)
 						{
 							this.mFlameFiring = true;
 							this.mFlameThrowerSound.Resume();
@@ -576,12 +576,12 @@ namespace WelveRex
 				// adrenaline, so a damaged boss fires sooner.
 				if (this.mState != THScorpionBoss.THScorpionBossState.FLAMETHROWER)
 				{
-					this.mFiringFrames += elapsedFrames * scale2;
-					// Firing cycle: once mFiringFrames passes num, the first tick pulses the nodes
+					this.mFiringFrames += elapsedFrames * adrenalineFactor;
+					// Firing cycle: once mFiringFrames passes firingRof, the first tick pulses the nodes
 					// and roars. Each further 30 frames fires muzzle MUZ_0, MUZ_1, then MUZ_2.
-					// When the counter reaches 4, the cycle restarts. For num = 90, the nodes
+					// When the counter reaches 4, the cycle restarts. For firingRof = 90, the nodes
 					// pulse after 90, and shots come after 120, 150 and 180.
-					if (this.mFiringFrames > num)
+					if (this.mFiringFrames > firingRof)
 					{
 						if (this.mFireCounter == 0)
 						{
@@ -593,10 +593,10 @@ namespace WelveRex
 							}
 							this.mFireCounter++;
 						}
-						else if (this.mFiringFrames > num + 30f * (float)this.mFireCounter)
+						else if (this.mFiringFrames > firingRof + THScorpionBoss.ARM_MUZZLE_INTERVAL * (float)this.mFireCounter)
 						{
-							int num7 = this.mFireCounter - 1;
-							string dbName = "MUZ_" + num7;
+							int muzzleIndex = this.mFireCounter - 1;
+							string dbName = "MUZ_" + muzzleIndex;
 							this.mAuxWeapon.Fire(this, dbName, this.mAllegiance, this.mMultiSprite.GetMuzzle(dbName).mAngle);
 							this.mFireCounter++;
 						}
@@ -619,17 +619,17 @@ namespace WelveRex
 			if (this.mIsAlive)
 			{
 				// The pulse colour cycles by music beat: red, dark red, red, white.
-				float num = THGame.mGame.mAudio.GetNonSyncedBeatCount();
+				float beat = THGame.mGame.mAudio.GetNonSyncedBeatCount();
 				Color color;
-				if (num % 4f < 1f)
+				if (beat % 4f < 1f)
 				{
 					color = Color.Red;
 				}
-				else if (num % 4f < 2f)
+				else if (beat % 4f < 2f)
 				{
 					color = Color.DarkRed;
 				}
-				else if (num % 4f < 3f)
+				else if (beat % 4f < 3f)
 				{
 					color = Color.Red;
 				}
@@ -640,18 +640,18 @@ namespace WelveRex
 				// The phase offset of pi/2 starts the pulse at its peak. Multiplying by 1.5 and
 				// clamping flattens the sine's top and bottom, and the result is mapped to 0..1 as
 				// a brightness factor.
-				num *= 3.1415927f;
-				num *= this.mCreatureData.mPulseRate;
-				num += 1.5707964f;
-				float num2 = (float)Math.Sin((double)num);
-				num2 *= 1.5f;
-				num2 = MathHelper.Clamp(num2, -1f, 1f);
-				num2 = (num2 + 1f) * 0.5f;
-				Vector4 vector = color.ToVector4();
-				vector *= num2;
+				beat *= MathHelper.Pi;
+				beat *= this.mCreatureData.mPulseRate;
+				beat += MathHelper.PiOver2;
+				float pulse = (float)Math.Sin((double)beat);
+				pulse *= 1.5f;
+				pulse = MathHelper.Clamp(pulse, -1f, 1f);
+				pulse = (pulse + 1f) * 0.5f;
+				Vector4 pulseColor = color.ToVector4();
+				pulseColor *= pulse;
 				// The heat parameter is the fraction of hit points lost, clamped to 0..1.
-				float num3 = 1f - (float)this.mHitPoints / (float)this.mMaxHitPoints;
-				num3 = MathHelper.Clamp(num3, 0f, 1f);
+				float heat = 1f - (float)this.mHitPoints / (float)this.mMaxHitPoints;
+				heat = MathHelper.Clamp(heat, 0f, 1f);
 				if (this.mDamageFlashFrames > 0f)
 				{
 					effect.CurrentTechnique = effect.Techniques["DamageTechnique"];
@@ -662,8 +662,8 @@ namespace WelveRex
 				}
 				// The flash strength is 0.75 at 20 remaining frames and falls linearly to 0.
 				float x = this.mDamageFlashFrames * 0.75f / 20f;
-				THGraphics.SetEffectParameter(effect, "Static_Heat_Glitch_W", new Vector4(x, num3, 0f, 0f));
-				THGraphics.SetEffectParameter(effect, "PulseColor", vector);
+				THGraphics.SetEffectParameter(effect, "Static_Heat_Glitch_W", new Vector4(x, heat, 0f, 0f));
+				THGraphics.SetEffectParameter(effect, "PulseColor", pulseColor);
 				this.mMultiSprite.Draw(spriteBatch);
 			}
 		}
