@@ -127,7 +127,7 @@ namespace WelveRex
 				float damageAmount = this.GetDamageAmount();
 				// At damage 0 the animation runs at 1x; at full damage it runs at 1.5x (time
 				// stretch 0.667).
-				float animationSpeed = MathHelper.Lerp(1f, 1.5f, damageAmount);
+				float animationSpeed = MathHelper.Lerp(THSoldierBoss.MIN_ANIMATION_SPEED, THSoldierBoss.MAX_ANIMATION_SPEED, damageAmount);
 				this.mSprite.SetTimeStretch(1f / animationSpeed);
 				// Adrenaline goes from 1 to 3 and divides the idle and reload waits. At full
 				// damage idle is 400/3 ≈ 133 frames and reload is 20 frames.
@@ -227,7 +227,7 @@ namespace WelveRex
 				this.mGrowthDeathCounter -= elapsedFrames;
 				if (this.mGrowthDeathCounter <= 0f)
 				{
-					this.mGrowthDeathCounter = 30f;
+					this.mGrowthDeathCounter = THSoldierBoss.GROWTH_DEATH_TIMING;
 					THMSHierarchyLayer proxyLayer = this.mMultiSprite.GetProxyLayer("Node" + this.mGrowthNodesExploded);
 					if (proxyLayer != null)
 					{
@@ -296,9 +296,9 @@ namespace WelveRex
 				}
 				// sin(beat·π·rate + π/2) starts at the peak. Scaling by 1.5 and clamping flattens
 				// the peaks, and (x+1)/2 maps the result to 0..1 brightness.
-				beat *= 3.1415927f;
+				beat *= MathHelper.Pi;
 				beat *= this.mCreatureData.mPulseRate;
-				beat += 1.5707964f;
+				beat += MathHelper.PiOver2;
 				float pulse = (float)Math.Sin((double)beat);
 				pulse *= 1.5f;
 				pulse = MathHelper.Clamp(pulse, -1f, 1f);
