@@ -54,52 +54,52 @@ namespace WelveRex
 			{
 				// Spawn velocity decays by 20% per frame; after one frame it is at 0.8 of its
 				// start.
-				float single = 1f - 0.2f * elapsedFrames;
-				this.mSpawnVelocity = this.mSpawnVelocity * single;
+				float spawnDecay = 1f - THConsumableItem.SPAWN_DRAG * elapsedFrames;
+				this.mSpawnVelocity = this.mSpawnVelocity * spawnDecay;
 				this.mPosition = this.mPosition + this.mSpawnVelocity * elapsedFrames;
-				float maxValue = float.MaxValue;
+				float distance = float.MaxValue;
 				THHero hero = THGame.GetGameplay().GetHero();
-				Vector2 empty = Vector2.Zero;
-				Vector2 vector2 = hero.GetWorldCollisionBounds().GetCenter() - this.mPosition;
-				if (vector2.Length() < maxValue)
+				Vector2 direction = Vector2.Zero;
+				Vector2 toHero = hero.GetWorldCollisionBounds().GetCenter() - this.mPosition;
+				if (toHero.Length() < distance)
 				{
-					maxValue = vector2.Length();
-					empty = vector2;
+					distance = toHero.Length();
+					direction = toHero;
 				}
 				// Once set, attraction is never cleared. The zero-distance guard prevents the
 				// divide below.
-				if (maxValue <= 48f && maxValue != 0f)
+				if (distance <= THConsumableItem.ATTRACTION_RADIUS && distance != 0f)
 				{
 					this.mAttracted = true;
 				}
-				if (this.mAttracted && maxValue != 0f)
+				if (this.mAttracted && distance != 0f)
 				{
-					empty = empty / maxValue;
+					direction = direction / distance;
 					// There are two pulls toward the hero: acceleration of 0.1, and a rubber band
 					// that grows by 0.05 per frame. Each is capped at 5, so together they move at
 					// most 10 units per frame.
-					this.mVelocity = this.mVelocity + empty * 0.1f * elapsedFrames;
-					float single1 = this.mVelocity.Length();
-					if (single1 > 5f)
+					this.mVelocity = this.mVelocity + direction * THConsumableItem.GRAVITATIONAL_ACCELERATION * elapsedFrames;
+					float speed = this.mVelocity.Length();
+					if (speed > THConsumableItem.MAX_SPEED)
 					{
-						this.mVelocity = this.mVelocity / single1;
-						this.mVelocity = this.mVelocity * 5f;
+						this.mVelocity = this.mVelocity / speed;
+						this.mVelocity = this.mVelocity * THConsumableItem.MAX_SPEED;
 					}
 					this.mPosition = this.mPosition + this.mVelocity * elapsedFrames;
-					this.mRubberBandSpeed = this.mRubberBandSpeed + 0.05f * elapsedFrames;
-					this.mRubberBandSpeed = Math.Min(this.mRubberBandSpeed, 5f);
-					Vector2 vector21 = empty * this.mRubberBandSpeed;
-					this.mPosition = this.mPosition + vector21 * elapsedFrames;
+					this.mRubberBandSpeed = this.mRubberBandSpeed + THConsumableItem.RUBBER_BAND_ACCELERATION * elapsedFrames;
+					this.mRubberBandSpeed = Math.Min(this.mRubberBandSpeed, THConsumableItem.MAX_SPEED);
+					Vector2 rubberBandVelocity = direction * this.mRubberBandSpeed;
+					this.mPosition = this.mPosition + rubberBandVelocity * elapsedFrames;
 				}
-				THWeapon tHWeapon = hero.GetCurrentWeapon();
-				if (tHWeapon != null)
+				THWeapon weapon = hero.GetCurrentWeapon();
+				if (weapon != null)
 				{
-					tHWeapon.TryToAcquireConsumable(this);
+					weapon.TryToAcquireConsumable(this);
 				}
-				tHWeapon = hero.GetCurrentTool();
-				if (tHWeapon != null)
+				weapon = hero.GetCurrentTool();
+				if (weapon != null)
 				{
-					tHWeapon.TryToAcquireConsumable(this);
+					weapon.TryToAcquireConsumable(this);
 				}
 			}
 			base.UpdateInternal(elapsedFrames);
