@@ -19,8 +19,8 @@ namespace WelveRex
 		/// </summary>
 		public override void OnAcquire(THCharacter character)
 		{
-			THAcquireItemState tHAcquireItemState = new THAcquireItemState((THHero)character, this);
-			THGame.mGame.AddUIState(tHAcquireItemState);
+			THAcquireItemState acquireItemState = new THAcquireItemState((THHero)character, this);
+			THGame.mGame.AddUIState(acquireItemState);
 			base.OnAcquire(character);
 		}
 
@@ -28,13 +28,13 @@ namespace WelveRex
 		{
 			if (this.mSprite.GetVisible())
 			{
-				float single = 0f;
-				float single1 = 0.5f;
+				float pulse = 0f;
+				float beatRate = 0.5f;
 				// The pulse follows beats: it is 1 at beat 0 and 0 at beat 2, with a 4-beat
 				// period. It is then scaled by mPulseVal.
-				single = (float)Math.Sin((double)(THGame.mGame.mAudio.GetNonSyncedBeatCount() * 3.14159274f * single1 + 1.57079637f));
-				single = (single + 1f) * 0.5f;
-				THGraphics.SetEffectParameter(effect, "PulseVal", single * this.mItemData.mPulseVal);
+				pulse = (float)Math.Sin((double)(THGame.mGame.mAudio.GetNonSyncedBeatCount() * MathHelper.Pi * beatRate + MathHelper.PiOver2));
+				pulse = (pulse + 1f) * 0.5f;
+				THGraphics.SetEffectParameter(effect, "PulseVal", pulse * this.mItemData.mPulseVal);
 				THGraphics.SetEffectParameter(effect, "WhiteFade", this.mWhiteFade);
 				spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone, effect);
 				foreach (EffectPass passis in effect.CurrentTechnique.Passes)
