@@ -81,16 +81,16 @@ namespace WelveRex
 				{
 					// Fraction of the taper still left, running from 1 down toward 0 over the 60
 					// frames after firing stops.
-					float num = this.mTaperOffFrames / COOLDOWN_DURATION;
+					float taperFraction = this.mTaperOffFrames / COOLDOWN_DURATION;
 					// Above one step the fraction is rounded down to a multiple of 0.15, so the
 					// beam shrinks in visible steps; for example 0.5 becomes 0.45. At or below
 					// 0.15 the fraction shrinks smoothly until the beam vanishes.
-					if (num > SPUTTER_INCREMENT)
+					if (taperFraction > SPUTTER_INCREMENT)
 					{
-						float num2 = num % SPUTTER_INCREMENT;
-						num -= num2;
+						float remainder = taperFraction % SPUTTER_INCREMENT;
+						taperFraction -= remainder;
 					}
-					this.UpdateBeam(elapsedFrames, character, position, angle, this.GetWidth() * num);
+					this.UpdateBeam(elapsedFrames, character, position, angle, this.GetWidth() * taperFraction);
 				}
 			}
 			return this.mIsFiring;
@@ -111,10 +111,10 @@ namespace WelveRex
 			this.mBeamEndCapSprite.SetPosition(position);
 			// The body starts where the end cap ends, pulled back by 2 pixels so the seam
 			// overlaps. The offset is rotated by the beam angle.
-			Vector2 zero = new Vector2(this.mBeamEndCapSprite.GetVisualBounds().Width - 2f, 0f);
+			Vector2 bodyDist = new Vector2(this.mBeamEndCapSprite.GetVisualBounds().Width - 2f, 0f);
 			Matrix rotation = Matrix.CreateRotationZ(angle);
-			zero = Vector2.Transform(zero, rotation);
-			this.mBeamBodySprite.SetPosition(position + zero);
+			bodyDist = Vector2.Transform(bodyDist, rotation);
+			this.mBeamBodySprite.SetPosition(position + bodyDist);
 			this.mBeamBodySprite.Update(elapsedFrames);
 			this.mBeamEndCapSprite.Update(elapsedFrames);
 			// Both sprites deal damage, so the end cap also hits characters and tiles, not only
