@@ -74,7 +74,7 @@ namespace WelveRex
 			{
 				// Grows the length from near zero to full over about 20 frames (0.05 per frame)
 				// while firing is allowed.
-				this.mLaserLerp += elapsedFrames * 0.05f;
+				this.mLaserLerp += elapsedFrames * THCreatureLaser.ACCELERATION;
 				// Width snaps to the full weapon width each frame that firing is allowed. It
 				// shrinks only after firing stops.
 				this.mWidth = this.mWeaponData.mWidth;
@@ -86,7 +86,7 @@ namespace WelveRex
 				// Releasing drops the length lerp at once, so UpdateLaser draws the fading laser
 				// at full length with no impact shown. Only the width shrinks, by 0.66 per frame.
 				this.mLaserLerp = 0f;
-				this.mWidth -= elapsedFrames * 0.66f;
+				this.mWidth -= elapsedFrames * THCreatureLaser.DEELERATION;
 			}
 			this.mLaserLerp = MathHelper.Clamp(this.mLaserLerp, 0f, 1f);
 			this.mWidth = Math.Max(this.mWidth, 0f);
@@ -111,24 +111,23 @@ namespace WelveRex
 			float amount = this.mLaserLerp;
 			// Start and end scroll rates are both 4, so the rate stays constant whatever the lerp
 			// is.
-			float scrollRate = MathHelper.Lerp(4f, 4f, amount);
-			float num = 0.01f;
+			float scrollRate = MathHelper.Lerp(THCreatureLaser.LASER_START_SCROLL_RATE, THCreatureLaser.LASER_END_SCROLL_RATE, amount);
+			float minLength = 0.01f;
 			float x;
 			if (this.mLaserLerp > 0f)
 			{
 				// Starts at a length of 0.01 rather than 0, so the end point stays distinct from
 				// the start.
-				x = MathHelper.Lerp(num, this.mWeaponData.mLength, this.mLaserLerp);
+				x = MathHelper.Lerp(minLength, this.mWeaponData.mLength, this.mLaserLerp);
 			}
 			else
 			{
 				x = this.mWeaponData.mLength;
 			}
-			Vector2 zero = Vector2.Zero;
-			Vector2 zero2 = zero;
-			zero2.X += x;
+			Vector2 laserOffset = Vector2.Zero;
+			laserOffset.X += x;
 			this.mLaser.SetStartPos(muzzlePos);
-			this.mLaser.SetEndPos(muzzlePos + Vector2.Transform(zero2, rotation));
+			this.mLaser.SetEndPos(muzzlePos + Vector2.Transform(laserOffset, rotation));
 			if (this.mLaserLerp <= 0f)
 			{
 				this.mLaser.ShowImpact(false);
