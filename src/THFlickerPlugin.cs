@@ -77,12 +77,12 @@ namespace WelveRex
 			{
 				return;
 			}
-			int num = 0;
+			int step = 0;
 			// Frame 0 is rest, so the next step always starts a new rising run with fresh random
 			// flips.
 			if (mFlickerFrame == 0)
 			{
-				num = 1;
+				step = 1;
 				mIsFlickerIncreasing = true;
 				if (mRandom.NextDouble() < (double)mFlickerData.mFlipHChance)
 				{
@@ -103,55 +103,55 @@ namespace WelveRex
 			}
 			else if (mFlickerFrame == mFlickerData.mMaxFlickerFrame)
 			{
-				num = -1;
+				step = -1;
 			}
 			else if (mIsFlickerIncreasing)
 			{
 				if (mRandom.NextDouble() < (double)mFlickerData.mChanceToIncrease)
 				{
-					num = 1;
+					step = 1;
 				}
 				else if (mRandom.NextDouble() < (double)mFlickerData.mChanceToDecrease)
 				{
-					num = -1;
+					step = -1;
 					mIsFlickerIncreasing = false;
 				}
 				else
 				{
-					num = 0;
+					step = 0;
 				}
 			}
 			else
 			{
-				float num2 = (float)mRandom.NextDouble();
-				if (num2 < mFlickerData.mChanceToDecrease)
+				float roll = (float)mRandom.NextDouble();
+				if (roll < mFlickerData.mChanceToDecrease)
 				{
-					num = -1;
+					step = -1;
 				}
 				else
 				{
-					num = 0;
+					step = 0;
 				}
 			}
-			// Each extra step doubles num (1, 2, 4...), checked against the frame before the step
+			// Each extra step doubles step (1, 2, 4...), checked against the frame before the step
 			// is applied, so the step can overshoot the range; the clamp below keeps the frame
 			// within 0..mMaxFlickerFrame.
-			while (num != 0 && mFlickerFrame + num > 0 && mFlickerFrame + num < mFlickerData.mMaxFlickerFrame && mRandom.NextDouble() < (double)mFlickerData.mChanceForAdditionalIncrease)
+			while (step != 0 && mFlickerFrame + step > 0 && mFlickerFrame + step < mFlickerData.mMaxFlickerFrame && mRandom.NextDouble() < (double)mFlickerData.mChanceForAdditionalIncrease)
 			{
-				num += num;
+				step += step;
 			}
-			mFlickerFrame += num;
+			mFlickerFrame += step;
 			mFlickerFrame = (int)MathHelper.Clamp(mFlickerFrame, 0f, mFlickerData.mMaxFlickerFrame);
-			float num3 = mFlickerData.mMaxFlickerLength;
+			float maxLength = mFlickerData.mMaxFlickerLength;
 			float amount = (float)mFlickerFrame / (float)mFlickerData.mMaxFlickerFrame;
 			// Longer flicker at higher frames: with mMaxFlickerLength 10 and frame 4 of 8, the
 			// upper bound is 10 * 1.5 = 15.
-			num3 *= MathHelper.Lerp(1f, 2f, amount);
+			maxLength *= MathHelper.Lerp(1f, 2f, amount);
 			if (mFlickerFrame > 0)
 			{
-				// The bound passed is (int)num3, so a fractional bound is truncated before picking
+				// The bound passed is (int)maxLength, so a fractional bound is truncated before picking
 				// the next duration.
-				mFlickerDuration += mRandom.Next(mFlickerData.mMinFlickerLength, (int)num3);
+				mFlickerDuration += mRandom.Next(mFlickerData.mMinFlickerLength, (int)maxLength);
 			}
 			else
 			{
@@ -161,12 +161,12 @@ namespace WelveRex
 
 		internal void BeginDraw(int identifier, SpriteBatch spriteBatch, Effect effect)
 		{
-			int num = (int)mTotalFrames;
-			num += identifier;
+			int frame = (int)mTotalFrames;
+			frame += identifier;
 			// Parity of the frame count plus identifier alternates the key frame with 0 each
 			// frame, and different identifiers shift that phase.
-			int num2 = num & 1;
-			int currentKeyFrame = mFlickerFrame * num2;
+			int parity = frame & 1;
+			int currentKeyFrame = mFlickerFrame * parity;
 			THGraphics.SetEffectParameter(effect, "FlickerAmount", 1f);
 			THGraphics.SetEffectParameter(effect, "FlickerFlip", mFlickerFlip);
 			THGraphics.SetEffectParameter(effect, "FlickerMask", mFlickerSprite.GetTexture());
