@@ -46,27 +46,27 @@ namespace WelveRex
 			base.Update(elapsedFrames, canFire, character, position, smoothedPosition, velocity, angle, smoothedAngle, flip);
 			// The cast result is used only when equipped and allowed to fire; the character is
 			// expected to be a THTrace in that case.
-			THTrace tHTrace = character as THTrace;
+			THTrace trace = character as THTrace;
 			this.mIsFiring = false;
 			if (this.mEquipped && canFire)
 			{
-				this.mIsFiring = tHTrace.mInput.ActionDown(THInputActions.Fire);
+				this.mIsFiring = trace.mInput.ActionDown(THInputActions.Fire);
 			}
 			if (this.mIsFiring)
 			{
 				// The gas builds up in about 7 frames (0.15 per frame) and fades over 20 frames
 				// (0.05 per frame).
-				this.mGasLerp += elapsedFrames * 0.15f;
+				this.mGasLerp += elapsedFrames * THDistortionField.ACCELERATION;
 			}
 			else
 			{
-				this.mGasLerp -= elapsedFrames * 0.05f;
+				this.mGasLerp -= elapsedFrames * THDistortionField.DECELERATION;
 			}
 			this.mGasLerp = MathHelper.Clamp(this.mGasLerp, 0f, 1f);
 			// The emitted gas inherits only part of the carrier's motion. Downward motion while
 			// aiming straight down, at an angle of pi/2, keeps 75% of it.
 			velocity.X *= 0.2f;
-			if (velocity.Y > 0f && angle == 1.57079637f)
+			if (velocity.Y > 0f && angle == MathHelper.PiOver2)
 			{
 				velocity.Y *= 0.75f;
 			}
