@@ -29,29 +29,29 @@ namespace WelveRex
 			// Tile coordinates of the spawn point. Subtracting 1 from Y samples the tile just
 			// above the spawn's bottom edge, so a spawn resting on a floor at Y=32 maps to tile
 			// row 1, not row 2.
-			Vector2 vector = new Vector2((float)Math.Floor((double)(position.X / 16f)), (float)Math.Floor((double)((position.Y - 1f) / 16f)));
+			Vector2 tilePos = new Vector2((float)Math.Floor((double)(position.X / 16f)), (float)Math.Floor((double)((position.Y - 1f) / 16f)));
 			// Probe order sets the surface it clings to: left wall, then right wall, then ceiling,
 			// then floor. A spawn touching both a wall and the floor attaches to the wall.
-			if (!THGame.GetGameplay().GetCurrentTileMap().GetTilePassable(new Vector2(vector.X - 1f, vector.Y)))
+			if (!THGame.GetGameplay().GetCurrentTileMap().GetTilePassable(new Vector2(tilePos.X - 1f, tilePos.Y)))
 			{
 				this.Attach(THCollisionDirs.Left);
 				// Snaps flush against the wall's right edge. For tile column 5, X becomes 80.
-				this.mPosition.X = vector.X * 16f;
+				this.mPosition.X = tilePos.X * 16f;
 				this.mPosition.Y -= 8f;
 				this.mMovingDir = SnailborgMovingDirs.DOWN;
 				this.mVelocity.Y = SnailborgFlags.SPEED;
 			}
-			else if (!THGame.GetGameplay().GetCurrentTileMap().GetTilePassable(new Vector2(vector.X + 1f, vector.Y)))
+			else if (!THGame.GetGameplay().GetCurrentTileMap().GetTilePassable(new Vector2(tilePos.X + 1f, tilePos.Y)))
 			{
 				this.Attach(THCollisionDirs.Right);
-				this.mPosition.X = (vector.X + 1f) * 16f;
+				this.mPosition.X = (tilePos.X + 1f) * 16f;
 				this.mPosition.Y -= 8f;
 				this.mMovingDir = SnailborgMovingDirs.UP;
 				this.mVelocity.Y = -SnailborgFlags.SPEED;
 			}
-			else if (!THGame.GetGameplay().GetCurrentTileMap().GetTilePassable(new Vector2(vector.X, vector.Y - 1f)))
+			else if (!THGame.GetGameplay().GetCurrentTileMap().GetTilePassable(new Vector2(tilePos.X, tilePos.Y - 1f)))
 			{
-				this.mPosition.Y = vector.Y * 16f;
+				this.mPosition.Y = tilePos.Y * 16f;
 				this.Attach(THCollisionDirs.Top);
 				this.mMovingDir = SnailborgMovingDirs.Left;
 				this.mVelocity.X = -SnailborgFlags.SPEED;
