@@ -132,7 +132,7 @@ namespace WelveRex
 						{
 							firing = true;
 							this.mState = THGill.THGillState.ATTACK;
-							this.mAttackTicks = 80f;
+							this.mAttackTicks = THGill.ATTACK_TICKS;
 							if (this.IsGlitched(THGlitchType.ADDRESS))
 							{
 								// Glitched, it fires for 160 ticks and cools down for 30, instead
@@ -153,7 +153,7 @@ namespace WelveRex
 					{
 						this.mAttackTicks = 0f;
 						this.mState = THGill.THGillState.COOLDOWN;
-						this.mCooldownTicks = 60f;
+						this.mCooldownTicks = THGill.COOLDOWN_TICKS;
 						if (this.IsGlitched(THGlitchType.ADDRESS))
 						{
 							this.mCooldownTicks *= 0.5f;
@@ -178,13 +178,13 @@ namespace WelveRex
 				float angleDelta = aimAngle - this.mTargetAimingAngle;
 				// Wraps the delta into [-π, π] so the beam turns the short way. For example, going
 				// from 350° to 10° turns +20° rather than -340°.
-				while (angleDelta > 3.14159274f)
+				while (angleDelta > MathHelper.Pi)
 				{
-					angleDelta -= 6.28318548f;
+					angleDelta -= MathHelper.TwoPi;
 				}
-				while (angleDelta < -3.14159274f)
+				while (angleDelta < -MathHelper.Pi)
 				{
-					angleDelta += 6.28318548f;
+					angleDelta += MathHelper.TwoPi;
 				}
 				aimAngle = this.mTargetAimingAngle + angleDelta;
 				if (aimAngle != this.mTargetAimingAngle)
