@@ -102,7 +102,7 @@ namespace WelveRex
 						Vector2 toHero = THGame.GetGameplay().GetHero().mPosition - this.mPosition;
 						// Triggers only when the hero is within 32 pixels horizontally and within
 						// 192 pixels vertically, above or below.
-						if (Math.Abs(toHero.X) <= 32f && Math.Abs(toHero.Y) <= 192f)
+						if (Math.Abs(toHero.X) <= THGlugg.ATTACK_RANGE_X && Math.Abs(toHero.Y) <= THGlugg.ATTACK_RANGE_Y)
 						{
 							this.DoJump();
 						}
@@ -119,9 +119,9 @@ namespace WelveRex
 						this.mVelocity.Y = 0f;
 					}
 					this.mVelocity.Y = this.mVelocity.Y + this.mGravity * elapsedFrames;
-					if (this.mVelocity.Y > 8f)
+					if (this.mVelocity.Y > THGlugg.MAX_FALL_SPEED)
 					{
-						this.mVelocity.Y = 8f;
+						this.mVelocity.Y = THGlugg.MAX_FALL_SPEED;
 					}
 					this.mPosition += this.mVelocity * elapsedFrames;
 					// Landing is tested against the start height, not tile collision. The glitched
@@ -131,7 +131,7 @@ namespace WelveRex
 						this.mPosition.Y = this.mStartPosition.Y;
 						this.mSprite.PlayAnimation("GluggIdle", true);
 						this.mState = THGlugg.GluggState.IDLE;
-						this.mCoolDown = 30f;
+						this.mCoolDown = THGlugg.COOLDOWN_TICKS;
 					}
 					if (this.IsGlitched(THGlitchType.ADDRESS))
 					{
