@@ -47,10 +47,10 @@ namespace WelveRex
 				this.mTicks += elapsedFrames;
 				// After reloading, the counter holds at 90. A hero who enters range later is shot
 				// on that same frame.
-				if (this.mTicks >= 90f)
+				if (this.mTicks >= THGoolumn.FIRE_TICKS)
 				{
-					this.mTicks = 90f;
-					if ((THGame.GetGameplay().GetHero().mPosition - this.mPosition).Length() <= 224f)
+					this.mTicks = THGoolumn.FIRE_TICKS;
+					if ((THGame.GetGameplay().GetHero().mPosition - this.mPosition).Length() <= THGoolumn.FIRING_RANGE)
 					{
 						string soundName = "Muzzle0";
 						Vector2 attachmentPoint = this.mSprite.GetAttachmentPoint(0);
