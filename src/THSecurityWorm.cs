@@ -85,14 +85,13 @@ namespace WelveRex
             {
                 if (mapObject.mName == "SecurityWorm")
                 {
-                    THSecurityWorm securityWorm = (THSecurityWorm)new THSecurityWorm(content, creatureData, position, flipH, 1.0f, false);
-                    return securityWorm;
+                    return new THSecurityWorm(content, creatureData, position, flipH, 1.0f, false);
                 }
                 else if (mapObject.mName == "SecurityWormAdvanced")
                 {
                     // Advanced variant: a 0.5 multiplier halves the frames between volleys, so it
                     // fires twice as often, and it aims at the hero.
-                    THSecurityWorm securityWorm = (THSecurityWorm)new THSecurityWorm(content, creatureData, position, flipH, 0.5f, true);
+                    THSecurityWorm securityWorm = new THSecurityWorm(content, creatureData, position, flipH, 0.5f, true);
                     securityWorm.SetPauseMusicOnDeath(false);
                     return securityWorm;
                 }
