@@ -58,7 +58,7 @@ namespace WelveRex
             {
                 // With checkBehindRay the interval starts at the lowest float, so a box behind the
                 // start point can still be hit and a negative distance returned.
-                tMin = -3.40282347E+38f;
+                tMin = float.MinValue;
             }
             else
             {
@@ -130,7 +130,7 @@ namespace WelveRex
             }
             // If the start is already inside the box and checkBehindRay is false, this returns 0
             // with whatever normal the X step chose.
-            return new float?(tMin);
+            return tMin;
         }
 
         /// <summary>
