@@ -132,7 +132,7 @@ namespace WelveRex
 				if (a != b)
 				{
 					// -1 is a possible result and casts to 0xFFFFFFFF.
-					mR0 = (uint)THGame.mGame.GetDateTimeRandom().Next(-1, 2147483647);
+					mR0 = (uint)THGame.mGame.GetDateTimeRandom().Next(-1, int.MaxValue);
 					mR0String = String.Format("{0:X8}:0hz", mR0);
 				}
 
@@ -143,7 +143,7 @@ namespace WelveRex
 				// R1 changes every frame
 				if (a != b)
 				{
-					mR1 = (uint)THGame.mGame.GetDateTimeRandom().Next(-1, 2147483647);
+					mR1 = (uint)THGame.mGame.GetDateTimeRandom().Next(-1, int.MaxValue);
 					mR1String = String.Format("{0:X8}:1hz", mR1);
 				}
 			}
