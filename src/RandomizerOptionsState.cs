@@ -501,13 +501,13 @@ namespace WelveRex
 					{
 						// The fade starts from the current brightness rather than 1. From full
 						// brightness it takes 30 frames, about 0.033 per frame.
-						float num = THGame.mGraphics.GetScreenBrightness();
-						num -= elapsedFrames / FADE_OUT_DURATION;
-						num = MathHelper.Clamp(num, 0f, 1f);
-						THGame.mGraphics.SetScreenBrightness(num);
+						float brightness = THGame.mGraphics.GetScreenBrightness();
+						brightness -= elapsedFrames / FADE_OUT_DURATION;
+						brightness = MathHelper.Clamp(brightness, 0f, 1f);
+						THGame.mGraphics.SetScreenBrightness(brightness);
 						// The clamp lets brightness land on exactly 0, so this equality test is
 						// reached.
-						if (num == 0f)
+						if (brightness == 0f)
 						{
 							mSubState = RandomizerOptionsState.THOptionsSubState.LOAD_NEXT;
 						}
