@@ -382,7 +382,7 @@ namespace WelveRex
 				}
 
 				float damageAmount = GetDamageAmount();
-				float animationSpeed = MathHelper.Lerp(1.0f, 1.5f, damageAmount);
+				float animationSpeed = MathHelper.Lerp(MIN_ANIMATION_SPEED, MAX_ANIMATION_SPEED, damageAmount);
 				// At full damage the animation plays 1.5 times faster, and the top gun sequence
 				// timer below advances at the same rate so shots stay in sync with it.
 				mSprite.SetTimeStretch(1.0f / animationSpeed);
