@@ -85,7 +85,7 @@ namespace WelveRex
 			this.RebuildRenderTargets();
 			THGame.mGame.GetBackgroundEffect().CurrentTechnique = THGame.mGame.GetBackgroundEffect().Techniques["DefaultTechnique"];
 			// Only the first background set in the file is used. If the file has none,
-			// mBackgroundSet stays null, and Draw and Shutdown call it without a check.
+			// mBackgroundSet stays null, and Update, Draw and Shutdown check for that.
 			THBackgroundXML backgroundXML = (THBackgroundXML)THXMLDataLoader.Deserialize("Content/Art/Backgrounds/XML/FinalScoreScreenBackgrounds.xml", typeof(THBackgroundXML));
 			if (backgroundXML.mBackgroundSets.Count > 0)
 			{
@@ -117,7 +117,10 @@ namespace WelveRex
 		}
 		public override void Shutdown()
 		{
-			this.mBackgroundSet.Shutdown();
+			if (this.mBackgroundSet != null)
+			{
+				this.mBackgroundSet.Shutdown();
+			}
 			this.mDrawBuffer.Dispose();
 			base.Shutdown();
 		}
@@ -482,9 +485,15 @@ namespace WelveRex
 				THGame.mGame.mAudio.GetBeatCount();
 				// The cellular automata pass runs before the draw buffer is bound, since it may
 				// render into its own target.
-				this.mBackgroundSet.DrawCellularAutomata(spriteBatch);
+				if (this.mBackgroundSet != null)
+				{
+					this.mBackgroundSet.DrawCellularAutomata(spriteBatch);
+				}
 				THGame.mGraphics.SetRenderTarget(this.mDrawBuffer);
-				this.mBackgroundSet.Draw(spriteBatch, this.mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+				if (this.mBackgroundSet != null)
+				{
+					this.mBackgroundSet.Draw(spriteBatch, this.mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+				}
 				if (this.mScoreWindow != null)
 				{
 					this.mScoreWindow.Draw(spriteBatch);

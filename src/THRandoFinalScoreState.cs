@@ -159,7 +159,10 @@ namespace WelveRex
 
         public override void Shutdown()
         {
-            mBackgroundSet.Shutdown();
+            if (mBackgroundSet != null)
+            {
+                mBackgroundSet.Shutdown();
+            }
             mDrawBuffer.Dispose();
             base.Shutdown();
         }
@@ -601,9 +604,15 @@ namespace WelveRex
             if (mSubState < THFinalScoreSubState.WAIT_FOR_ALTERNATE_ENDING_TO_FINISH)
             {
                 THGame.mGame.mAudio.GetBeatCount();
-                mBackgroundSet.DrawCellularAutomata(spriteBatch);
+                if (mBackgroundSet != null)
+                {
+                    mBackgroundSet.DrawCellularAutomata(spriteBatch);
+                }
                 THGame.mGraphics.SetRenderTarget(mDrawBuffer);
-                mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+                if (mBackgroundSet != null)
+                {
+                    mBackgroundSet.Draw(spriteBatch, mCamera, Vector2.Zero, 1f, THRenderLayer.BACK);
+                }
                 if (mScoreWindow != null)
                 {
                     mScoreWindow.Draw(spriteBatch);
