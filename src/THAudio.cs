@@ -248,7 +248,7 @@ namespace WelveRex
 
 		public SoundEffectInstance GetInstance (int index)
 		{
-			return mInstances [0];
+			return mInstances [index];
 		}
 
 		/// <summary>
