@@ -92,6 +92,7 @@ namespace WelveRex
 			catch (Exception e)
 			{
 				THDebug.PrintException(THLogPriority.ERROR, "Caught exception trying to load SoundEffect " + name, e);
+				maxInstances = 0;
 			}
 			for (int c = 0; c < maxInstances; c++)
 			{
@@ -111,12 +112,12 @@ namespace WelveRex
 
 		/// <summary>
 		/// Play is called at most once per render frame, and any further call in the same frame is
-		/// dropped, as is every play of the metallic ping while METAL_PING is on. Pitch 0 plays at
-		/// normal pitch.
+		/// dropped, as is every play of the metallic ping while METAL_PING is on and of an effect
+		/// that failed to load. Pitch 0 plays at normal pitch.
 		/// </summary>
 		internal void Play (float pitch)
 		{
-			if (mLastFramePlayed == THGame.mGame.GetTotalRenderFrames() || (this == THGame.mGame.mAudio.mMetallicPingSound && THGame.mGame.GetSettingsData().mDisablePing))
+			if (mInstances.Count == 0 || mLastFramePlayed == THGame.mGame.GetTotalRenderFrames() || (this == THGame.mGame.mAudio.mMetallicPingSound && THGame.mGame.GetSettingsData().mDisablePing))
 			{
 				return;
 			}

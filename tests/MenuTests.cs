@@ -118,6 +118,9 @@ namespace WelveRex.Tests
             Game.mAudio.ApplySettings();
             Game.mAudio.mMetallicPingSound.Play();
             Assert.Contains(pings, p => p.State == SoundState.Playing);
+
+            // An effect whose file is missing is logged on load and plays nothing.
+            Game.mAudio.CreateUniqueSoundEffect("NoSuchSound", 2).Play();
         }
 
         [Fact]
