@@ -165,11 +165,11 @@ namespace WelveRex
                                 // Y-axis
                                 if (distance.Y < (0 - PREFERRED_HEIGHT))
                                 {
-                                    mVelocity.Y = Y_SPEED;
+                                    mVelocity.Y = 0 - Y_SPEED;
                                 }
                                 else if (distance.Y > PREFERRED_HEIGHT)
                                 {
-                                    mVelocity.Y = 0 - Y_SPEED;
+                                    mVelocity.Y = Y_SPEED;
                                 }
                                 else
                                 {
