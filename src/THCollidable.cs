@@ -1231,19 +1231,21 @@ namespace WelveRex
                 Vector2 nextPos;
                 float? result = ray.IntersectsAny(boundingRect, false, out nextPos);
                 if (result.HasValue 
-                    && result.Value >= 0 
-                    && result.Value <= results.mIntersectionPoint )
+                    && result.Value >= 0 )
                 {
                     Vector2 intersectionPoint = ray.mStartPoint + ray.mDirection * result.Value;
                     // The stored distance is to the midpoint between the entry point and the shape
-                    // center, capped at the ray length.
+                    // center, capped at the ray length, and hits are compared by it.
                     Vector2 midpoint = (intersectionPoint + mCenter) * 0.5f;
                     float distanceToMidpoint = (midpoint - ray.mStartPoint).Length();
                     float endPos = Math.Min(distanceToMidpoint, ray.mLength);
 
-                    foundCollision = true;
-                    results.mIntersectionPoint = endPos;
-                    results.mTargetFlags = mCollisionFlags;
+                    if (endPos <= results.mIntersectionPoint)
+                    {
+                        foundCollision = true;
+                        results.mIntersectionPoint = endPos;
+                        results.mTargetFlags = mCollisionFlags;
+                    }
                 }
             }
 

@@ -248,6 +248,13 @@ namespace WelveRex.Tests
             Holding(Keys.Right, () => Hold(Keys.D, 150));
             Assert.True(Room.GetDamageableTile(tile).IsDestructed());
             Assert.True(map.GetPassable(tile) && !map.GetDamageable(tile));
+            // A beam that meets two shapes ends in the nearer one: it runs 40 pixels into the
+            // first, and the second, entered at 35 with its middle beyond, does not take the hit.
+            THRay beam = new THRay(Vector2.Zero, Vector2.UnitX, 160);
+            THCollisionResults hit = new THCollisionResults { mIntersectionPoint = beam.mLength };
+            Assert.True(new THCollidable(new RectangleF(20, -10, 80, 20)).ComputeDeepestRayCollision(ref beam, ref hit));
+            Assert.False(new THCollidable(new RectangleF(35, -10, 165, 20)).ComputeDeepestRayCollision(ref beam, ref hit));
+            Assert.Equal(40, hit.mIntersectionPoint);
 
             WalkTo(1290);
             THCreature streeg = Room.GetCreatures().Cast<THCreature>().Single(c => c.mCreatureData.mName == "Streeg");
