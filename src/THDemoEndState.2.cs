@@ -114,10 +114,10 @@ namespace WelveRex
                     break;
 
                 case THDemoEndSubState.DISPLAY_MESSAGE:
-                    // Any result other than Idle, which means the player has closed the message,
+                    // Any result other than CONTINUE means the player has closed the message, and
                     // ends the message step.
-                    THMessageResult res = mMessageBox.UpdateLoop(elapsedFrames);
-                    if (res != THMessageResult.Idle)
+                    THMessageboxResult res = mMessageBox.UpdateLoop(elapsedFrames);
+                    if (res != THMessageboxResult.CONTINUE)
                     {
                         mFrameCount = 0.0f;
                         mSubState = THDemoEndSubState.FADE_OUT2;

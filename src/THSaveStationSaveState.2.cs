@@ -114,7 +114,7 @@ namespace WelveRex
 					break;
 				case THSaveStationSaveSubState.MESSAGE_BOX:
 					// Any result, not just confirm, closes the box and reopens the station.
-					if (mMessageBox.UpdateLoop(elapsedFrames) != THMessageboxResult.None)
+					if (mMessageBox.UpdateLoop(elapsedFrames) != THMessageboxResult.CONTINUE)
 					{
 						mMessageBox = null;
 						mSaveStation.Open();
